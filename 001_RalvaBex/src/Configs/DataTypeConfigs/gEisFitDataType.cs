@@ -1,0 +1,112 @@
+namespace RalvaBex.Configs.DataTypeConfigs
+{
+    /// <summary>
+    /// Impedance fits mirror the spectra settings but use the fit handler. They come from a single
+    /// database and form a data set.
+    /// </summary>
+    public class gEisFitDataType : BaseDataType
+    {
+        public gEisFitDataType()
+        {
+            Datatype = DataType.gEISFit;
+            MultiDB = false;
+            Dataset = true;
+            // Unlike gEIS, Running uses Cycle here rather than Nr. PartAndCycle uses PartCycle and
+            // all other parts use Cycle.
+            dataTypeDataSetConfigs =
+                new System.Collections.Generic.Dictionary<CyvaLix.Database.DataPart, BaseDataType.BaseDataTypeDataPartConfig>
+                {
+                    {
+                        CyvaLix.Database.DataPart.Running,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.PartAndCycle,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = PartCycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.LastCycle,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.LockPreviousParts,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.Part1,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.Part2,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.IrOn,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.IrOff,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                    {
+                        CyvaLix.Database.DataPart.IrRatio,
+                        new BaseDataType.BaseDataTypeDataPartConfig
+                        {
+                            LineNameParts = Cycle,
+                            QueryProcessorId = global::RalvaBex.QueryProcessors.QueryProcessorIds.qpEISFit
+                        }
+                    },
+                };
+        }
+
+        /// <summary>
+        /// These forward to the base class, so the values set in the constructor decide the
+        /// results.
+        /// </summary>
+        public override bool GetIsDataSet(CyvaLix.Database.DataPart datapart) =>
+            base.GetIsDataSet(datapart);
+
+        /// <summary>
+        /// False, so fits are read from a single database.
+        /// </summary>
+        public override bool GetIsMultiDB() => base.GetIsMultiDB();
+
+        public override LineNamePart[] GetLineNameParts(CyvaLix.Database.DataPart dataPart) =>
+            base.GetLineNameParts(dataPart);
+
+        public override global::RalvaBex.QueryProcessors.QueryProcessorIds GetQueryProcessorId(
+            CyvaLix.Database.DataPart dataPart) => base.GetQueryProcessorId(dataPart);
+    }
+}

@@ -1,0 +1,25 @@
+using CyvaLix.Database;
+using System.Collections.Generic;
+
+namespace RalvaBex.Configs
+{
+    public static class PartConfigs
+    {
+        /// <summary>
+        /// Display names per data part; -1 is an extra key outside the named enum values, used for
+        /// "UserDefined".
+        /// </summary>
+        internal static Dictionary<DataPart, string> PartNames = new Dictionary<DataPart, string>
+        {
+                { (DataPart)(-1), "UserDefined" },
+                { DataPart.Const, "All" },
+                { DataPart.Cycle, "Cycle" },
+                { DataPart.Task, "Task" },
+                { DataPart.CycleTask, "Cycle & Task" },
+                { DataPart.CH, "CH" },
+                { DataPart.DCH, "DCH" },
+                { DataPart.ByChannel, "ByChannel" },
+                { DataPart.StreamingData, "OSC"}
+        };
+    }
+}

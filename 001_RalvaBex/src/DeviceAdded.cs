@@ -1,0 +1,11 @@
+using Shared;
+
+namespace RalvaBex
+{
+    /// <summary>
+    /// Raised when a device is added.
+    /// </summary>
+    public delegate void DeviceAdded(DeviceAddedEventArgs e);
+
+
+}

@@ -1,0 +1,11 @@
+using Shared;
+
+namespace RalvaBex
+{
+    /// <summary>
+    /// Raised when a device is removed.
+    /// </summary>
+    public delegate void DeviceRemoved(DeviceRemovedEventArgs e);
+
+
+}

@@ -1,0 +1,11 @@
+namespace RalvaBex.DropDownHandler
+{
+    /// <summary>
+    /// Basic shows one cycle; Multicycle offers the longer show list.
+    /// </summary>
+    public enum DropdownMode
+    {
+        Basic,
+        Multicycle
+    }
+}

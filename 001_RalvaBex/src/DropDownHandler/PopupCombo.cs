@@ -1,0 +1,12 @@
+namespace RalvaBex.DropDownHandler
+{
+    /// <summary>
+    /// Empty placeholder type with only a default constructor.
+    /// </summary>
+    class PopupCombo
+    {
+        public PopupCombo()
+        {
+        }
+    }
+}

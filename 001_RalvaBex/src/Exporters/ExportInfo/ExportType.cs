@@ -1,0 +1,21 @@
+using RalvaBex.DropDownHandler;
+using Iviumcs;
+using System.Windows.Forms;
+
+namespace RalvaBex.Exporters.ExportInfo
+{
+    /// <summary>
+    /// Which data an export covers.
+    /// </summary>
+    public enum ExportType
+    {
+        Selected,
+        InView,
+        Fit,
+        FitError,
+        Modeled,
+        Harmonics,
+        UserDefined
+
+    }
+}
