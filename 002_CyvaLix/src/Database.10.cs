@@ -25,6 +25,8 @@ namespace CyvaLix
                 case DataMeaningType.XYZ_T_Im_I2m:
                 case DataMeaningType.XYZ_Ea_Iac:
                 case DataMeaningType.XYZ_Ea_Im:
+                case DataMeaningType.XYZ_T_Im2_Im1:
+                case DataMeaningType.XYZ_Ie_Im_T:
                     result = "p.y";
                     break;
 

@@ -673,7 +673,9 @@ namespace CyvaLix
       XYZ_Z1_Z2_F,
       XYZ_T_Em,
       XYZ_Ea_Im,
-      XYZ_T_Crate_Rp
+      XYZ_T_Crate_Rp,
+      XYZ_T_Im2_Im1,
+      XYZ_Ie_Im_T
     }
 
     public enum DeviceState

@@ -6,7 +6,6 @@ using System.Data.Common;
 using System.Data.SQLite;
 using System.Linq;
 using NLog;
-using static CyvaLix.SQLCommands;
 
 namespace CyvaLix
 {
@@ -176,8 +175,8 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
                             {
                                 // Batch databases hold several measurements, so the range starts
                                 // at this measurement's first row rather than at rowid 0.
-                                GetFirstAndLastRowIdInternal(dBHash, measurementId, out fromPointNumber,
-                                    out toPointNumber, reducedset);
+                                GetFirstAndLastRowIdInternal(dBHash, measurementId, ref fromPointNumber,
+                                    ref toPointNumber, reducedset);
 
                                 if (reducedset)
                                 {
@@ -185,7 +184,7 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
                                     // the newest is where the range starts.
                                     ExecuteScalar(dBHash,
                                         $"SELECT rowid FROM point_small where measurement_id = {measurementId} order by point_small.rowid DESC LIMIT 1 OFFSET {dSelect}",
-                                        out smallpointid);
+                                        ref smallpointid);
                                     // The start is floored at 1, so the range never begins at
                                     // rowid 0.
                                     smallpointid = Math.Max(1, smallpointid);
@@ -197,12 +196,12 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
                                     toPointNumber = (uint)GetHighestFraPointInner(dBHash, measurementId);
                                 else
                                 {
-                                    ExecuteScalar(dBHash, "SELECT MAX(rowid) FROM point;", out toPointNumber);
+                                    ExecuteScalar(dBHash, "SELECT MAX(rowid) FROM point;", ref toPointNumber);
 
                                     if (reducedset)
                                         ExecuteScalar(dBHash,
                                             $"SELECT rowid FROM point_small order by point_small.rowid DESC LIMIT 1 OFFSET {dSelect}",
-                                            out smallpointid);
+                                            ref smallpointid);
                                 }
                             }
 
@@ -313,9 +312,10 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
                 }
             }
 
-            // Fit and analysis queries have no p alias, so only point queries get the ordering.
+            // Fit and analysis queries have no p alias, so only point queries get the ordering;
+            // a query wrapped for one row per part (dCycle -2) is ordered by its part.
             if (!fitdata && !analysisdata)
-                querystart += " ORDER BY p.point_id";
+                querystart += querystart.EndsWith("GROUP BY measurementpart_id") ? " ORDER BY measurementpart_id" : " ORDER BY p.point_id";
 
             return querystart;
         }
@@ -326,7 +326,7 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
         private static uint GetMax(int dBHash, string v)
         {
             uint value = 0;
-            ExecuteScalar(dBHash, "SELECT MAX(" + v + ") FROM measurementpart", out value);
+            ExecuteScalar(dBHash, "SELECT MAX(" + v + ") FROM measurementpart", ref value);
             return value;
         }
 
@@ -338,7 +338,7 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
             uint value = 0;
             ExecuteScalar(dBHash,
                 $"SELECT MAX(point_id) FROM point WHERE measurementpart_id=(SELECT MAX(measurementpart_id) FROM measurementpart WHERE measurement_id={measurement_id})",
-                out value);
+                ref value);
             return value;
         }
 
@@ -347,7 +347,7 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
             uint value = 0;
             ExecuteScalar(dBHash,
                 $"SELECT MAX(usercycle) FROM measurementpart WHERE measurement_id={measurement_id}",
-                out value);
+                ref value);
             return value;
         }
 
@@ -361,7 +361,7 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
         {
             uint value = 0;
             ExecuteScalar(dbHash, $"SELECT MAX(cycle) FROM measurementpart WHERE measurement_id={measurement_id}",
-                out value);
+                ref value);
             return value;
         }
 
@@ -836,7 +836,7 @@ PRIMARY KEY (measurement_id)
                 {
                     uint counted = 0;
                     var q3 = $"SELECT count(*) FROM batterydata WHERE measurement_id={measurementId}";
-                    if (ExecuteScalar(dbHash, q3, out counted))
+                    if (ExecuteScalar(dbHash, q3, ref counted))
                     {
                         if (counted != 0)
                         {
@@ -855,7 +855,7 @@ PRIMARY KEY (measurement_id)
                     uint counted = 0;
                     var q3 =
                         $"SELECT count(*) FROM method WHERE k='BCcontrol' AND measurement_id={measurementId}";
-                    if (ExecuteScalar(dbHash, q3, out counted))
+                    if (ExecuteScalar(dbHash, q3, ref counted))
                     {
                         if (counted != 0)
                         {

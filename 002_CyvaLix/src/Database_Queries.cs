@@ -8,7 +8,6 @@ using MathNet.Numerics;
 using MathNet.Numerics.Statistics;
 using CyvaLix.DataTransform.Interfaces;
 using CyvaLix.DataTransform;
-using CyvaLix.Interfaces;
 
 
 namespace CyvaLix

@@ -11,6 +11,7 @@ namespace CyvaLix
         /// Bit flags, so several parts can be combined; every value must stay a distinct power of
         /// two.
         /// </summary>
+        None = 0,
         Pretreatment = 1,
         OCP = 2,
         OSC = 4,
