@@ -1,0 +1,17 @@
+INSERT INTO metadata VALUES ('DatabaseVersion','9'),('CreationDate','2026-01-05'),('CreationTime','10-00-00');
+INSERT INTO measurement VALUES (1,'2026-01-05 10:00:00','2026-01-05 10:01:00',NULL);
+INSERT INTO method VALUES (1,'Method','CyclicVoltammetry'),(1,'Technique','Standard'),(1,'BiStat','false'),(1,'Title','CV sample'),(1,'Cycles','2'),(1,'Scanrate','0.1'),(1,'E start','0'),(1,'Vertex 1','0.5'),(1,'_Project','Demo'),(1,'_Operator','Lab');
+INSERT INTO devicerecord VALUES (1,'SerialNumber','A10001'),(1,'PConfig1','0'),(1,'FirmwareVersion','1.0');
+INSERT INTO measurementpart (measurementpart_id, measurement_id, cycle, level, usercycle) VALUES (1,1,1,1,1),(2,1,2,1,2);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (1,1,1.0,0.0,1e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (2,1,2.0,0.2,3e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (3,1,3.0,0.4,5e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (4,1,4.0,0.5,6e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (5,1,5.0,0.3,4e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (6,1,6.0,0.1,2e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (7,2,7.0,0.0,2e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (8,2,8.0,0.2,4e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (9,2,9.0,0.4,6e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (10,2,10.0,0.5,7e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (11,2,11.0,0.3,5e-06,0,NULL);
+INSERT INTO point (point_id, measurementpart_id, t, x, y, z, q) VALUES (12,2,12.0,0.1,3e-06,0,NULL);

@@ -1,0 +1,40 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+
+namespace RalvaBex.Tests
+{
+    /// <summary>
+    /// Makes a measurement folder in a temporary directory from the SQL kept in Data/:
+    /// index.sqlite, cv.idf.sqlite (a cyclic voltammetry measurement with two cycles) and
+    /// eis.idf.sqlite (an impedance measurement). Path ends with a directory separator, as the
+    /// program's MeasurementPath does.
+    /// </summary>
+    public static class SampleFolder
+    {
+        public static string DataDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+
+        public static string Create()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "ralvabex-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(path);
+            Make(path + "index.sqlite", "index_schema.sql", "index.sql");
+            Make(path + "cv.idf.sqlite", "measurement_schema.sql", "cv.sql");
+            Make(path + "eis.idf.sqlite", "measurement_schema.sql", "eis.sql");
+            return path;
+        }
+
+        private static void Make(string file, params string[] scripts)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                foreach (var script in scripts)
+                {
+                    using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(DataDir, script)), connection))
+                        command.ExecuteNonQuery();
+                }
+            }
+        }
+    }
+}
