@@ -1,6 +1,6 @@
 using RalvaBex.Configs;
 using RalvaBex.Configs.DataTypeConfigs;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System;
 using System.Linq;
 

@@ -16,7 +16,7 @@ using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using static RalvaBex.IFITDLL;
 using static CyvaLix.Database;
-using static RalvaBex.DataHandling.DatabaseHandler;
+using static RalvaBex.DatabaseHandler;
 using static RalvaBex.DataHandling.DataHandler;
 using RalvaBex.Properties;
 using System.Globalization;
@@ -765,12 +765,7 @@ namespace RalvaBex
             }
 
             ProcessHandler.MQPHandler.HandleQuery(false, false, false, -1);
-            ProcessHandler.MQPHandler.HandleChange(viewsToUpdate,
-                                                        onlyQuery: false,
-                                                        forceupdate: true,
-                                                        redrawplot: true,
-                                                        isSelection: false,
-                                                        keepAxis: false);
+            ProcessHandler.MQPHandler.HandleChange(viewsToUpdate, fitChange: true);
 
         }
 

@@ -2,7 +2,7 @@ using RalvaBex.Configs;
 using RalvaBex.DropDownHandler;
 using RalvaBex.Graph;
 using RalvaBex.Handlers;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using NLog;
 using System;
 using System.Data;

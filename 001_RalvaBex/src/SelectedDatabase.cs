@@ -1,6 +1,5 @@
 using CyvaLix;
-using CyvaLix.Database;
-using CyvaLix.Database.DefaultMethods;
+using static CyvaLix.Database;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -25,9 +24,9 @@ namespace RalvaBex
         {
             get
             {
-                // The size is probed only once and then cached; Unknown is the only state that
+                // The size is probed only once and then cached; Undefined is the only state that
                 // triggers the count.
-                if (databaseSize == DatabaseSize.Unknown)
+                if (databaseSize == DatabaseSize.Undefined)
                 {
                     var measurementpartMi = string.Format("SELECT MIN(measurementpart_id) FROM measurementpart WHERE measurement_id={0}", MeasurementID);
                     var measurementpartMa = string.Format("SELECT MAX(measurementpart_id) FROM measurementpart WHERE measurement_id={0}", MeasurementID);

@@ -1,4 +1,3 @@
-using Zalnorex;
 
 namespace RalvaBex
 {

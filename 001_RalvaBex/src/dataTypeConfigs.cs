@@ -1,4 +1,4 @@
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -340,20 +340,20 @@ namespace RalvaBex
             DataType dataType = dataTypeColumnConfigs.FirstOrDefault((dtcc) => dtcc.x == x && dtcc.y == y && dtcc.z == z).DataType;
 
             //match two, non exact z, will return point
-            if (dataType == DataType.gNull)
+            if (dataType == DataType.gError)
             {
                 // Second pass ignores the requested z and accepts only entries whose z is
                 // Not_Used.
                 dataType = dataTypeColumnConfigs.FirstOrDefault((dtcc) => dtcc.x == x && dtcc.y == y && dtcc.z == Column.Not_Used).DataType;
-                // gNull here means neither pass found a matching entry.
-                if (dataType == DataType.gNull)
+                // gError here means neither pass found a matching entry.
+                if (dataType == DataType.gError)
                 {
-                    // Default for any unknown combination, so the method never returns gNull from
+                    // Default for any unknown combination, so the method never returns gError from
                     // the fallback.
                     dataType = DataType.gPoint;
                 }
             }
-            // The result is gNull only when a matched entry itself has DataType gNull; the listed
+            // The result is gError only when a matched entry itself has DataType gError; the listed
             // entries all have a set type.
             return dataType;
         }

@@ -31,7 +31,7 @@ namespace RalvaBex.Configs
                 if (control is Label || control is CheckBox || control is RadioButton || control is GroupBox || control is TableLayoutPanel || control is TextBox ||
                     control is TabControl || control is ToolStrip || control is TabPage)
                 {
-                    if (colourType == ColourType.Font)
+                    if (colourType == ColourType.ForeColour)
                     {
                         control.ForeColor = colour;
                     }

@@ -1,7 +1,4 @@
-using RalvaBex.QueryHandling;
-using RalvaBex.QueryHandling.DataHandlers;
-using RalvaBex.Tools;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;

@@ -1,4 +1,4 @@
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System;
 using System.Collections.Generic;
 
@@ -24,7 +24,7 @@ namespace RalvaBex.Configs
             {MeasurementColumnEnum.X, ("x", typeof(double))},
             {MeasurementColumnEnum.Y, ("y", typeof(double))},
             {MeasurementColumnEnum.Z, ("z", typeof(double))},
-            {MeasurementColumnEnum.Devicestate, ("devicestate", typeof(DeviceState))},
+            {MeasurementColumnEnum.Devicestate, ("devicestate", typeof(CyvaLix.Database.DeviceState))},
             {MeasurementColumnEnum.Method, ("method", typeof(string))},
             {MeasurementColumnEnum.Technique, ("technique", typeof(string))},
             {MeasurementColumnEnum.Start_time, ("start_time", typeof(string))},

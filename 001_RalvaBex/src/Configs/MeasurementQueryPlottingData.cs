@@ -1,10 +1,8 @@
-using RalvaBex.DataTypes.AhKMeansTypes;
 using RalvaBex.DataTypes.QueryTypes;
 using RalvaBex.DropDownHandler;
 using RalvaBex.QueryProcessors;
 using RalvaBex.ToolHandling;
-using CyvaLix.Database;
-using CyvaLix.QueryTypes;
+using static CyvaLix.Database;
 using NLog;
 using System;
 
@@ -108,7 +106,7 @@ namespace RalvaBex.Configs
         }
 
         /// <summary>
-        /// Unknown codes are logged and mapped to Column.zero instead of throwing.
+        /// Unknown codes are logged and mapped to Column.Zero instead of throwing.
         /// </summary>
         public static Column CharToColumn(char code)
         {
@@ -119,7 +117,7 @@ namespace RalvaBex.Configs
             else
             {
                 ToolHandler.Log($"Unknown code '{code}', set to zero");
-                return Column.zero;
+                return Column.Zero;
             }
         }
 

@@ -1,6 +1,5 @@
 using RalvaBex.Panels;
 using RalvaBex.Panels.DockPanels;
-using RalvaBex.Panels.DocumentPanels.Tools;
 using RalvaBex.Panels.StandAlonePanels;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System.Collections.Generic;
 
 namespace RalvaBex.Configs

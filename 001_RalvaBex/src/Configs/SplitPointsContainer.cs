@@ -1,5 +1,5 @@
 using RalvaBex.Graph;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System.Collections.Generic;
 using System.Linq;
 

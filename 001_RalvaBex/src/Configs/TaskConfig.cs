@@ -1,5 +1,5 @@
-using RalvaBex.Handlers;
-using CyvaLix.Database;
+using TaskDistribution = RalvaBex.Handlers.TaskDistribution;
+using static CyvaLix.Database;
 using System.Collections.Generic;
 
 namespace RalvaBex.Configs

@@ -93,7 +93,7 @@ namespace RalvaBex.DataReducer
             double RangePerc = request.RangePerc;
             // A second connection is opened here, separate from the one the caller used to create
             // the tables.
-            SQLiteConnection conn = RalvaBex.DataReducer.DatabaseHandler.OpenDB(request.FileName);
+            SQLiteConnection conn = DatabaseHandler.OpenDB(request.FileName);
             do
             {
                 ClearTempTable(conn, request.MeasurementID);
@@ -134,7 +134,7 @@ namespace RalvaBex.DataReducer
             bool hasFra = CyvaLix.Database.ExistTableConnection("pointfra", conn);
             if (hasFra)
             {
-                RalvaBex.DataReducer.DatabaseHandler.RunQueryReader(conn, "SELECT point_id FROM pointfra", (reader) =>
+                DatabaseHandler.RunQueryReader(conn, "SELECT point_id FROM pointfra", (reader) =>
                 {
                     while (reader.Read())
                     {

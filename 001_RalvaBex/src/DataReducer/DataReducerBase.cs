@@ -1,13 +1,8 @@
-using CyvaLix.Database.TableModels;
 using System.Data.SQLite;
-using Iviumcs;
 using System.Windows.Forms;
 using RalvaBex.Exporters;
-using CyvaLix.Database.JsonParse;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics;
-using RalvaBex.MethodBuilder;
-using RalvaBex.MethodBuilder.FormEntities;
 
 namespace RalvaBex.DataReducer
 {

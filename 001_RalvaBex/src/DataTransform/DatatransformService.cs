@@ -3,6 +3,7 @@ using RalvaBex.Methods.Service;
 using CyvaLix;
 using CyvaLix.DataTransform.Interfaces;
 using static CyvaLix.Database;
+using MethodParameter = RalvaBex.Methods.MethodParameter;
 
 
 namespace RalvaBex.DataTransform

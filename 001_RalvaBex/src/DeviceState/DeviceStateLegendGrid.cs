@@ -42,8 +42,8 @@ namespace RalvaBex.DeviceState
             var entries = (DeviceStateService.DeviceStateEnum[])Enum.GetValues(typeof(DeviceStateService.DeviceStateEnum));
             foreach (var entry in entries)
             {
-                // Skip Unknown
-                if (entry == DeviceStateService.DeviceStateEnum.Unknown)
+                // Skip Error (it has no display config)
+                if (entry == DeviceStateService.DeviceStateEnum.Error)
                     continue;
 
                 // Setup Rows

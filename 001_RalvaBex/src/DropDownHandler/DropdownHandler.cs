@@ -1,8 +1,7 @@
 using RalvaBex.Configs;
 using RalvaBex.DataHandling;
-using RalvaBex.DataHandling.Tools;
 using RalvaBex.Properties;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -629,9 +628,9 @@ namespace RalvaBex.DropDownHandler
             if (validCombos.requiredSubTypes.ContainsKey(item.DropDownType))
             {
                 if (DropDownCategories.DropDownDictionary.ContainsKey(item.DropDownType))
-                    ((item as DropdownCombo).AdjustBox(
+                    (item as DropdownCombo).AdjustBox(
                         validCombos.requiredSubTypes[item.DropDownType],
-                        default(DropDownCategories.SkipData)));
+                        default(DropDownCategories.SkipData));
             }
             if (validCombos.skipData != null && validCombos.skipData.ContainsKey(item.DropDownType))
             {

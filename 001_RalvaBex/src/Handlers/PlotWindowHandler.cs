@@ -3,11 +3,9 @@ using System.Windows.Forms;
 using RalvaBex.Graph;
 using RalvaBex.Panels;
 using RalvaBex.Properties;
-using CyvaLix.Classes;
 
 using System.Collections.Generic;
 
-using static RalvaBex.Configs.RalvaBexConfig;
 using static RalvaBex.Graph.GraphPanel;
 using static CyvaLix.Database;
 using RalvaBex.DropDownHandler;

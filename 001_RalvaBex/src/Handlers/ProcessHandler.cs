@@ -1,4 +1,3 @@
-using RalvaBex.Aqua;
 using RalvaBex.Configs;
 using RalvaBex.DataHandling;
 using RalvaBex.DropDownHandler;
@@ -14,7 +13,6 @@ using System.Data;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using static RalvaBex.Configs.StringConfig;
-using static RalvaBex.Methods.Methods;
 using static RalvaBex.Methods.MethodStrings;
 
 namespace RalvaBex.Handlers

@@ -7,6 +7,7 @@ using CyvaLix;
 using static CyvaLix.Database;
 using NLog;
 using System;
+using System.Data;
 using System.Data.SQLite;
 using RalvaBex.Configs;
 

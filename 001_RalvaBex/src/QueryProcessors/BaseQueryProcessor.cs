@@ -9,7 +9,7 @@ using RalvaBex.Handlers;
 using RalvaBex.Configs;
 using RalvaBex.Graph;
 using static RalvaBex.Graph.GraphPanel;
-using static RalvaBex.DataTypes.QueryTypes;
+using RalvaBex.DataTypes.QueryTypes;
 
 namespace RalvaBex.QueryProcessors
 {

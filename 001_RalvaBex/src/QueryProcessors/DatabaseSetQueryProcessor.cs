@@ -8,12 +8,10 @@ using RalvaBex.Configs.DataTypeConfigs;
 using RalvaBex.DataTypes.QueryTypes;
 using RalvaBex.DropDownHandler;
 using RalvaBex.Graph;
-using RalvaBex.Graph.GraphPanel;
-using static RalvaBex.Graph.MarkerInterface;
+using static RalvaBex.Graph.GraphPanel;
 using RalvaBex.Handlers;
-using RalvaBex.Handlers.PlotWindowFields;
 using RalvaBex.QueryHandling.DataHandlers;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 
 namespace RalvaBex.QueryProcessors
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using RalvaBex.DataTypes.QueryTypes;
 using RalvaBex.Graph;
 using RalvaBex.Handlers;

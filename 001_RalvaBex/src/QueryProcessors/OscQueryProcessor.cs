@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using NLog;
 using RalvaBex.Configs;
 using RalvaBex.DataTypes.QueryTypes;
 using RalvaBex.DropDownHandler;
 using RalvaBex.Graph;
-using RalvaBex.Graph.GraphPanel;
+using static RalvaBex.Graph.GraphPanel;
 using RalvaBex.Handlers;
 using RalvaBex.QueryHandling.DataHandlers;
 using RalvaBex.QueryHandling.QueryProcessors;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NLog;
 using System.Threading.Tasks;
-using RalvaBex.Gartenia;
 using RalvaBex.LineInfoManagers;
 using NLog.Targets;
 using RalvaBex.Handlers;
@@ -66,7 +65,7 @@ namespace RalvaBex.ToolHandling
         }
 
         //adding generic type to be able to assign anything
-        public static T ConvertObjectInput<T>(object input)
+        public static T ConvertObjectInput<T>(this object input)
         {
             T temp;
             temp = default(T);

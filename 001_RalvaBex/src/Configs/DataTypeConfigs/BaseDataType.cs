@@ -1,5 +1,5 @@
 using RalvaBex.QueryProcessors;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using System.Collections.Generic;
 
 namespace RalvaBex.Configs.DataTypeConfigs

@@ -1,5 +1,4 @@
 using RalvaBex.DropDownHandler;
-using Iviumcs;
 using System.Windows.Forms;
 using System.Threading.Tasks;
 

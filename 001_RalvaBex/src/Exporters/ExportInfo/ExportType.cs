@@ -1,5 +1,4 @@
 using RalvaBex.DropDownHandler;
-using Iviumcs;
 using System.Windows.Forms;
 
 namespace RalvaBex.Exporters.ExportInfo

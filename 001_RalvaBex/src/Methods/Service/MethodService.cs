@@ -1,5 +1,3 @@
-using RalvaBex.Gartenia;
-using RalvaBex.Tasks;
 using CyvaLix;
 
 namespace RalvaBex.Methods.Service

@@ -1,4 +1,4 @@
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using RalvaBex.Exporters;
 using RalvaBex.Exporters.ExportInfo;
 using RalvaBex.Handlers;

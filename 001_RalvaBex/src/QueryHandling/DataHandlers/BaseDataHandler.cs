@@ -1,13 +1,14 @@
 using RalvaBex.Configs;
 using RalvaBex.Handlers;
-using CyvaLix.Database;
+using CyvaLix;
+using static CyvaLix.Database;
 using NLog;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 
-using static DatabaseHandler;
+using static RalvaBex.DatabaseHandler;
 
 namespace RalvaBex.QueryHandling.DataHandlers
 {
@@ -38,7 +39,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
         /// Default does nothing and reports false; derived handlers override it to load their own
         /// data.
         /// </summary>
-        internal virtual bool GetData(SelectedDatabase db, Query query, DataTypes.QueryTypes.QuerySelection selection, (DataStorage storage, DataLUT lut) data)
+        internal virtual bool GetData(SelectedDatabase db, Query query, DataTypes.QueryTypes.QuerySelection selection, (DataStorage data, DataLUT lut) data)
         {
             return false;
         }

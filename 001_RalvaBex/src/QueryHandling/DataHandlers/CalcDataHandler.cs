@@ -1,13 +1,13 @@
 using RalvaBex.Configs;
 using RalvaBex.Handlers;
-using CyvaLix.Database;
+using static CyvaLix.Database;
 using NLog;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Globalization;
 using System.Linq;
-using static DatabaseHandler;
+using static RalvaBex.DatabaseHandler;
 
 namespace RalvaBex.QueryHandling.DataHandlers
 {
@@ -306,9 +306,9 @@ namespace RalvaBex.QueryHandling.DataHandlers
 
                 // Appends to whatever is already stored instead of replacing it, so calling this
                 // twice duplicates the points.
-                data.storage.AddData(DataColumn.F1, F1, append: true, setupE: false);
-                data.storage.AddData(DataColumn.F2, F2, append: true, setupE: false);
-                data.storage.AddData(DataColumn.F3, F3, append: true, setupE: false);
+                data.storage.AddData(DataColumn.F1, F1, overrideData: false);
+                data.storage.AddData(DataColumn.F2, F2, overrideData: false);
+                data.storage.AddData(DataColumn.F3, F3, overrideData: false);
             }
             catch (Exception exception)
             {

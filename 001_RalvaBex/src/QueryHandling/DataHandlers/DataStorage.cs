@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using RalvaBex.Configs;
 using RalvaBex.DataTypes.QueryTypes;
-using RalvaBex.Graph.GraphPanel;
-using CyvaLix.Database;
+using static RalvaBex.Graph.GraphPanel;
+using static CyvaLix.Database;
 using MathNet.Numerics;
 
 namespace RalvaBex.QueryHandling.DataHandlers

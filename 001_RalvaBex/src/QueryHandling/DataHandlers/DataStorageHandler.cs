@@ -1,7 +1,6 @@
 using RalvaBex.Configs;
 using RalvaBex.DataTypes.QueryTypes;
 using RalvaBex.Handlers;
-using RalvaBex.IO;
 using RalvaBex.QueryHandling.DataHandlers;
 using CyvaLix;
 using System.Collections.Generic;
@@ -98,7 +97,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
             return false;
         }
 
-        internal (DataStorage, DataLUT) GetData(string file, int measurementID)
+        internal (DataStorage data, DataLUT dataLUT) GetData(string file, int measurementID)
         {
             if (data.ContainsKey((file, measurementID)))
             {

@@ -1,7 +1,6 @@
 using RalvaBex.Configs;
 using RalvaBex.DataTypes.QueryTypes;
 using RalvaBex.Handlers;
-using RalvaBex.IO;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -24,7 +23,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             bool update = false;
             List<int> ids = GetIDList(db, query, data);
-            SQLiteConnection conn = IO.DatabaseHandler.OpenDB(db.File);
+            SQLiteConnection conn = DatabaseHandler.OpenDB(db.File);
             // F, Z1 and Z2 are read together in a single pass.
             if (ids.Count > 0)
             {

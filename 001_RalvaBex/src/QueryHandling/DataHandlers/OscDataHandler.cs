@@ -1,7 +1,7 @@
 using RalvaBex.Configs;
 using RalvaBex.DataTypes.QueryTypes;
 using RalvaBex.Handlers;
-using RalvaBex.IO;
+using CyvaLix;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -54,12 +54,12 @@ namespace RalvaBex.QueryHandling.DataHandlers
         private void GetPotentialScanOscData(SelectedDatabase db, (DataStorage data, DataLUT lut) data, bool harmonics)
         {
             HashSet<double> oscIds = new HashSet<double>();
-            SQLiteConnection conn = IO.DatabaseHandler.OpenDB(db.File);
+            SQLiteConnection conn = DatabaseHandler.OpenDB(db.File);
             foreach (KeyValuePair<int, HashSet<int>> scan in data.lut.Scans)
             {
                 string oscQuery = $"SELECT point.point_id FROM point INNER JOIN measurementpart WHERE measurementpart.measurementpart_id = point.measurementpart_id AND measurementpart.cycle = {scan.Key}";
                 Dictionary<int, SplitPointsContainer> oscData = new Dictionary<int, SplitPointsContainer>();
-                IO.DatabaseHandler.RunQueryReader(conn, oscQuery, (reader) =>
+                DatabaseHandler.RunQueryReader(conn, oscQuery, (reader) =>
                 {
                     while (reader.Read())
                     {
@@ -71,7 +71,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         // Each waveform has 32 samples, and ROWID is mapped to a phase from 0 to
                         // 1. Example: ROWID 33 gives (32%32)/31 = 0.
                         string oscData2 = $"SELECT ((ROWID-1)%32)/31.0,i,e FROM pointdata WHERE point_id={id} ORDER BY point_id"; // 0.0 ... 0.33 ... 0.66 ... 1.0
-                        IO.DatabaseHandler.RunQueryReader(conn, oscData2, (reader2) =>
+                        DatabaseHandler.RunQueryReader(conn, oscData2, (reader2) =>
                         {
                             while (reader2.Read())
                             {
@@ -99,7 +99,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                     }
                 }
             }
-            IO.DatabaseHandler.CloseDB(conn);
+            DatabaseHandler.CloseDB(conn);
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             HashSet<double> oscIds = new HashSet<double>();
             HashSet<double> scanTypes = new HashSet<double>();
-            SQLiteConnection conn = IO.DatabaseHandler.OpenDB(db.File);
+            SQLiteConnection conn = DatabaseHandler.OpenDB(db.File);
             foreach (int id in ids)
             {
                 // The charge cycle taken modulo the number of breakdown entries, or -1 when the ID
@@ -126,7 +126,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         {
                             string oscQuery = $"SELECT point.point_id FROM point INNER JOIN measurementpart WHERE measurementpart.measurementpart_id = point.measurementpart_id AND measurementpart.usercycle = {data.lut.ReverseLookup[id].ChargeCycle} AND measurementpart.level = {breakdown.Level}";
                             Dictionary<int, SplitPointsContainer> oscData = new Dictionary<int, SplitPointsContainer>();
-                            IO.DatabaseHandler.RunQueryReader(conn, oscQuery, (reader) =>
+                            DatabaseHandler.RunQueryReader(conn, oscQuery, (reader) =>
                             {
                                 while (reader.Read())
                                 {
@@ -135,7 +135,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                                     oscData.Add(idd, new SplitPointsContainer());
                                     data.data.AddOscMetaData(idd, GetFrequency(db, idd));
                                     string oscData2 = $"SELECT ((ROWID-1)%32)/31.0,i,e FROM pointdata WHERE point_id={idd} ORDER BY point_id"; // 0.0 ... 0.33 ... 0.66 ... 1.0
-                                    IO.DatabaseHandler.RunQueryReader(db.File, oscData2, (reader2) =>
+                                    DatabaseHandler.RunQueryReader(db.File, oscData2, (reader2) =>
                                     {
                                         while (reader2.Read())
                                         {
@@ -168,7 +168,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                     }
                 }
             }
-            IO.DatabaseHandler.CloseDB(conn);
+            DatabaseHandler.CloseDB(conn);
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
         /// </summary>
         private SplitPointsContainer CalculateHarmonics(SelectedDatabase db, SplitPointsContainer oscData, int point_ID)
         {
-            SQLiteConnection conn = IO.DatabaseHandler.OpenDB(db.File);
+            SQLiteConnection conn = DatabaseHandler.OpenDB(db.File);
             SplitPointsContainer harmonics = CalculateHarmonics(conn, oscData, point_ID);
             DatabaseHandler.CloseDB(conn);
             return harmonics;

@@ -10,8 +10,6 @@ using RalvaBex.QueryHandling;
 using RalvaBex.DataTypes.QueryTypes;
 using System.Data.SQLite;
 using WeifenLuo.WinFormsUI.Docking;
-using RalvaBex.Graphs;
-using RalvaBex.DataTypes.Charts;
 using System.Windows.Forms;
 
 namespace RalvaBex.QueryHandling.DataHandlers
@@ -387,10 +385,10 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         recreateTable = Convert.ToInt32(p) > 0 ? false : true;
                     }
 
-                    var q = DatabaseHandler.RunQuery(calcConn, "SELECT COUNT(*) FROM pragma_table_info('calculated') WHERE name='dQdE'");
-                    if (q != null && q != DBNull.Value)
+                    var q2 = DatabaseHandler.RunQuery(calcConn, "SELECT COUNT(*) FROM pragma_table_info('calculated') WHERE name='dQdE'");
+                    if (q2 != null && q2 != DBNull.Value)
                     {
-                        recreateTable = Convert.ToInt32(q) > 0 ? false : true;
+                        recreateTable = Convert.ToInt32(q2) > 0 ? false : true;
                     }
                     if (recreateTable)
                     {

@@ -46,7 +46,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
             // Only data types marked as multi-DB are handled here; any other type leaves the plot
             // untouched.
-            if (!DataTypeConfigs.DataTypeInfoManager.GetIsMultiDB(q.DataType))
+            if (!Configs.DataTypeConfigs.DataTypeInfoManager.GetIsMultiDB(q.DataType))
                 return;
 
             try
@@ -130,7 +130,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                         if (selection.taskDistribution.ChargeTasksPerCycle.ContainsKey(task) && selection.taskDistribution.ChargeTasksPerCycle[task].Contains(level))
                         {
                             foundOne = true;
-                            SplitPoints spRaw = dataStorage.GetData(q, db, id, returnNAN: dataLUT.GetReduced(q, id));
+                            SplitPoints spRaw = dataStorage.GetData(q, db, id, reduced: dataLUT.GetReduced(q, id));
 
                             split[split.Count - 1].splitpoints.AddRange(spRaw);
                             UpdatePlotMetaData(split[split.Count - 1].metadata, dataLUT, id);
@@ -145,7 +145,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                         if (selection.taskDistribution.DisChargeTasksPerCycle.ContainsKey(task) && selection.taskDistribution.DisChargeTasksPerCycle[task].Contains(level))
                         {
                             foundOne = true;
-                            SplitPoints spRaw = dataStorage.GetData(q, db, id, returnNAN: dataLUT.GetReduced(q, id));
+                            SplitPoints spRaw = dataStorage.GetData(q, db, id, reduced: dataLUT.GetReduced(q, id));
 
                             splitD[splitD.Count - 1].splitpoints.AddRange(spRaw);
                             if (spRaw.x.Count > 0)

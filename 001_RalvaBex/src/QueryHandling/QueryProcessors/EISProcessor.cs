@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using static RalvaBex.Graph.GraphPanel;
 using static CyvaLix.Database;
+using ImpedanceBreakdown = RalvaBex.Handlers.ImpedanceBreakdown;
 
 namespace RalvaBex.QueryHandling.QueryProcessors
 {
