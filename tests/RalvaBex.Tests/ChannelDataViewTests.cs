@@ -69,7 +69,7 @@ namespace RalvaBex.Tests
 
             Assert.Null(Find<DataGridView>("DataGrid").DataSource);
             Assert.Equal("0", Find<Label>("TextMeasID").Text);
-            Assert.Equal(0, Find<Chart>("ChartData").Series.Count);
+            Assert.Empty(Find<Chart>("ChartData").Series);
         }
     }
 }
