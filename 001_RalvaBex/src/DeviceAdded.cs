@@ -7,5 +7,11 @@ namespace RalvaBex
     /// </summary>
     public delegate void DeviceAdded(DeviceAddedEventArgs e);
 
+    public class DeviceAddedEventArgs : System.EventArgs
+    {
+        public ThriftDataServerManager.DeviceInfo DeviceInfo;
+        public ThriftDataServerManager.DeviceStatus DeviceStatus;
+    }
+
 
 }

@@ -7,5 +7,10 @@ namespace RalvaBex
     /// </summary>
     public delegate void DeviceRemoved(DeviceRemovedEventArgs e);
 
+    public class DeviceRemovedEventArgs : System.EventArgs
+    {
+        public string SerialNumber;
+    }
+
 
 }

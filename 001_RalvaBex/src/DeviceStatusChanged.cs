@@ -7,5 +7,11 @@ namespace RalvaBex
     /// </summary>
     public delegate void DeviceStatusChanged(DeviceStatusEventArgs e);
 
+    public class DeviceStatusEventArgs : System.EventArgs
+    {
+        public string SerialNumber;
+        public ThriftDataServerManager.DeviceStatus Status;
+    }
+
 
 }

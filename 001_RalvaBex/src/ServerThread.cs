@@ -4,9 +4,6 @@ using Thrift.Protocol;
 using Thrift.Server;
 using Thrift.Transport;
 using ThriftDataServerManager;
-using ThriftDataServerManager.Diagnostics;
-using ThriftDataServerManager.Login;
-using ThriftDataServerManager.Measurement;
 using NLog;
 
 namespace RalvaBex

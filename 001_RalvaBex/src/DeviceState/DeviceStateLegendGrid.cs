@@ -19,7 +19,7 @@ namespace RalvaBex.DeviceState
         #region Methods
 
         /// <summary>
-        /// Lays out every state except Unknown across three columns, row by row, using the same
+        /// Lays out every state except Error across three columns, row by row, using the same
         /// display config as the monitor grid so both show the same colours.
         /// </summary>
         private void FillLegend()
@@ -42,8 +42,8 @@ namespace RalvaBex.DeviceState
             var entries = (DeviceStateService.DeviceStateEnum[])Enum.GetValues(typeof(DeviceStateService.DeviceStateEnum));
             foreach (var entry in entries)
             {
-                // Skip Unknown
-                if (entry == DeviceStateService.DeviceStateEnum.Unknown)
+                // Skip Error, which has no display config
+                if (entry == DeviceStateService.DeviceStateEnum.Error)
                     continue;
 
                 // Setup Rows
