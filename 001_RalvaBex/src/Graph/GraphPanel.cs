@@ -11,7 +11,6 @@ using System.Diagnostics;
 using CyvaLix;
 using static CyvaLix.Database;
 using RalvaBex.DropDownHandler;
-using ColorPicker;
 using System.Threading.Tasks;
 
 namespace RalvaBex.Graph

@@ -1,8 +1,8 @@
 using RalvaBex.DropDownHandler;
 using RalvaBex.Handlers;
 using RalvaBex.Configs;
-using CyvaLix.Database;
-using PlotGraph;
+using static CyvaLix.Database;
+using static RalvaBex.Graph.PlotGraph;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

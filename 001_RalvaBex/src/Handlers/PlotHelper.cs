@@ -3,7 +3,6 @@ using RalvaBex.Graph;
 using RalvaBex.Panels;
 using RalvaBex.Properties;
 using CyvaLix;
-using CyvaLix.Classes;
 using NLog;
 
 using ScottPlot.WinForms;
@@ -12,10 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using static RalvaBex.Configs.RalvaBexConfig;
 using static RalvaBex.Graph.GraphPanel;
 using static RalvaBex.Graph.PlotGraph;
-using static RalvaBex.Methods.Methods;
 using static RalvaBex.Methods.MethodStrings;
 
 namespace RalvaBex.Handlers
