@@ -825,9 +825,8 @@ namespace RalvaBex.Graph
             int thisFont = Math.Max(10, (int)(((30 - graphCount) / 29d) * 16));
             switch (dropdownProjection)
             {
-                case DropdownProjection.all:
-                case DropdownProjection.column:
-                case DropdownProjection.row:
+                case DropdownProjection.separate:
+                case DropdownProjection.separatedual:
                     Plot.XAxis.IsVisible = true;
                     Plot.YAxis.IsVisible = true;
                     Plot.YAxis2.AxisLabel.IsVisible = !this.noZData;
@@ -845,7 +844,6 @@ namespace RalvaBex.Graph
                         (PlotTitle, Color.Black, size: thisFont, bold: true);
 
                     break;
-                case DropdownProjection.combinedcomplex:
                 case DropdownProjection.combined:
 
                     // Combined plots show one left axis label, Y or Z, because lines from several
