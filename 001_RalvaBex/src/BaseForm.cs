@@ -22,7 +22,7 @@ namespace RalvaBex
     {
         public DockPanel DockPanel { get; } = new DockPanel { Dock = DockStyle.Fill, Theme = new PlainTheme(), DocumentStyle = DocumentStyle.DockingWindow };
 
-        private readonly ProcessHandler ProcessHandler;
+        internal readonly ProcessHandler ProcessHandler;
         private readonly HashSet<Form> HiddenOnClose = new HashSet<Form>();
 
         public BaseForm(ProcessHandler processHandler)

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using RalvaBex.Configs;
+using RalvaBex.Graph;
+using RalvaBex.Panels;
+using RalvaBex.Properties;
+using Xunit;
+
+namespace RalvaBex.Tests
+{
+    /// <summary>The main window as the program starts it, on the sample measurement folder.</summary>
+    [Collection("Program")]
+    public class StartupTests
+    {
+        private readonly ProgramFixture program;
+
+        public StartupTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        [Fact]
+        public void StartCreatesThePanelsAndListsTheFolder()
+        {
+            foreach (var panel in new[] { DockPanelEnum.Measurements, DockPanelEnum.Fit, DockPanelEnum.Main, DockPanelEnum.Info, DockPanelEnum.SigView, DockPanelEnum.Legend })
+                Assert.NotNull(PanelManager.GetDockPanel(panel));
+            Assert.Equal(new[] { "cv.idf.sqlite", "eis.idf.sqlite" }, program.ListedFiles());
+        }
+
+        [Fact]
+        public void SelectingAMeasurementPlotsIt()
+        {
+            program.Run(() => PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main).OpenMeasurement(new[] { program.Folder + "cv.idf.sqlite" }));
+            program.WaitUntil(() => program.Measurements.DataGridMeasurements.SelectedRows.Count == 1
+                && program.ProcessHandler.PlotWindowHandler.GetViewData(1).Any(d => d.X != null && d.X.Count() == 12));
+            Assert.Equal("cv.idf.sqlite", program.Run(() => program.Measurements.DataGridMeasurements.SelectedRows[0].Cells["File"].Value));
+        }
+
+        [Fact]
+        public void FolderWithoutIndexShowsTheMessageAndAnEmptyTable()
+        {
+            var empty = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(empty);
+            try
+            {
+                program.Run(() => Settings.Default.MeasurementPath = empty);
+                program.Form.BeginInvoke((Action)(() => program.Measurements.UpdateTable(true)));
+                Form box = null;
+                program.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"))) != null);
+                Assert.Contains("does not contain an index database", program.Run(() => string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + box.Text));
+                program.Run(box.Close);
+                program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 0);
+            }
+            finally
+            {
+                program.Run(() => Settings.Default.MeasurementPath = program.Folder);
+                program.Form.BeginInvoke((Action)(() => program.Measurements.UpdateTable(true)));
+                program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 2);
+            }
+        }
+    }
+}
