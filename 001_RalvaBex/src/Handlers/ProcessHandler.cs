@@ -67,6 +67,7 @@ namespace RalvaBex.Handlers
             PanelManager.SetProcessHandler(this);
 
             OptimisationHandler = new OptimisationHandler();
+            TableCombinator = new TableCombinator();
             MQPHandler = new MQPHandler(this);
             PlotWindowHandler = new PlotWindowHandler(this);
 
