@@ -193,7 +193,7 @@ namespace RalvaBex.Handlers
                 // count one progress step.
                 if (attributes.HasFlag(FileAttributes.Archive))
                 {
-                    this.ReduceData(file, ConvertObjectInput<int>(rows[i].Cells["Measurement_ID"].Value));
+                    this.ReduceData(file, rows[i].Cells["Measurement_ID"].Value.ConvertObjectInput<int>());
                 }
 
                 UpdateProgress();
