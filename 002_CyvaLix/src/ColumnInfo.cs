@@ -25,6 +25,7 @@ namespace CyvaLix
                 //table point start
                 { Database.Column.Time,                         new Database.SQLInfo 	                ( "point"  , "p.t"                                  , "s" )},
                 { Database.Column.Potential,                    new Database.SQLInfo 	                ( "point"  , ""                                     , "V" )},
+                { Database.Column.Ewe,                          new Database.SQLInfo 	                ( "point"  , ""                                     , "V" )},
                 { Database.Column.Current,                      new Database.SQLInfo 	                ( "point"  , ""                                     , "A" )},
                 { Database.Column.Current2,                     new Database.SQLInfo 	                ( "point"  , ""                                     , "A" )},
                 { Database.Column.Charge,                       new Database.SQLInfo 	                ( "point"  , "p.q"                                  , "C" )},

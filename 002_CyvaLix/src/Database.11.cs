@@ -648,7 +648,19 @@ namespace CyvaLix
       CH,
       DCH,
       ByChannel,
-      OSC
+      OSC,
+      // RalvaBex names. Selection-part dropdown index 0..5 = All, Task, Cycle, Task & Cycle, CH, DCH.
+      IrRatio,
+      None,
+      Const = All, Standard = All, Forward = All, Null = All, DontCare = All, AllData = All, gAll = All, dpHeader = All,
+      Task = OnlyLevel, ManualData = OnlyLevel, gLevel = OnlyLevel, dpTasks = OnlyLevel,
+      CSVData = Cycle, dpCycles = Cycle,
+      CycleTask = Level, FFT = Level, Undefined = Level, gFinal = Level,
+      Charge = CH, OscillatingData = CH, dpCharge = CH,
+      Discharge = DCH, HarmonicsData = DCH, dpDisCharge = DCH,
+      StreamingData = OSC, gNoPart = None,
+      // keys of the per-data-type part tables (Configs/DataTypeConfigs/g*DataType.cs), in the same order
+      Running = All, PartAndCycle = OnlyLevel, LastCycle = Cycle, LockPreviousParts = Level, Part1 = CH, Part2 = DCH, IrOn = ByChannel, IrOff = OSC
     }
 
     public enum ChannelType
@@ -675,7 +687,19 @@ namespace CyvaLix
       XYZ_Ea_Im,
       XYZ_T_Crate_Rp,
       XYZ_T_Im2_Im1,
-      XYZ_Ie_Im_T
+      XYZ_Ie_Im_T,
+      // RalvaBex names of the same technique switch (TableCombinator, SelectedDatabase, BaseDataHandler.GetE/GetI, DataStorage.GetI2)
+      POTENTIOSTAT = XYZ_Ea_Im_Em, BIPOTENTIOSTAT = XYZ_Ea_Im_I2m, GALVANOSTAT = XYZ_Ia_Em_Im,
+      POTENTIOSTAT_GALVANOSTAT_NOISE_ATROX = XYZ_T_Im_Em, BIPOTENTIOSTAT_GALVANOSTAT_NOISE_ATROX = XYZ_T_Im2_Im1,
+      GALVANOSTAT_POTENTIAL_TIME_PROFILE = XYZ_T_Em_Im, AC_DETECTION_ATROX = XYZ_T_Rs_Cs, POTENTIOSTAT_WITH_PHASE_ANGLE = XYZ_Ea_Iac,
+      BIPOTENTIOSTAT_WITH_PHASE_ANGLE = XYZ_Ea_DtDe, EIS = XYZ_Z1_Z2_F, POTENTIOSTAT_CURRENT_NOISE = XYZ_T_Em,
+      POTENTIOSTAT_POTENTIAL_SWEEP_AND_CURRENT_NOISE = XYZ_Ea_Im,
+      Potential = XYZ_Ea_Im_Em, Dpv = XYZ_Ea_Im_I2m, Amperometric = XYZ_T_Im_Em, Galvanostatic = XYZ_Ia_Em_Im, ChrAmpMulti = XYZ_T_Im2_Im1,
+      Chropotentiometry = XYZ_T_Em_Im, AcMagnitude = XYZ_T_Rs_Cs, AcDcSecond = XYZ_Ea_Iac, PotentiometricStripping = XYZ_Ea_DtDe,
+      OCP = XYZ_T_Em, CorrosionPotentioDynamic = XYZ_Ea_Im, ImpEis = XYZ_Z1_Z2_F,
+      Charge = XYZ_Ea_Im_I2m, EISSpectrum = XYZ_T_Im_I2m,
+      PowerE = XYZ_T_Im_Em, WorkingElectrodeE = XYZ_Ia_Em_Im, CE1E = XYZ_T_Em_Im, ResistivityRs = XYZ_T_Em,
+      Current = XYZ_Ea_Im_Em, CurrentDensity = XYZ_Ea_Im_I2m, PowerI = XYZ_T_Im_I2m, WE1Current = XYZ_Ea_Iac, AllCharCurrentDensity = XYZ_Ea_Im
     }
 
     public enum DeviceState
@@ -692,7 +716,9 @@ namespace CyvaLix
     public enum ExportMode
     {
       emOverride = 0,
-      emAppend
+      emAppend,
+      SEPARATE,
+      HORIZONTAL
     }
 
     public enum PointFilter
@@ -805,7 +831,66 @@ namespace CyvaLix
       CapacityVolume,
       Analog,
       RST,
-      DQDE
+      DQDE,
+      // RalvaBex columns with no other name here
+      Ewe,
+      Period,
+      OsPeriod,
+      WorkingElectrodeDevice,
+      m1__3,
+      tag,
+      canalog5,
+      canalog6,
+      canalog7,
+      canalog8,
+      canalog9,
+      Analog_Input4,
+      AnalogOut_WE2_E,
+      ac_timestamp,
+      // RalvaBex names of the members above: axis keys of dataTypeConfigs.cs, DataStorage/BaseDataHandler names,
+      // DropdownHandler *vsTime names (same tuple positions as the dataTypeConfigs.cs entries) and processor names
+      Not_Used = Zero, zero = Zero, zobs_param_units = Zero, TimevsTime = Zero, unitMass = Zero, unitVol = Zero,
+      T = Time, EvsTime = Time, CycleTimevsTime = Time, CRvsTime = Time, ec_datapoints_time = Time, RsCs = Time, LOGIX = Time,
+      ExsTime = Potential, ECHEM_V = Potential, StripEvsTime = Potential,
+      I = Current, IvsTime = Current, CURRENT = Current,
+      I2 = Current2, OverloadCode = Current2, Iwe2vsTime = Current2,
+      Q = Charge, ChargeQ = Charge, QvsTime = Charge,
+      e = RST,
+      An1 = Analog1, An2 = Analog2, MUX_IN = Analog1, WEX_IN = Analog2, WE1_2 = Analog2,
+      WE1_1 = Analog, AnvsTime = Analog, AnalogOnly = Analog, balkAnalogInput = Analog, AnalogIn = Analog,
+      PvsTime = Power,
+      Resistance = Rs, RsvsTime = Rs, LPRvsTime = Rs, RT = Rs, CapacitancesR = Rs,
+      CsvsTime = Cs, CapacitancesC = Cs, RslOnly = Cs,
+      Freq = Frequency, AnalogvsTime = Frequency, Harmonics = Frequency, indexedHarmonics = Frequency, oscIrParts = Frequency,
+      e3 = Frequency, impedance_datapoints_frequency = Frequency, BodeImpedanceZMod = Frequency,
+      ZrevsTime = Z1, RealImpedanceZ = Z1, impedance_datapoints_real = Z1,
+      ZimvsTime = Z2, NyquistImpedance = Z2, impedance_datapoints_imag = Z2,
+      Iabs = ZAbs, impedance_datapoints_magnitude = ZAbs, Eabs = Phase, impedance_datapoints_phase = Phase,
+      FitValue1 = Fdn1, F1 = Fdn1, ZrefitvsTime = Fdn1, RealImpedanceFit = Fdn1, e4__2 = Fdn1, analysis_datapoints_y_fit = Fdn1,
+      FitValue2 = Fdn2, F2 = Fdn2, ZimfitvsTime = Fdn2, NyquistImpedanceFit = Fdn2,
+      FitValue3 = Fdn3, F3 = Fdn3, BodeImpedanceFitZMod = Fdn3,
+      EISpart = FitParameter, EwErvsTime = FitParameter, e7__1 = FitParameter,
+      AnalogEvsTime = UserCycle, captot = UserCycle, vMeasurement = UserCycle, RecIndex = UserCycle,
+      OsIndex = OscilIndex, OscTimevsTime = OscilIndex, e1__1 = OscilIndex, QUdc = OscilIndex,
+      OsCurrent = OscilCurrent, OscEvsTime = OscilCurrent, QIdc = OscilCurrent,
+      OsPotential = OscilPotential, TempvsTime = OscilPotential, QTime = OscilPotential,
+      OsFrequency = HarmonicsFrequency, QHarmonicI = Frequency,
+      OsPhase = HarmonicsIabs, ZREfreq = HarmonicsIabs, idc = HarmonicsIabs, QHarmonicE = HarmonicsIabs,
+      OsAmplitude = HarmonicsEabs, ZIMfreq = HarmonicsEabs, udc = HarmonicsEabs, QFrequency = HarmonicsEabs,
+      TotalEnergy = Energy,
+      TotalEnergy_charge = EnergyCharge, Uc = EnergyCharge, ChargeEfficiencyvsTime = EnergyCharge,
+      TotalEnergy_discharge = EnergyDischarge, Ud = EnergyDischarge, IwErvsTime = EnergyDischarge,
+      Cd = Capacitance, ECapvsTime = Capacitance, balkCapacitanceChargeSpecific = Capacitance,
+      Cd2 = Capacitance2, CapavsTime = Capacitance2,
+      Capacity_charge = Qc, PcyclevsTime = Qc, Capacity_discharge = Qd, IcyclevsTime = Qd,
+      Capacity_charge_MassNormalized = QcG, QcGravimetric = QcG, Capacity_discharge_MassNormalized = QdG, QdGravimetric = QdG,
+      Capacity_charge_VolumeNormalized = QcV, QcVolumetric = QcV, Capacity_discharge_VolumeNormalized = QdV, QdVolumetric = QdV,
+      UserChargeCorrectedQ = Capacity, CapacityvsTime = Capacity, CapacitancesCharge = Capacity, e3__8 = Capacity,
+      TotalPower = CapacityWeight, MassCorrectedSpecificCapacity = CapacityWeight, CapacitancesDischarge = CapacityWeight, e3__9 = CapacityWeight, indexedMass = CapacityWeight,
+      VolCorrectedSpecificCapacity = CapacityVolume, CapacitancesSpecSurface = CapacityVolume, e3__10 = CapacityVolume, indexedVol = CapacityVolume,
+      EnergyvsTime = EnergyEfficiency, DQvsDEvsTime = ChargeEfficiency,
+      deltaQ_deltaPotential = DQDE, dQdE = DQDE, Ewe2vsTime = DQDE,
+      Rp = CorrosionResistance, Other = DtDeCorrosion, EocvsTime = CorrosionRate, StripQvsTime = DtDe
     }
     #region GarteniaPointData extended
 

@@ -602,6 +602,7 @@ namespace CyvaLix
                     ret = "IFNULL(" + ret + ",0)";
                     break;
                 case Column.Potential:
+                case Column.Ewe:
                     ret = GetE(dataMeaning);
                     break;
                 case Column.Current:

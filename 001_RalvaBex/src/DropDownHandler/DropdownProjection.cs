@@ -10,6 +10,11 @@ namespace RalvaBex.DropDownHandler
         separatedual,
         combineddual,
         threeDseparate,
-        threeDcombined
+        threeDcombined,
+        // names used by PlotGraph.HandleTitles for the separate kinds and the combined kind
+        all = separate,
+        column = separatedual,
+        row = threeDseparate,
+        combinedcomplex = threeDcombined
     }
 }

@@ -11,7 +11,8 @@ namespace RalvaBex.QueryProcessors
         qpOsc,
         qpEISFitPar,
         qpEISFit,
-        qpEIS
+        qpEIS,
+        RawData
     }
 
 }

@@ -770,7 +770,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                 Column.Q or Column.CapacitancesCharge or Column.CapacitancesDischarge or Column.CapacitancesSpecSurface => DataColumn.Q,
                 Column.CapacitancesR => DataColumn.Rs,
                 Column.CapacitancesC => DataColumn.Cs,
-                Column.Ewe => DataStorageHandler.baseDataHandler.GetE(datameaning),
+                Column.Ewe or Column.Potential => DataStorageHandler.baseDataHandler.GetE(datameaning),
                 Column.I => DataStorageHandler.baseDataHandler.GetI(datameaning),
                 Column.I2 => GetI2(datameaning),
                 Column.F1 => DataColumn.F1,
