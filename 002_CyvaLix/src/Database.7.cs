@@ -136,6 +136,9 @@ INNER JOIN measurementpart AS part ON p.measurementpart_id = part.measurementpar
                 // A constant 0 fills the point_id slot, so the column count matches requests that
                 // ask for point ids.
                 var point_id_fit = pointid ? ",0" : "";
+                // A frequency axis on a fit is the fit's own frequency column.
+                if (x == Column.Frequency)
+                    xfield = GetColumnName(Column.Fdn3, dataMeaning);
                 querystart = $@"SELECT {xfield},{yfield},{zfield}{point_id_fit} FROM calcdb.analysis_FitData AS af
 INNER JOIN calcdb.analysis AS a ON a.analysis_id = af.analysis_id
 WHERE a.measurement_id = {measurementId}";
