@@ -50,6 +50,14 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void CycleDataIsOneRowPerUserCycle()
+        {
+            // Show "Energy efficiency": the CV has no charge or discharge part, so its efficiency is 0
+            var points = Query("cv.idf.sqlite", Column.AnalogEvsTime, Column.EnergyvsTime, Column.TimevsTime, DataPart.Const, 0, 0);
+            Assert.Equal(new[] { (1.0, 0.0), (2.0, 0.0) }, points.Select(p => (p.X, p.Y)));
+        }
+
+        [Fact]
         public void ImpedanceDefaultIsFrequencyAgainstZ1AndZ2()
         {
             var points = Query("eis.idf.sqlite", Column.AnalogvsTime, Column.ZrevsTime, Column.ZimvsTime, DataPart.Const, 0, 0);
