@@ -177,6 +177,9 @@ namespace RalvaBex
             this.MenuCopyBothDB.Click += this.MenuCopyBothDB_Click;
             this.contextMenuStrip1.Items.Add(this.MenuCopyBothDB);
 
+            this.contextMenuStrip1.Items.Add(new ToolStripMenuItem("Reduce data", null, this.MenuReduceData_Click));
+            this.contextMenuStrip1.Items.Add(new ToolStripMenuItem("Reduce data (custom)", null, this.MenuReduceDataCustom_Click));
+
             this.chkReducedData.Visible = false;
             this.MenuChooseColumns = new ToolStripMenuItem("Choose Columns");
             this.MenuChooseColumns.Click += this.ButtonColumns_Click;

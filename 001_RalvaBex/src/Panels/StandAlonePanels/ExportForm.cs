@@ -11,13 +11,14 @@ using System.Linq;
 using System.Windows.Forms;
 using RalvaBex.UIBuilder.InputControls;
 using RalvaBex.UIBuilder;
+using WeifenLuo.WinFormsUI.Docking;
 
 namespace RalvaBex.Panels.StandAlonePanels
 {
     /// <summary>
     /// Class to manage the export UI.
     /// </summary>
-    public class ExportForm : Form
+    public class ExportForm : DockContent
     {
         #region Fields
         /// <summary>
