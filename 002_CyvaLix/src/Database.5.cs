@@ -721,11 +721,7 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
 
 
                                         for(var j = 0; j < originalColumnIndex; ++j) {
-                                            // Rounding happens before formatting. Math.Round
-                                            // throws when precision is outside 0 to 15, and that
-                                            // exception is caught below, so the export reports
-                                            // failure.
-                                            parsedTuples[j] = Math.Round(mergedVals[j],precision).ToString(rule,CultureInfo.CurrentCulture);
+                                            parsedTuples[j] = mergedVals[j].ToString(rule,CultureInfo.CurrentCulture);
                                         }
                                         file.WriteLine(string.Join(delimeter,parsedTuples));
                                     }

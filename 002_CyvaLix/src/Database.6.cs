@@ -791,11 +791,9 @@ namespace CyvaLix
         {
             List<FitDataResult> result = new List<FitDataResult>();
             int hash;
-            // Fit data is read from the companion calc file next to the measurement file. A hash
-            // of 0 or below means it could not be opened, and an empty list is returned.
-            OpenDB(db.Replace(".idf.sqlite", ".calc.sqlite"), out hash, true);
-
-            if (hash > 0)
+            // Fit data is read from the companion calc file next to the measurement file. If it
+            // cannot be opened, an empty list is returned.
+            if (OpenDB(db.Replace(".idf.sqlite", ".calc.sqlite"), out hash, true))
             {
                 var conn = GetConnection(hash);
 
@@ -824,10 +822,10 @@ namespace CyvaLix
                                                   {
                                                       Par = reader.GetString(0),
                                                       Fixed = bool.Parse(reader.GetString(1)),
-                                                      Value = Math.Round(Double.Parse(reader.GetString(2)), precision),
-                                                      Error = Math.Round(Double.Parse(reader.GetString(3)), precision), 
-                                                      Min = Math.Round(Double.Parse(reader.GetString(4)), precision),
-                                                      Max = Math.Round(Double.Parse(reader.GetString(5)), precision),
+                                                      Value = Double.Parse(reader.GetString(2)),
+                                                      Error = Double.Parse(reader.GetString(3)), 
+                                                      Min = Double.Parse(reader.GetString(4)),
+                                                      Max = Double.Parse(reader.GetString(5)),
                                                       Unit = reader.GetString(6)
                                                   });
                                                 }

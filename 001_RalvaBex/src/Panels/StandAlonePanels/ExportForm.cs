@@ -535,7 +535,7 @@ namespace RalvaBex.Panels.StandAlonePanels
                                     userDefinedExporter.ExportUserData(exportInfo, columns.ToArray());
                                 }
                             }
-                            else if (type == ExportType.Fit)
+                            else if (type == ExportType.Modeled)
                             {
                                 FitExporter fitExporter = new FitExporter(ProcessHandler);
                                 fitExporter.ExportData(exportInfo, ProcessHandler.MQPHandler.GetSelectedMeasurements());
