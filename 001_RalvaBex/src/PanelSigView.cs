@@ -406,7 +406,7 @@ namespace RalvaBex
 
                             // Harmonic |I| and |E| are plotted against frequency as two separate
                             // plots.
-                            Query queryObject = new Query(Column.QHarmonicI, Column.QHarmonicE, Column.QFrequency, DataPart.None, 0, 0, "", "", "", 1, "", DropdownProjection.separate)
+                            Query queryObject = new Query(Column.Frequency, Column.HarmonicsIabs, Column.HarmonicsEabs, DataPart.None, 0, 0, "", "", "", 1, "", DropdownProjection.separate)
                             { DropdownProjection = DropdownProjection.separatedual };
                             plotGraph.PlotPoints(queryObject, wavePoints.splitPoints,string.Format("V{0} L{1} P{2}", view, impedanceNumber, point), 1, new PlotMetaData(), "", "", "Harmonics |I|", "Harmonics |E|");
                             plotGraph.Dock = DockStyle.Fill;
@@ -418,7 +418,7 @@ namespace RalvaBex
                         {
 
                             // Udc and Idc are plotted against time in one combined plot.
-                            Query queryObject = new Query(Column.QUdc, Column.QIdc, Column.QTime, DataPart.None, 0, 0, "", "", "", 1, "", DropdownProjection.separate)
+                            Query queryObject = new Query(Column.OscilIndex, Column.OscilCurrent, Column.OscilPotential, DataPart.None, 0, 0, "", "", "", 1, "", DropdownProjection.separate)
                             { DropdownProjection = DropdownProjection.combined };
 
                             plotGraph.PlotPoints(queryObject, wavePoints.splitPoints, string.Format("V{0} L{1} P{2}", view, impedanceNumber, point), 1, new PlotMetaData(), "", "", "Current", "Potential");

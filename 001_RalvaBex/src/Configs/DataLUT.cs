@@ -84,10 +84,10 @@ namespace RalvaBex.Configs
             if (ReverseLookup.Count == 0)
                 return ids.ToList();
             // When datapart is constant: sequencedepth = 1 or measurementcycle = 1
-            if (query.Dpart == DataPart.Const)
+            if (query.Dpart == DataPart.All)
                 return ReverseLookup.Keys.ToList();
 
-            if (query.Dpart == DataPart.Task || query.Dpart == DataPart.CycleTask)
+            if (query.Dpart == DataPart.OnlyLevel || query.Dpart == DataPart.Level)
             {
                 if (query.Selection.taskSelection != null)
                     foreach (int i in query.Selection.taskSelection)
@@ -96,7 +96,7 @@ namespace RalvaBex.Configs
             }
             // CycleTask takes both branches, so it returns parts in any selected task OR any
             // selected cycle, not their intersection.
-            if (query.Dpart == DataPart.Cycle || query.Dpart == DataPart.CycleTask || query.Dpart == DataPart.CH || query.Dpart == DataPart.DCH)
+            if (query.Dpart == DataPart.Cycle || query.Dpart == DataPart.Level || query.Dpart == DataPart.CH || query.Dpart == DataPart.DCH)
             {
                 if (query.Selection.cycleSelection != null)
                     foreach (int i in query.Selection.cycleSelection)
@@ -141,7 +141,7 @@ namespace RalvaBex.Configs
             {
                 // For CycleTask both blocks run, so an id may open a group here and be added again
                 // to the same or a new group below.
-                if (q.Dpart == DataPart.Task || q.Dpart == DataPart.CycleTask)
+                if (q.Dpart == DataPart.OnlyLevel || q.Dpart == DataPart.Level)
                 {
                     if (ReverseLookup[id].Level != pLevel
                         || ReverseLookup[id].ChargeCycle != pChargeCycle)
@@ -153,7 +153,7 @@ namespace RalvaBex.Configs
                     }
                     SplitIDS[partCount].Add(id);
                 }
-                if (q.Dpart == DataPart.Cycle || q.Dpart == DataPart.CH || q.Dpart == DataPart.DCH || q.Dpart == DataPart.CycleTask)
+                if (q.Dpart == DataPart.Cycle || q.Dpart == DataPart.CH || q.Dpart == DataPart.DCH || q.Dpart == DataPart.Level)
                 {
                     if (ReverseLookup[id].ChargeCycle != pChargeCycle)
                     {

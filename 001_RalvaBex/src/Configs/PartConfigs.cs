@@ -12,14 +12,14 @@ namespace RalvaBex.Configs
         internal static Dictionary<DataPart, string> PartNames = new Dictionary<DataPart, string>
         {
                 { (DataPart)(-1), "UserDefined" },
-                { DataPart.Const, "All" },
+                { DataPart.All, "All" },
                 { DataPart.Cycle, "Cycle" },
-                { DataPart.Task, "Task" },
-                { DataPart.CycleTask, "Cycle & Task" },
+                { DataPart.OnlyLevel, "Task" },
+                { DataPart.Level, "Cycle & Task" },
                 { DataPart.CH, "CH" },
                 { DataPart.DCH, "DCH" },
                 { DataPart.ByChannel, "ByChannel" },
-                { DataPart.StreamingData, "OSC"}
+                { DataPart.OSC, "OSC"}
         };
     }
 }

@@ -85,23 +85,23 @@ namespace RalvaBex.DropDownHandler
         /// </summary>
         private readonly Dictionary<int, (Column, Column, Column)> MultiCycleIndexMappings = new Dictionary<int, (Column, Column, Column)>()
         {
-            [0] = (Column.EvsTime, Column.IvsTime, Column.ExsTime),
-            [1] = (Column.EvsTime, Column.IvsTime, Column.ExsTime),
-            [2] = (Column.EvsTime, Column.QvsTime, Column.ExsTime),
-            [3] = (Column.EvsTime, Column.ExsTime, Column.AnvsTime),
-            [4] = (Column.EvsTime, Column.ExsTime, Column.PvsTime),
-            [5] = (Column.CycleTimevsTime, Column.RsvsTime, Column.CsvsTime),
-            [6] = (Column.AnalogvsTime, Column.ZrevsTime, Column.ZimvsTime),
-            [7] = (Column.AnalogvsTime, Column.ZrefitvsTime, Column.ZimfitvsTime),
-            [8] = (Column.AnalogEvsTime, Column.EwErvsTime, Column.TimevsTime),
-            [9] = (Column.AnalogEvsTime, Column.ChargeEfficiencyvsTime, Column.IwErvsTime),
-            [10] = (Column.AnalogEvsTime, Settings.Default.OptionalCapacitanceCalculation? Column.CapavsTime: Column.ECapvsTime, Column.TimevsTime),
-            [11] = (Column.AnalogEvsTime, Column.EnergyvsTime, Column.TimevsTime),
-            [12] = (Column.AnalogEvsTime, Column.DQvsDEvsTime, Column.TimevsTime),
-            [13] = (Column.OscTimevsTime, Column.OscEvsTime, Column.TempvsTime),
-            [14] = (Column.AnalogEvsTime, Column.PcyclevsTime, Column.IcyclevsTime),
-            [15] = (Column.CapacityvsTime, Column.ExsTime, Column.TimevsTime),
-            [16] = (Column.ExsTime, Column.Ewe2vsTime, Column.TimevsTime)
+            [0] = (Column.Time, Column.Current, Column.Potential),
+            [1] = (Column.Time, Column.Current, Column.Potential),
+            [2] = (Column.Time, Column.Charge, Column.Potential),
+            [3] = (Column.Time, Column.Potential, Column.Analog),
+            [4] = (Column.Time, Column.Potential, Column.Power),
+            [5] = (Column.Time, Column.Rs, Column.Cs),
+            [6] = (Column.Frequency, Column.Z1, Column.Z2),
+            [7] = (Column.Frequency, Column.Fdn1, Column.Fdn2),
+            [8] = (Column.UserCycle, Column.FitParameter, Column.Zero),
+            [9] = (Column.UserCycle, Column.EnergyCharge, Column.EnergyDischarge),
+            [10] = (Column.UserCycle, Settings.Default.OptionalCapacitanceCalculation? Column.Capacitance2: Column.Capacitance, Column.Zero),
+            [11] = (Column.UserCycle, Column.EnergyEfficiency, Column.Zero),
+            [12] = (Column.UserCycle, Column.ChargeEfficiency, Column.Zero),
+            [13] = (Column.OscilIndex, Column.OscilCurrent, Column.OscilPotential),
+            [14] = (Column.UserCycle, Column.Qc, Column.Qd),
+            [15] = (Column.Capacity, Column.Potential, Column.Zero),
+            [16] = (Column.Potential, Column.DQDE, Column.Zero)
         };
         /// <summary>
         /// Index of the Select_Y2 drop-down mapped to a Y2 column. Index 0 (TimevsTime) means no Y2
@@ -109,12 +109,12 @@ namespace RalvaBex.DropDownHandler
         /// </summary>
         private readonly Dictionary<int, Column> Y2Mappings = new Dictionary<int, Column>()
         {
-            [0] = Column.TimevsTime,
-            [1] = Column.ExsTime,
-            [2] = Column.IvsTime,
-            [3] = Column.QvsTime,
-            [4] = Column.Iwe2vsTime,
-            [5] = Column.AnvsTime,
+            [0] = Column.Zero,
+            [1] = Column.Potential,
+            [2] = Column.Current,
+            [3] = Column.Charge,
+            [4] = Column.Current2,
+            [5] = Column.Analog,
         };
         /// <summary>
         /// Index of the Show drop-down in basic mode. Index 0 is replaced by the defaults for the
@@ -122,11 +122,11 @@ namespace RalvaBex.DropDownHandler
         /// </summary>
         private readonly Dictionary<int, (Column, Column, Column)> BasicMappings = new Dictionary<int, (Column, Column, Column)>()
         {
-            [0] = (Column.EvsTime, Column.IvsTime, Column.ExsTime),
-            [1] = ( Column.ExsTime, Column.IvsTime, Column.TimevsTime),
-            [2] = ( Column.IvsTime, Column.ExsTime, Column.TimevsTime),
-            [3] = ( Column.EvsTime, Column.IvsTime, Column.TimevsTime),
-            [4] = (Column.EvsTime, Column.ExsTime, Column.TimevsTime )
+            [0] = (Column.Time, Column.Current, Column.Potential),
+            [1] = ( Column.Potential, Column.Current, Column.Zero),
+            [2] = ( Column.Current, Column.Potential, Column.Zero),
+            [3] = ( Column.Time, Column.Current, Column.Zero),
+            [4] = (Column.Time, Column.Potential, Column.Zero )
         };
         /// <summary>
         /// False while SetState is rebuilding the layout. This blocks handlers and nested SetState
@@ -662,63 +662,63 @@ namespace RalvaBex.DropDownHandler
                         case "Standard":
                         case "CurrentAveraging":
                         case "TrueLinear":
-                            return (Column.ExsTime, Column.IvsTime, Column.TimevsTime);
+                            return (Column.Potential, Column.Current, Column.Zero);
                         case "Galvanostatic":
-                            return (Column.IvsTime, Column.ExsTime, Column.TimevsTime);
+                            return (Column.Current, Column.Potential, Column.Zero);
                         default:
-                            return (Column.IvsTime, Column.ExsTime, Column.TimevsTime);
+                            return (Column.Current, Column.Potential, Column.Zero);
                     }
                 case "Transients":
                     switch (db.Technique)
                     {
                         case "ChronoPotentiometry":
-                            return (Column.EvsTime, Column.ExsTime, Column.TimevsTime);
+                            return (Column.Time, Column.Potential, Column.Zero);
                         case "ChronoAmperometry":
                         case "Mixed Mode":
                         case "Electrochemical Noise":
                         case "CycliScan":
-                            return (Column.EvsTime, Column.IvsTime, Column.ExsTime);
+                            return (Column.Time, Column.Current, Column.Potential);
                         default:
-                            return (Column.EvsTime, Column.IvsTime, Column.ExsTime);
+                            return (Column.Time, Column.Current, Column.Potential);
                     }
                 case "ElectroAnalysis":
                     switch (db.Technique)
                     {
                         case "Amperometric Detection":
-                            return (Column.EvsTime, Column.IvsTime, Column.TimevsTime);
+                            return (Column.Time, Column.Current, Column.Zero);
                         case "Differential Pulse":
                         case "Square Wave":
                         case "AC Voltammetry":
                         case "Normal Pulse Voltammetry":
                         case "Voltammetric Pulse Builder":
-                            return (Column.ExsTime, Column.IvsTime, Column.TimevsTime);
+                            return (Column.Potential, Column.Current, Column.Zero);
                         case "Potentiometric Stripping":
-                            return (Column.EvsTime, Column.StripQvsTime, Column.StripEvsTime);
+                            return (Column.Time, Column.DtDe, Column.Potential);
                         case "AC Detection":
-                            return (Column.EvsTime, Column.RsvsTime, Column.ECapvsTime);
+                            return (Column.Time, Column.Rs, Column.Capacitance);
                         default:
-                            return (Column.EvsTime, Column.IvsTime, Column.ExsTime);
+                            return (Column.Time, Column.Current, Column.Potential);
                     }
                 case "Impedance":
-                    return (Column.AnalogvsTime, Column.ZrevsTime, Column.ZimvsTime);
+                    return (Column.Frequency, Column.Z1, Column.Z2);
                 case "Corrosion":
                     switch (db.Technique)
                     {
                         case "Eoc monitor":
-                            return (Column.EvsTime, Column.ExsTime, Column.TimevsTime);
+                            return (Column.Time, Column.Potential, Column.Zero);
                         case "Polarization Resistance":
                         case "Tafel Plot":
                         case "Potentiodynamic":
                         case "Cyclic Polarization":
                         case "Galvanic Corrosion":
-                            return (Column.ExsTime, Column.IvsTime, Column.TimevsTime);
+                            return (Column.Potential, Column.Current, Column.Zero);
                         case "Corrosion Rate Monitor":
-                            return (Column.CRvsTime, Column.LPRvsTime, Column.EocvsTime);
+                            return (Column.Time, Column.Rs, Column.CorrosionRate);
                         default:
-                            return (Column.IvsTime, Column.ExsTime, Column.TimevsTime);
+                            return (Column.Current, Column.Potential, Column.Zero);
                     }
                 default:
-                    return (Column.EvsTime, Column.IvsTime, Column.ExsTime);
+                    return (Column.Time, Column.Current, Column.Potential);
             }
         }
         /// <summary>
@@ -733,7 +733,7 @@ namespace RalvaBex.DropDownHandler
                 {
                     // Only the first selected database decides the default axes.
                     var db = DataHandler.SelectedDBs[0];
-                    Column xAxes = Column.TimevsTime, yAxes = Column.TimevsTime, y2Axes = Column.TimevsTime;
+                    Column xAxes = Column.Zero, yAxes = Column.Zero, y2Axes = Column.Zero;
                     var modeValue = 0;
                     var harmonicsIndex = 0;
                     var skipX2 = false;
@@ -757,7 +757,7 @@ namespace RalvaBex.DropDownHandler
                         {
                             // Choosing Y2 index 0 turns off the Y2 series instead of setting an
                             // axis.
-                            if (mapping2 == Column.TimevsTime)
+                            if (mapping2 == Column.Zero)
                                 skipX2 = true;
                             else
                                 y2Axes = mapping2;
@@ -779,9 +779,9 @@ namespace RalvaBex.DropDownHandler
                     }
                     // Either capacitance column is switched to the one named in the current
                     // setting. The setting may have changed since the mapping table was built.
-                    if (yAxes == Column.CapavsTime || yAxes == Column.ECapvsTime)
+                    if (yAxes == Column.Capacitance2 || yAxes == Column.Capacitance)
                     {
-                        yAxes = Settings.Default.OptionalCapacitanceCalculation ? Column.CapavsTime : Column.ECapvsTime;
+                        yAxes = Settings.Default.OptionalCapacitanceCalculation ? Column.Capacitance2 : Column.Capacitance;
                     }
                     var taskString = dropDowns[BaseComboTypes.Select_task].Active ? (dropDowns[BaseComboTypes.Select_task].ComboItem as TextBox).Text : "";
                     var cycleString = dropDowns[BaseComboTypes.Select_cycle].Active ? (dropDowns[BaseComboTypes.Select_cycle].ComboItem as TextBox).Text : "";
@@ -795,9 +795,9 @@ namespace RalvaBex.DropDownHandler
                     // frequency against the real and imaginary impedance.
                     if (dropDowns[BaseComboTypes.HarmonicsCheck].Active && (dropDowns[BaseComboTypes.HarmonicsCheck].ComboItem as CheckBox).Checked)
                     {
-                        xAxes = Column.Freq;
-                        yAxes = Column.ZREfreq;
-                        y2Axes = Column.ZIMfreq;
+                        xAxes = Column.Frequency;
+                        yAxes = Column.HarmonicsIabs;
+                        y2Axes = Column.HarmonicsEabs;
                     }
                     double transformA = 0;
                     double transformB = 0;

@@ -2323,12 +2323,12 @@ namespace RalvaBex.Graph
             // OnlyY is forced on when Z is the units parameter, or for YY/ZZ impedance plots of
             // frequency against magnitude and phase, so such queries never get a right axis even
             // if the caller passed onlyY false.
-            this.OnlyY = onlyY || q.Z == Column.zobs_param_units || ((q.ImpedancePlotType == ImpedancePlotType.YY || q.ImpedancePlotType == ImpedancePlotType.ZZ) && (q.X == Column.impedance_datapoints_frequency && q.Y == Column.impedance_datapoints_magnitude &&  q.Z == Column.impedance_datapoints_phase));
+            this.OnlyY = onlyY || q.Z == Column.Zero || ((q.ImpedancePlotType == ImpedancePlotType.YY || q.ImpedancePlotType == ImpedancePlotType.ZZ) && (q.X == Column.Frequency && q.Y == Column.ZAbs &&  q.Z == Column.Phase));
             this.OnlyZ = onlyZ;
             // noZData hides the right axis labels and ticks in HandleTitles and stops
             // PlotMultiPoints from creating Z lines; it must be computed after OnlyY, which it
             // reads.
-            this.noZData = q.SkipY2 || q.Z == Column.zobs_param_units || OnlyY;
+            this.noZData = q.SkipY2 || q.Z == Column.Zero || OnlyY;
 
             combined = (
                 q.DropdownProjection == DropdownProjection.combineddual ||
@@ -2336,7 +2336,7 @@ namespace RalvaBex.Graph
                 );
 
             //Set minor log to allow Axis2 for EIS visualization
-            if (q.X == Column.impedance_datapoints_frequency)
+            if (q.X == Column.Frequency)
             {
                 // Frequency data uses minor log ticks; the data itself is not changed to
                 // logarithms here.
@@ -2345,8 +2345,8 @@ namespace RalvaBex.Graph
                 //ScottPlot _guesses_ whether we plot log10 axis
                 //When phase or magnitude is included, this must be true
                 //Since the minor mode has been set, the plot shall not guess this value (and thus ignore this property)
-                if (q.Y == Column.impedance_datapoints_magnitude || q.Z == Column.impedance_datapoints_phase ||
-                    q.Y == Column.impedance_datapoints_real || q.Z == Column.impedance_datapoints_imag)
+                if (q.Y == Column.ZAbs || q.Z == Column.Phase ||
+                    q.Y == Column.Z1 || q.Z == Column.Z2)
                 {
                     impedance = true;
                 }
@@ -2360,7 +2360,7 @@ namespace RalvaBex.Graph
         private void SetTransformPlotSettings(Query q)
         {
             //shift points
-            shiftPoints = combined && q.X != Column.impedance_datapoints_frequency && (q.X != Column.ec_datapoints_time || q.Z != Column.zobs_param_units) && q.Y != Column.ac_timestamp;
+            shiftPoints = combined && q.X != Column.Frequency && (q.X != Column.Time || q.Z != Column.Zero) && q.Y != Column.ac_timestamp;
         }
 
         /// <summary>
@@ -2374,8 +2374,8 @@ namespace RalvaBex.Graph
             this.PlotTitle = title;
 
             //Set bool for time data (used for crosshair and axis formatting)
-            this.timeColumnX = (q.X == Column.ec_datapoints_time);
-            if (q.X == Column.ec_datapoints_time)
+            this.timeColumnX = (q.X == Column.Time);
+            if (q.X == Column.Time)
             {
                 Plot.XAxis.TickLabelFormat(FormatTimeFormal);
             }
@@ -2404,7 +2404,7 @@ namespace RalvaBex.Graph
         private void SetFitPlotSettings(Query q)
         {
             Fitting = (
-                q.Y == Column.analysis_datapoints_y_fit
+                q.Y == Column.Fdn1
                 );
 
             showFit = (q.DataType == DataType.gEISFit);
@@ -2473,7 +2473,7 @@ namespace RalvaBex.Graph
             //  Set (scatter or signal) plot type
             //  (faster drawing for signal under certain conditions,
             //  i.e. large point amount / certain gains missing between points on X axis)
-            if (q.X == Column.ec_datapoints_time && points.x.Count() > SignalThreshold)
+            if (q.X == Column.Time && points.x.Count() > SignalThreshold)
             {
                 plotType = PlotType.Signal;
             }
@@ -2497,7 +2497,7 @@ namespace RalvaBex.Graph
             //  Set (scatter or signal) plot type
             //  (faster drawing for signal under certain conditions,
             //  i.e. large point amount / certain gains missing between points on X axis)
-            if (q.X == Column.ec_datapoints_time && points.Sum((x) => x.x.Count()) > SignalThreshold)
+            if (q.X == Column.Time && points.Sum((x) => x.x.Count()) > SignalThreshold)
             {
                 plotType = PlotType.Signal;
             }
@@ -2533,7 +2533,7 @@ namespace RalvaBex.Graph
             }
 
             //Points should be equal length and not empty
-            if (points.x.Count != points.y.Count || (q.Z != Column.zobs_param_units && points.x.Count != points.z.Count))
+            if (points.x.Count != points.y.Count || (q.Z != Column.Zero && points.x.Count != points.z.Count))
             {
                 this.PlotEmpty("Insufficient Data");
                 logger.Error($"[PlotGraphPlotting] Unequal points X:{points.x.Count()} Y:{points.y.Count()} Z:{points.z.Count()} P:{plots}");
@@ -2575,7 +2575,7 @@ namespace RalvaBex.Graph
                 }
 
                 //Points should be equal length and not empty
-                if (splitpoint.x.Count != splitpoint.y.Count || (q.Z != Column.zobs_param_units && splitpoint.x.Count != splitpoint.z.Count))
+                if (splitpoint.x.Count != splitpoint.y.Count || (q.Z != Column.Zero && splitpoint.x.Count != splitpoint.z.Count))
                 {
                     this.PlotEmpty("Insufficient Data");
                     logger.Error($"[PlotGraphPlotting] Unequal points I:{i} X:{splitpoint.x.Count()} Y:{splitpoint.y.Count()} Z:{splitpoint.z.Count()} P:{plots}");
@@ -2604,7 +2604,7 @@ namespace RalvaBex.Graph
             }
 
             //Have a default for time data
-            if (q.X != Column.ec_datapoints_time && xPrefixPower != 0)
+            if (q.X != Column.Time && xPrefixPower != 0)
             {
                 // The data is divided by the prefix factor, e.g. X up to 2500 Hz gives power 3 and
                 // prefix "k", so 2500 is stored as 2.5 and labelled kHz; this modifies the
@@ -2668,7 +2668,7 @@ namespace RalvaBex.Graph
             }
 
             //Have a default for time data
-            if (q.X != Column.ec_datapoints_time && xPrefixPower != 0)
+            if (q.X != Column.Time && xPrefixPower != 0)
             {
                 for (int i = 0; i < points.Length; i++)
                 {
@@ -2940,7 +2940,7 @@ namespace RalvaBex.Graph
             int plotIndex = 0;
             if (plotType == PlotType.Scatter)
             {
-                if (q.Y != Column.zobs_param_units)
+                if (q.Y != Column.Zero)
                 {
                     if (points.y != null && !onlyZ)
                     {
@@ -2968,7 +2968,7 @@ namespace RalvaBex.Graph
             }
             else if (plotType == PlotType.Signal)
             {
-                if (q.Y != Column.zobs_param_units)
+                if (q.Y != Column.Zero)
                 {
                     if (points.y != null && !onlyZ)
                     {
@@ -2984,7 +2984,7 @@ namespace RalvaBex.Graph
                     }
                 }
 
-                if (q.Z != Column.zobs_param_units)
+                if (q.Z != Column.Zero)
                 {
                     if (points.z != null && !onlyY)
                     {
@@ -3081,7 +3081,7 @@ namespace RalvaBex.Graph
 
             if (plotType == PlotType.Scatter)
             {
-                if (q.Y != Column.zobs_param_units)
+                if (q.Y != Column.Zero)
                 {
                     if(!onlyZ)
                         this.CreateYPlot(points, countY, metaData.legends, legendY);
@@ -3107,7 +3107,7 @@ namespace RalvaBex.Graph
                     var splitpoints = points[i];
                     if (splitpoints.x.Count > 0)
                     {
-                        if (q.Y != Column.zobs_param_units)
+                        if (q.Y != Column.Zero)
                         {
                             if (splitpoints.y != null && !onlyZ)
                             {

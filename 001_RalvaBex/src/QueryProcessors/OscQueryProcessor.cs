@@ -27,7 +27,7 @@ namespace RalvaBex.QueryProcessors
 
             // Harmonics mode reads harmonic data instead of oscillation data, and afterwards
             // forces the harmonics projection style.
-            var harmonics = q.X == Column.indexedHarmonics;
+            var harmonics = q.X == Column.Frequency;
 
             var plotData = new List<(SplitPointsContainer data, int plotID, string title, PlotMetaData metaData)>();
 

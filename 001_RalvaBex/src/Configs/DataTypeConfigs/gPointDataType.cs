@@ -18,7 +18,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                 new System.Collections.Generic.Dictionary<CyvaLix.Database.DataPart, BaseDataType.BaseDataTypeDataPartConfig>
                 {
                     {
-                        CyvaLix.Database.DataPart.Running,
+                        CyvaLix.Database.DataPart.All,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -26,7 +26,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.PartAndCycle,
+                        CyvaLix.Database.DataPart.OnlyLevel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = NrCyclePart,
@@ -34,7 +34,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LastCycle,
+                        CyvaLix.Database.DataPart.Cycle,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = NrCycle,
@@ -42,7 +42,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LockPreviousParts,
+                        CyvaLix.Database.DataPart.Level,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = NrCycle,
@@ -50,7 +50,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part1,
+                        CyvaLix.Database.DataPart.CH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = NrCycle,
@@ -58,7 +58,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part2,
+                        CyvaLix.Database.DataPart.DCH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = NrCycle,
@@ -66,7 +66,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOn,
+                        CyvaLix.Database.DataPart.ByChannel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = NrCycle,
@@ -74,7 +74,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOff,
+                        CyvaLix.Database.DataPart.OSC,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = NrCycle,
@@ -97,7 +97,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
         /// only part that uses the line handler above.
         /// </summary>
         public override bool GetIsDataSet(CyvaLix.Database.DataPart datapart) =>
-            datapart != CyvaLix.Database.DataPart.Running;
+            datapart != CyvaLix.Database.DataPart.All;
 
         /// <summary>
         /// True for points, as set in the constructor.

@@ -85,7 +85,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                            calcDataHandler.GetFitData(db, data[(db.File, db.MeasurementID)]);
                 }
                 //OSC Graph
-                else if ((query.DataType == DataType.gOsc) || (query.X == Database.Column.Harmonics))
+                else if ((query.DataType == DataType.gOsc) || (query.X == Database.Column.Frequency))
                 {
                     return oscDataHandler.GetData(db, query, selection, data[(db.File, db.MeasurementID)]);
                 }

@@ -25,7 +25,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             bool update = false;
             List<int> ids = GetIDList(db, query, data);
-            bool harmonics = query.X == Database.Column.Harmonics;
+            bool harmonics = query.X == Database.Column.Frequency;
             if (ids.Count > 0)
             {
                 // No pointfra rows means there are no frequency points to show waveforms for.
