@@ -155,7 +155,10 @@ namespace RalvaBex.Exporters
             }
             ForEachDatabase(databases, (db, hash) =>
             {
-                if (!ExportColumns(hash, db.MeasurementID, columns, exportInfo.FileName, exportInfo.ShowHeaders, Delimiter(exportInfo), exportInfo.Precision))
+                // ExportColumnsExist builds the derived tables it can and tells whether every
+                // table a column needs is there, so a measurement without them leaves no file.
+                if (!columns.All(c => ExportColumnsExist(hash, db.MeasurementID, c))
+                    || !ExportColumns(hash, db.MeasurementID, columns, exportInfo.FileName, exportInfo.ShowHeaders, Delimiter(exportInfo), exportInfo.Precision))
                 {
                     logger.Error("Export of columns of {0} failed", db.File);
                 }
