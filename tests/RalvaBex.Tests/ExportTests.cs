@@ -51,7 +51,7 @@ namespace RalvaBex.Tests
             new DataExporter(null).ExportData(info, info.SelectedDBs);
 
             var lines = File.ReadAllLines(info.FileName);
-            Assert.Equal("Potential [V];Current [A];Time [s]", lines[0]);
+            Assert.Equal($"{Column.Potential} [V];{Column.Current} [A];{Column.Time} [s]", lines[0]);
             Assert.Equal(13, lines.Length);
             Assert.Equal("2.000E-001;3.000E-006;2.000E+000", lines[2]);
         }
@@ -75,7 +75,7 @@ namespace RalvaBex.Tests
             new UserDefinedExporter(null).ExportUserData(info, new[] { Column.Current, Column.Potential });
 
             var lines = File.ReadAllLines(info.FileName);
-            Assert.Equal("Current [A];Potential [V]", lines[0]);
+            Assert.Equal($"{Column.Current} [A];{Column.Potential} [V]", lines[0]);
             Assert.Equal("3.000E-006;2.000E-001", lines[2]);
         }
 
