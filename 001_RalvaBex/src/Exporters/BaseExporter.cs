@@ -3,6 +3,7 @@ using NLog;
 using RalvaBex.Configs;
 using RalvaBex.Exporters.ExportInfo;
 using RalvaBex.Handlers;
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -41,8 +42,7 @@ namespace RalvaBex.Exporters
         /// </summary>
         protected static string Delimiter(BaseExportInfo exportInfo)
         {
-            var special = SpecialDelimiterConfig.SpecialDelimiterList.Where(d => d.DisplayText == exportInfo.Delimiter);
-            return special.Any() ? special.First().DelimiterText : exportInfo.Delimiter;
+            return SpecialDelimiterConfig.SpecialDelimiterList.Find(d => d.DisplayText == exportInfo.Delimiter).DelimiterText ?? exportInfo.Delimiter;
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace RalvaBex.Exporters
         /// <summary>
         /// Runs action with a CyvaLix hash of each measurement file that opens.
         /// </summary>
-        protected static void ForEachDatabase(List<SelectedDatabase> databases, System.Action<SelectedDatabase, int> action)
+        protected static void ForEachDatabase(List<SelectedDatabase> databases, Action<SelectedDatabase, int> action)
         {
             foreach (SelectedDatabase db in databases)
             {
