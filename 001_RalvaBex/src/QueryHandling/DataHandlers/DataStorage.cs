@@ -422,12 +422,12 @@ namespace RalvaBex.QueryHandling.DataHandlers
         }
 
         /// <summary>
-        /// DataColumn.X is the fallback in GetDataColumn for unmapped columns, so data under it is
-        /// dropped and never stored.
+        /// DataColumn.Undefined is the fallback in GetDataColumn for unmapped columns, so data under
+        /// it is dropped and never stored.
         /// </summary>
         internal void AddData(DataColumn column, Dictionary<int, List<double>> points, bool overrideData = true, bool isReduceData = false)
         {
-            if (column == DataColumn.X)
+            if (column == DataColumn.Undefined)
             {
                 return;
             }
@@ -792,13 +792,13 @@ namespace RalvaBex.QueryHandling.DataHandlers
                 Column.UserCycle => DataColumn.UserCycle,
                 Column.EnergyEfficiency => DataColumn.EnergyEfficiency,
                 Column.ChargeEfficiency => DataColumn.ChargeEfficiency,
-                _ => DataColumn.X
+                _ => DataColumn.Undefined
             };
         }
 
         /// <summary>
-        /// I2 only has a stored column for Charge and EISSpectrum data. Other meanings map to X, so
-        /// they read back as empty.
+        /// I2 only has a stored column for Charge and EISSpectrum data. Other meanings map to
+        /// Undefined, so they read back as empty.
         /// </summary>
         private DataColumn GetI2(DataMeaningType datameaning)
         {
@@ -806,7 +806,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
             {
                 return DataColumn.Z;
             }
-            return DataColumn.X;
+            return DataColumn.Undefined;
         }
         #endregion
 
