@@ -524,16 +524,16 @@ namespace RalvaBex
                 }
             });
 
-            DataMeaningType result = bistat == "true" ? DataMeaningType.Dpv : DataMeaningType.Potential;
+            DataMeaningType result = bistat == "true" ? DataMeaningType.XYZ_Ea_Im_I2m : DataMeaningType.XYZ_Ea_Im_Em;
 
             switch (technique)
             {
                 case "Mixed Mode":
                 case "CycliScan":
-                    result = DataMeaningType.Amperometric;
+                    result = DataMeaningType.XYZ_T_Im_Em;
                     break;
                 case "Galvanostatic":
-                    result = DataMeaningType.Galvanostatic;
+                    result = DataMeaningType.XYZ_Ia_Em_Im;
                     break;
 
                 case "Electrochemical Noise":
@@ -541,47 +541,47 @@ namespace RalvaBex
                 case "ChronoAmperometry":
                     // These techniques depend on BiStat, while Dpv from the BiStat default is
                     // replaced for every technique listed here.
-                    result = bistat == "true" ? DataMeaningType.ChrAmpMulti : DataMeaningType.Amperometric;
+                    result = bistat == "true" ? DataMeaningType.XYZ_T_Im2_Im1 : DataMeaningType.XYZ_T_Im_Em;
                     break;
                 case "ChronoPotentiometry":
-                    result = DataMeaningType.Chropotentiometry;
+                    result = DataMeaningType.XYZ_T_Em_Im;
                     break;
 
                 case "Differential Pulse":
-                    result = DataMeaningType.Dpv;
+                    result = DataMeaningType.XYZ_Ea_Im_I2m;
                     break;
 
                 case "AC Detection":
-                    result = DataMeaningType.AcMagnitude;
+                    result = DataMeaningType.XYZ_T_Rs_Cs;
                     break;
 
                 case "AC Voltammetry":
-                    result = DataMeaningType.AcDcSecond;
+                    result = DataMeaningType.XYZ_Ea_Iac;
                     break;
 
                 case "Potentiometric Stripping":
-                    result = DataMeaningType.PotentiometricStripping;
+                    result = DataMeaningType.XYZ_Ea_DtDe;
                     break;
 
                 case "Normal Pulse Voltammetry":
-                    result = DataMeaningType.Dpv;
+                    result = DataMeaningType.XYZ_Ea_Im_I2m;
                     break;
 
                 case "Voltammetric Pulse Builder":
-                    result = DataMeaningType.Dpv;
+                    result = DataMeaningType.XYZ_Ea_Im_I2m;
                     break;
 
                 case "Eoc monitor":
                 case "Galvanic Corrosion":
                 case "Corrosion Rate Monitor":
-                    result = DataMeaningType.OCP;
+                    result = DataMeaningType.XYZ_T_Em;
                     break;
 
                 case "Polarization Resistance":
                 case "Tafel Plot":
                 case "Potentiodynamic":
                 case "Cyclic Polarization":
-                    result = DataMeaningType.CorrosionPotentioDynamic;
+                    result = DataMeaningType.XYZ_Ea_Im;
                     break;
 
                 default:
@@ -590,7 +590,7 @@ namespace RalvaBex
 
             if (method.Equals("Impedance"))
             {
-                result = DataMeaningType.ImpEis;
+                result = DataMeaningType.XYZ_Z1_Z2_F;
             }
 
             return result;

@@ -34,7 +34,7 @@ namespace RalvaBex.Tests
         [Fact]
         public void PointDefaultOfAVoltammogramIsPotentialAgainstCurrent()
         {
-            var points = Query("cv.idf.sqlite", Column.ExsTime, Column.IvsTime, Column.TimevsTime, DataPart.Const, 0, 0);
+            var points = Query("cv.idf.sqlite", Column.Potential, Column.Current, Column.Zero, DataPart.All, 0, 0);
             Assert.Equal(new[] { 0.0, 0.2, 0.4, 0.5, 0.3, 0.1, 0.0, 0.2, 0.4, 0.5, 0.3, 0.1 }, points.Select(p => p.X));
             Assert.Equal(new[] { 1e-6, 3e-6, 5e-6, 6e-6, 4e-6, 2e-6, 2e-6, 4e-6, 6e-6, 7e-6, 5e-6, 3e-6 }, points.Select(p => p.Y));
             Assert.All(points, p => Assert.Equal(0.0, p.Z));
@@ -44,7 +44,7 @@ namespace RalvaBex.Tests
         public void SelectedPartCycleReturnsOnlyThatCyclesPoints()
         {
             // "Select part" item 2 is cast to DataPart by DropdownHandler
-            var points = Query("cv.idf.sqlite", Column.EvsTime, Column.IvsTime, Column.ExsTime, (DataPart)2, 0, 1);
+            var points = Query("cv.idf.sqlite", Column.Time, Column.Current, Column.Potential, (DataPart)2, 0, 1);
             Assert.Equal(new[] { 1.0, 2, 3, 4, 5, 6 }, points.Select(p => p.X));
             Assert.Equal(new[] { 0.0, 0.2, 0.4, 0.5, 0.3, 0.1 }, points.Select(p => p.Z));
         }
@@ -53,14 +53,14 @@ namespace RalvaBex.Tests
         public void CycleDataIsOneRowPerUserCycle()
         {
             // Show "Energy efficiency": the CV has no charge or discharge part, so its efficiency is 0
-            var points = Query("cv.idf.sqlite", Column.AnalogEvsTime, Column.EnergyvsTime, Column.TimevsTime, DataPart.Const, 0, 0);
+            var points = Query("cv.idf.sqlite", Column.UserCycle, Column.EnergyEfficiency, Column.Zero, DataPart.All, 0, 0);
             Assert.Equal(new[] { (1.0, 0.0), (2.0, 0.0) }, points.Select(p => (p.X, p.Y)));
         }
 
         [Fact]
         public void ImpedanceDefaultIsFrequencyAgainstZ1AndZ2()
         {
-            var points = Query("eis.idf.sqlite", Column.AnalogvsTime, Column.ZrevsTime, Column.ZimvsTime, DataPart.Const, 0, 0);
+            var points = Query("eis.idf.sqlite", Column.Frequency, Column.Z1, Column.Z2, DataPart.All, 0, 0);
             Assert.Equal(8, points.Length);
             Assert.Equal((10000.0, 100.25323881296517, -15.91146388830292), (points[0].X, points[0].Y, points[0].Z));
             Assert.Equal((1.0, 1099.9605231408796, -6.2829372667583865), (points[7].X, points[7].Y, points[7].Z));
@@ -73,7 +73,7 @@ namespace RalvaBex.Tests
 CREATE TABLE analysis_FitData (analysis_id INTEGER, analysis_row INTEGER, fdn_1 REAL, fdn_2 REAL, fdn_3 REAL);
 INSERT INTO analysis VALUES (1,1);
 INSERT INTO analysis_FitData VALUES (1,1,100.1,-15.8,10000),(1,2,1099.5,-6.3,1)");
-            var points = Query("eis.idf.sqlite", Column.AnalogvsTime, Column.ZrefitvsTime, Column.ZimfitvsTime, DataPart.Const, 0, 0);
+            var points = Query("eis.idf.sqlite", Column.Frequency, Column.Fdn1, Column.Fdn2, DataPart.All, 0, 0);
             Assert.Equal(new[] { (10000.0, 100.1, -15.8), (1.0, 1099.5, -6.3) }, points.Select(p => (p.X, p.Y, p.Z)));
         }
 
@@ -81,7 +81,7 @@ INSERT INTO analysis_FitData VALUES (1,1,100.1,-15.8,10000),(1,2,1099.5,-6.3,1)"
         public void OscillationIsIndexAgainstCurrentAndPotentialOfThePoint()
         {
             Run("eis.idf.sqlite", "INSERT INTO pointdata VALUES (3,0.001,0.01),(3,0.002,0.02),(3,0.003,0.03)");
-            var points = Query("eis.idf.sqlite", Column.OscTimevsTime, Column.OscEvsTime, Column.TempvsTime, DataPart.Const, 3, 0);
+            var points = Query("eis.idf.sqlite", Column.OscilIndex, Column.OscilCurrent, Column.OscilPotential, DataPart.All, 3, 0);
             Assert.Equal(new[] { 0.001, 0.002, 0.003 }, points.Select(p => p.Y));
             Assert.Equal(new[] { 0.01, 0.02, 0.03 }, points.Select(p => p.Z));
             Assert.Equal(new[] { 0.0, 1 / 31.0, 2 / 31.0 }, points.Select(p => p.X));

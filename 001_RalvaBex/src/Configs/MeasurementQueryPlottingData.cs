@@ -128,24 +128,24 @@ namespace RalvaBex.Configs
         public static QueryProcess GetProcessType(Query q, QueryProcessorIds qpid)
         {
             if (qpid == QueryProcessorIds.RawData) { return QueryProcess.General; }
-            if (q.X == Column.e1__1 || q.X == Column.m1__3)
+            if (q.X == Column.OscilIndex || q.X == Column.m1__3)
             {
                 return QueryProcess.Oscil;
             }
-            else if (q.X == Column.e3)
+            else if (q.X == Column.Frequency)
             {
                 // X of e3 with Y of e4__2 is the fit case; any other Y on e3 is the plain case.
-                return q.Y == Column.e4__2 ? QueryProcess.gEisFit : QueryProcess.gEis;
+                return q.Y == Column.Fdn1 ? QueryProcess.gEisFit : QueryProcess.gEis;
             }
-            else if (q.Y == Column.e7__1)
+            else if (q.Y == Column.FitParameter)
             {
                 return QueryProcess.gEisFitPar;
             }
-            else if (q.X == Column.e3__8 || q.X == Column.e3__9 || q.X == Column.e3__10)
+            else if (q.X == Column.Capacity || q.X == Column.CapacityWeight || q.X == Column.CapacityVolume)
             {
                 return QueryProcess.capacity;
             }
-            else if (q.Dpart != DataPart.DontCare && q.DataSet == true)
+            else if (q.Dpart != DataPart.All && q.DataSet == true)
             {
                 return QueryProcess.gPoint;
             }

@@ -65,7 +65,7 @@ namespace RalvaBex.DataTransform
             transform.targetColumn = target;
             // The source is always AnalogIn. The y, z and target columns are all set to the
             // channel being filled.
-            transform.x = Column.AnalogIn;
+            transform.x = Column.Analog;
             transform.y = target;
             transform.z = target;
         }

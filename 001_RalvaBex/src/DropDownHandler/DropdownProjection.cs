@@ -10,11 +10,6 @@ namespace RalvaBex.DropDownHandler
         separatedual,
         combineddual,
         threeDseparate,
-        threeDcombined,
-        // names used by PlotGraph.HandleTitles for the separate kinds and the combined kind
-        all = separate,
-        column = separatedual,
-        row = threeDseparate,
-        combinedcomplex = threeDcombined
+        threeDcombined
     }
 }

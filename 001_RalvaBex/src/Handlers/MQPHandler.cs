@@ -413,9 +413,9 @@ namespace RalvaBex.Handlers
                     };
                     if (harmonics)
                     {
-                        q.X = Column.oscIrParts;
-                        q.Y = Column.idc;
-                        q.Z = Column.udc;
+                        q.X = Column.Frequency;
+                        q.Y = Column.HarmonicsIabs;
+                        q.Z = Column.HarmonicsEabs;
                     }
                     QuerySelection qs = QueryStatesPerView[view].Query.Selection;
                     // This writes into the selection held by the view's query state, so the view's
@@ -540,7 +540,7 @@ namespace RalvaBex.Handlers
             {
                 return false;
             }
-            if (query.Dpart != DataPart.gNoPart)
+            if (query.Dpart != DataPart.None)
             {
                 query.DataType = DataTypeConfigs.GetDataType(query.X, query.Y, query.Z);
                 if (query.DataType == DataType.gError)
@@ -551,7 +551,7 @@ namespace RalvaBex.Handlers
                 }
                 query.DataSet = DataTypeInfoManager.GetIsDataSet(query.DataType, query.Dpart);
                 query.Dselect = 0;
-                if (query.Dpart == DataPart.gAll && query.DataType != DataType.gEIS)
+                if (query.Dpart == DataPart.All && query.DataType != DataType.gEIS)
                     query.Dselect = 0;
                 else
                     query.Dselect = 0;
@@ -560,13 +560,13 @@ namespace RalvaBex.Handlers
 
                 if (query.X == Column.tag)
                 {
-                    if (query.Y == Column.idc || query.Y == Column.canalog5 || query.Y == Column.canalog6 || query.Y == Column.canalog7 || query.Y == Column.canalog8 || query.Y == Column.canalog9 || query.Y == Column.Analog_Input4)
+                    if (query.Y == Column.HarmonicsIabs || query.Y == Column.canalog5 || query.Y == Column.canalog6 || query.Y == Column.canalog7 || query.Y == Column.canalog8 || query.Y == Column.canalog9 || query.Y == Column.Analog_Input4)
                     {
-                        query.Dpart = DataPart.gAll;
+                        query.Dpart = DataPart.All;
                     }
                 }
             }
-            if (query.Dpart == DataPart.gAll)
+            if (query.Dpart == DataPart.All)
             {
                 query.CycleSelection = "all";
             }
@@ -829,7 +829,7 @@ namespace RalvaBex.Handlers
 
             // Task selection is only filled for level/final parts and fit parameters. Otherwise it
             // stays empty, which here stands for the whole part.
-            if (dp == DataPart.gLevel || dp == DataPart.gFinal || q.DataType == DataType.gEISFitPar)
+            if (dp == DataPart.OnlyLevel || dp == DataPart.Level || q.DataType == DataType.gEISFitPar)
             {
 
                 if (q.TaskSelection != "all" && q.TaskSelection != "All")

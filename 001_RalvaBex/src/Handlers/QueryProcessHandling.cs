@@ -85,7 +85,7 @@ namespace RalvaBex.Handlers
                     // A measurement_id that does not parse as an integer skips the read, and the
                     // row keeps its blanks.
                     if (Int32.TryParse(row["measurement_id"].ToString(), out int measurement_id))
-                        ok = Database.GetDataXYZNew(db, measurement_id, Column.ECHEM_V, Column.CURRENT, Column.LOGIX, DataPart.Forward, 1, 0,
+                        ok = Database.GetDataXYZNew(db, measurement_id, Column.Potential, Column.Current, Column.Time, DataPart.All, 1, 0,
                          out xyz, out returned, out _);
                     else ok = false;
                     // Only a call that succeeds and returns exactly one point fills the row; the

@@ -144,22 +144,22 @@ namespace RalvaBex.QueryProcessors
             string zLabel = string.Empty;
 
             var plotted = new Column[] { x, y, z };
-            if (Array.IndexOf(plotted, Column.MUX_IN) >= 0 ||
-                Array.IndexOf(plotted, Column.WEX_IN) >= 0)
+            if (Array.IndexOf(plotted, Column.Analog1) >= 0 ||
+                Array.IndexOf(plotted, Column.Analog2) >= 0)
             {
                 int dbHash;
                 Database.OpenDBHashSingleID(db.File, db.MeasurementID, out dbHash);
-                if (x == Column.MUX_IN || x == Column.WEX_IN)
+                if (x == Column.Analog1 || x == Column.Analog2)
                 {
                     xUnit = Database.GetUnitString(x, dbHash, db.MeasurementID);
                     xLabel = this.FillAnalogLabel(Database.GetAnalogLabelString(x, dbHash, db.MeasurementID), x);
                 }
-                if (y == Column.MUX_IN || y == Column.WEX_IN)
+                if (y == Column.Analog1 || y == Column.Analog2)
                 {
                     yUnit = Database.GetUnitString(y, dbHash, db.MeasurementID);
                     yLabel = this.FillAnalogLabel(Database.GetAnalogLabelString(y, dbHash, db.MeasurementID), y);
                 }
-                if (z == Column.MUX_IN || z == Column.WEX_IN)
+                if (z == Column.Analog1 || z == Column.Analog2)
                 {
                     zUnit = Database.GetUnitString(z, dbHash, db.MeasurementID);
                     zLabel = this.FillAnalogLabel(Database.GetAnalogLabelString(z, dbHash, db.MeasurementID), z);
@@ -173,9 +173,9 @@ namespace RalvaBex.QueryProcessors
         {
             if (label == "Analog input")
             {
-                if (col == Column.MUX_IN)
+                if (col == Column.Analog1)
                     return label + " 1";
-                if (col == Column.WEX_IN)
+                if (col == Column.Analog2)
                     return label + " 2";
             }
             return label;

@@ -65,7 +65,7 @@ namespace RalvaBex.QueryProcessors
         private List<DrawInfo> GetSelectedPoints2(SelectedDatabase db, DataStorage data, DataLUT dataLUT, QuerySelection selection, Query q)
         {
             var multiText = selection.MultiSelect ? $"#{db.Number} " : "";
-            var chargeText = q.Dpart == DataPart.dpCharge || q.Dpart == DataPart.dpDisCharge ? (q.Dpart == DataPart.dpDisCharge ? "Dis" : "")+ "Charge" : "";
+            var chargeText = q.Dpart == DataPart.CH || q.Dpart == DataPart.DCH ? (q.Dpart == DataPart.DCH ? "Dis" : "")+ "Charge" : "";
 
             var currentCycle = 0;
             var currentLevel = 0;
@@ -76,11 +76,11 @@ namespace RalvaBex.QueryProcessors
             var multiChannel = dataLUT != null && dataLUT.WexChannels.Count > 1; // hack for Wex+Ocp multiplexor combination
 
             var plottingData = new List<DrawInfo>();
-            var uniqueData = data.GetDataSelection(dataLUT, selection, q, db, q.X == Column.vMeasurement);
+            var uniqueData = data.GetDataSelection(dataLUT, selection, q, db, q.X == Column.UserCycle);
 
-            if (q.X == Column.vMeasurement)
+            if (q.X == Column.UserCycle)
             {
-                if (q.Dpart == DataPart.dpHeader)
+                if (q.Dpart == DataPart.All)
                 {
                     var title = db.Title ?? "";
                     if (selection.MultiSelect) title = $"#{db.Number} {title}";
@@ -92,7 +92,7 @@ namespace RalvaBex.QueryProcessors
                 // which the caller's catch logs.
                 var SP = data.GetData(q, db, 1);
 
-                if (q.Y == Column.balkCapacitanceChargeSpecific)
+                if (q.Y == Column.Capacitance)
                 {
                     // Divisor for specific capacitance: mass alone, volume alone, or mass divided
                     // by volume when both are on. Example: mass 2 and volume 4 give a factor of
@@ -127,12 +127,12 @@ namespace RalvaBex.QueryProcessors
 
                     // Analog input plots loop over the chosen analog channels; everything else
                     // runs once with -1, which also suppresses the "AnCh" title part.
-                    var channelSelection = (q.Z == Column.balkAnalogInput && selection.analogChannelSelection.Count() > 0) ? selection.analogChannelSelection : (new List<int> { -1 });
+                    var channelSelection = (q.Z == Column.Analog && selection.analogChannelSelection.Count() > 0) ? selection.analogChannelSelection : (new List<int> { -1 });
                     foreach (var analogChannel in channelSelection)
                     {
-                        var analogText = (q.Z == Column.balkAnalogInput && analogChannel > 0) ? $"AnCh{analogChannel} " : "";
+                        var analogText = (q.Z == Column.Analog && analogChannel > 0) ? $"AnCh{analogChannel} " : "";
 
-                        if (q.Dpart == DataPart.dpHeader)
+                        if (q.Dpart == DataPart.All)
                         {
                             var title = wexText + analogText + db.Title;
                             if (selection.MultiSelect) title = $"#{db.Number} {title}";
@@ -173,7 +173,7 @@ namespace RalvaBex.QueryProcessors
                             {
                                 // In header mode, points outside the task selection are added to
                                 // the single header series, and only when they return y values.
-                                if (q.Dpart == DataPart.dpHeader)
+                                if (q.Dpart == DataPart.All)
                                 {
                                     var SP = data.GetData(q, db, pointID, analogChannel, reduced);
                                     if (SP.y.Count > 0)
@@ -186,7 +186,7 @@ namespace RalvaBex.QueryProcessors
                                 }
                                 else
                                 {
-                                    if (q.Dpart == DataPart.dpCycles || q.Dpart == DataPart.dpCharge || q.Dpart == DataPart.dpDisCharge)
+                                    if (q.Dpart == DataPart.Cycle || q.Dpart == DataPart.CH || q.Dpart == DataPart.DCH)
                                     {
                                         // Maps the running cycle number onto the repeating task
                                         // pattern, 1-based. Example: with 3 cycles per pattern,
@@ -204,7 +204,7 @@ namespace RalvaBex.QueryProcessors
                                         // for that pattern cycle, yet a series is started for
                                         // every cycle, so it can remain empty and is skipped when
                                         // plotting.
-                                        if (q.Dpart == DataPart.dpCharge)
+                                        if (q.Dpart == DataPart.CH)
                                         {
                                             if (selection.taskDistribution.ChargeTasksPerCycle.ContainsKey(chargeCycle) && selection.taskDistribution.ChargeTasksPerCycle[chargeCycle].Contains(level))
                                             {
@@ -215,7 +215,7 @@ namespace RalvaBex.QueryProcessors
                                             }
 
                                         }
-                                        else if (q.Dpart == DataPart.dpDisCharge)
+                                        else if (q.Dpart == DataPart.DCH)
                                         {
                                             if (selection.taskDistribution.DisChargeTasksPerCycle.ContainsKey(chargeCycle) && selection.taskDistribution.DisChargeTasksPerCycle[chargeCycle].Contains(level))
                                             {
@@ -256,17 +256,17 @@ namespace RalvaBex.QueryProcessors
             var Q = new Query(q);
             // Specific capacitance changes the labelled axes to mass or volume; when both are
             // enabled, volume is set last and wins.
-            if (q.Y == Column.balkCapacitanceChargeSpecific)
+            if (q.Y == Column.Capacitance)
             {
                 if (ProcessHandler.MQPHandler.DataStorageHandler.MassEnabled(q.View))
                 {
-                    Q.Y = Column.indexedMass;
-                    Q.Z = Column.unitMass;
+                    Q.Y = Column.CapacityWeight;
+                    Q.Z = Column.Zero;
                 }
                 if (ProcessHandler.MQPHandler.DataStorageHandler.VolEnabled(q.View))
                 {
-                    Q.Y = Column.indexedVol;
-                    Q.Z = Column.unitVol;
+                    Q.Y = Column.CapacityVolume;
+                    Q.Z = Column.Zero;
                 }
             }
             var plotIndex = 1;
@@ -281,7 +281,7 @@ namespace RalvaBex.QueryProcessors
 
             // Series are combined in combined or dual projection, or whenever several databases
             // are selected, except in the measurement overview.
-            if (Q.X != Column.vMeasurement && (Q.DropdownProjection == DropdownProjection.combined || Q.DropdownProjection == DropdownProjection.combineddual || selection.MultiSelect)) // not overview
+            if (Q.X != Column.UserCycle && (Q.DropdownProjection == DropdownProjection.combined || Q.DropdownProjection == DropdownProjection.combineddual || selection.MultiSelect)) // not overview
             {
                 // Across several databases in combined projection, every database writes into
                 // database slot 1, and only database 1 passes true for the flag argument.
@@ -357,12 +357,12 @@ namespace RalvaBex.QueryProcessors
             var multiText = selection.MultiSelect ? $"#{db.Number} " : "";
             var taskText = "";
             // Only task mode names the task selection; the cycle selection always appears.
-            if (q.Dpart == DataPart.dpTasks)
+            if (q.Dpart == DataPart.OnlyLevel)
             {
                 taskText = " Task [" + q.TaskSelection + "] ";
             }
             var cycleText = "Cycle [" + q.CycleSelection + "]";
-            var chargeText = q.Dpart == DataPart.dpCharge || q.Dpart == DataPart.dpDisCharge ? (q.Dpart == DataPart.dpDisCharge ? "Dis" : "") + "Charge" : "";
+            var chargeText = q.Dpart == DataPart.CH || q.Dpart == DataPart.DCH ? (q.Dpart == DataPart.DCH ? "Dis" : "") + "Charge" : "";
 
             return multiText + chargeText + cycleText + taskText;
         }

@@ -21,7 +21,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                 new System.Collections.Generic.Dictionary<CyvaLix.Database.DataPart, BaseDataType.BaseDataTypeDataPartConfig>
                 {
                     {
-                        CyvaLix.Database.DataPart.Running,
+                        CyvaLix.Database.DataPart.All,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -29,7 +29,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.PartAndCycle,
+                        CyvaLix.Database.DataPart.OnlyLevel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -37,7 +37,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LastCycle,
+                        CyvaLix.Database.DataPart.Cycle,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -45,7 +45,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LockPreviousParts,
+                        CyvaLix.Database.DataPart.Level,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -53,7 +53,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part1,
+                        CyvaLix.Database.DataPart.CH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -61,7 +61,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part2,
+                        CyvaLix.Database.DataPart.DCH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -69,7 +69,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOn,
+                        CyvaLix.Database.DataPart.ByChannel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -77,7 +77,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOff,
+                        CyvaLix.Database.DataPart.OSC,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,

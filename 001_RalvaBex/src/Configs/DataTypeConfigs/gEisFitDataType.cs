@@ -17,7 +17,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                 new System.Collections.Generic.Dictionary<CyvaLix.Database.DataPart, BaseDataType.BaseDataTypeDataPartConfig>
                 {
                     {
-                        CyvaLix.Database.DataPart.Running,
+                        CyvaLix.Database.DataPart.All,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Cycle,
@@ -25,7 +25,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.PartAndCycle,
+                        CyvaLix.Database.DataPart.OnlyLevel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = PartCycle,
@@ -33,7 +33,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LastCycle,
+                        CyvaLix.Database.DataPart.Cycle,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Cycle,
@@ -41,7 +41,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LockPreviousParts,
+                        CyvaLix.Database.DataPart.Level,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Cycle,
@@ -49,7 +49,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part1,
+                        CyvaLix.Database.DataPart.CH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Cycle,
@@ -57,7 +57,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part2,
+                        CyvaLix.Database.DataPart.DCH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Cycle,
@@ -65,7 +65,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOn,
+                        CyvaLix.Database.DataPart.ByChannel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Cycle,
@@ -73,7 +73,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOff,
+                        CyvaLix.Database.DataPart.OSC,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Cycle,

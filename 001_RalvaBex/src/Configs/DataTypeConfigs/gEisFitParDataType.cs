@@ -19,7 +19,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                 new System.Collections.Generic.Dictionary<CyvaLix.Database.DataPart, BaseDataType.BaseDataTypeDataPartConfig>
                 {
                     {
-                        CyvaLix.Database.DataPart.Running,
+                        CyvaLix.Database.DataPart.All,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -27,7 +27,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.PartAndCycle,
+                        CyvaLix.Database.DataPart.OnlyLevel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -35,7 +35,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LastCycle,
+                        CyvaLix.Database.DataPart.Cycle,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -43,7 +43,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.LockPreviousParts,
+                        CyvaLix.Database.DataPart.Level,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -51,7 +51,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part1,
+                        CyvaLix.Database.DataPart.CH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -59,7 +59,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.Part2,
+                        CyvaLix.Database.DataPart.DCH,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -67,7 +67,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOn,
+                        CyvaLix.Database.DataPart.ByChannel,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,
@@ -75,7 +75,7 @@ namespace RalvaBex.Configs.DataTypeConfigs
                         }
                     },
                     {
-                        CyvaLix.Database.DataPart.IrOff,
+                        CyvaLix.Database.DataPart.OSC,
                         new BaseDataType.BaseDataTypeDataPartConfig
                         {
                             LineNameParts = Nr,

@@ -176,13 +176,13 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             switch (column)
             {
-                case Database.Column.Uc:
+                case Database.Column.EnergyCharge:
                     return "Uc";
-                case Database.Column.Ud:
+                case Database.Column.EnergyDischarge:
                     return "Ud";
-                case Database.Column.Cd:
+                case Database.Column.Capacitance:
                     return "IFNULL(Cd,0)";
-                case Database.Column.Cd2:
+                case Database.Column.Capacitance2:
                     // A NULL Ec is replaced by 1 so the division still gives a value; the outer
                     // IFNULL turns any remaining NULL into 0.
                     return "IFNULL(IFNULL(Qc,0)/IFNULL(Ec,1),0)";
@@ -223,13 +223,13 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             switch (column)
             {
-                case Database.Column.Uc:
+                case Database.Column.EnergyCharge:
                     return DataColumn.Uc;
-                case Database.Column.Ud:
+                case Database.Column.EnergyDischarge:
                     return DataColumn.Ud;
-                case Database.Column.Cd:
+                case Database.Column.Capacitance:
                     return DataColumn.Cd;
-                case Database.Column.Cd2:
+                case Database.Column.Capacitance2:
                     return DataColumn.Cd2;
                 case Database.Column.Qc:
                     return DataColumn.Qc;
@@ -262,11 +262,11 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             switch (datameaning)
             {
-                case Database.DataMeaningType.PowerE:
+                case Database.DataMeaningType.XYZ_T_Im_Em:
                     return DataColumn.Z;
-                case Database.DataMeaningType.WorkingElectrodeE:
-                case Database.DataMeaningType.CE1E:
-                case Database.DataMeaningType.ResistivityRs:
+                case Database.DataMeaningType.XYZ_Ia_Em_Im:
+                case Database.DataMeaningType.XYZ_T_Em_Im:
+                case Database.DataMeaningType.XYZ_T_Em:
                     return DataColumn.Y;
                 default:
                     return DataColumn.X;
@@ -281,16 +281,16 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             switch (datameaning)
             {
-                case Database.DataMeaningType.Current:
-                case Database.DataMeaningType.PowerE:
-                case Database.DataMeaningType.CurrentDensity:
-                case Database.DataMeaningType.PowerI:
-                case Database.DataMeaningType.WE1Current:
-                case Database.DataMeaningType.AllCharCurrentDensity:
+                case Database.DataMeaningType.XYZ_Ea_Im_Em:
+                case Database.DataMeaningType.XYZ_T_Im_Em:
+                case Database.DataMeaningType.XYZ_Ea_Im_I2m:
+                case Database.DataMeaningType.XYZ_T_Im_I2m:
+                case Database.DataMeaningType.XYZ_Ea_Iac:
+                case Database.DataMeaningType.XYZ_Ea_Im:
                     return DataColumn.Y;
-                case Database.DataMeaningType.WorkingElectrodeE:
+                case Database.DataMeaningType.XYZ_Ia_Em_Im:
                     return DataColumn.X;
-                case Database.DataMeaningType.CE1E:
+                case Database.DataMeaningType.XYZ_T_Em_Im:
                     return DataColumn.Z;
                 default:
                     return DataColumn.X;

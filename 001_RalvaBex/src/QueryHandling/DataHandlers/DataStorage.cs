@@ -642,9 +642,9 @@ namespace RalvaBex.QueryHandling.DataHandlers
         /// </summary>
         private List<int> GetNormalDataSelection(DataLUT DataLUT, QuerySelection selection, Query q, SelectedDatabase db) {
             return GetNormalDataSelection(DataLUT,selection,
-                q.Dpart == DataPart.AllData,
-                q.Dpart == DataPart.CSVData || q.Dpart == DataPart.OscillatingData || q.Dpart == DataPart.HarmonicsData || q.Dpart == DataPart.FFT,
-                q.Dpart == DataPart.FFT || q.Dpart == DataPart.ManualData,
+                q.Dpart == DataPart.All,
+                q.Dpart == DataPart.Cycle || q.Dpart == DataPart.CH || q.Dpart == DataPart.DCH || q.Dpart == DataPart.Level,
+                q.Dpart == DataPart.Level || q.Dpart == DataPart.OnlyLevel,
                 db.IsMultiChannel
             );
         }
@@ -762,33 +762,33 @@ namespace RalvaBex.QueryHandling.DataHandlers
             return code switch
             {
                 Column.DQDE => DataColumn.DQDE,
-                Column.e => DataColumn.RST,
-                Column.T => DataColumn.T,
-                Column.An1 => DataColumn.An1,
-                Column.An2 => DataColumn.An2,
+                Column.RST => DataColumn.RST,
+                Column.Time => DataColumn.T,
+                Column.Analog1 => DataColumn.An1,
+                Column.Analog2 => DataColumn.An2,
                 Column.Analog => DataColumn.Analog,
-                Column.Q or Column.CapacitancesCharge or Column.CapacitancesDischarge or Column.CapacitancesSpecSurface => DataColumn.Q,
-                Column.CapacitancesR => DataColumn.Rs,
-                Column.CapacitancesC => DataColumn.Cs,
+                Column.Charge or Column.Capacity or Column.CapacityWeight or Column.CapacityVolume => DataColumn.Q,
+                Column.Rs => DataColumn.Rs,
+                Column.Cs => DataColumn.Cs,
                 Column.Ewe or Column.Potential => DataStorageHandler.baseDataHandler.GetE(datameaning),
-                Column.I => DataStorageHandler.baseDataHandler.GetI(datameaning),
-                Column.I2 => GetI2(datameaning),
-                Column.F1 => DataColumn.F1,
-                Column.F2 => DataColumn.F2,
-                Column.F3 => DataColumn.F3,
-                Column.Freq => DataColumn.F,
+                Column.Current => DataStorageHandler.baseDataHandler.GetI(datameaning),
+                Column.Current2 => GetI2(datameaning),
+                Column.Fdn1 => DataColumn.F1,
+                Column.Fdn2 => DataColumn.F2,
+                Column.Fdn3 => DataColumn.F3,
+                Column.Frequency => DataColumn.F,
                 Column.Z1 => DataColumn.Z1,
                 Column.Z2 => DataColumn.Z2,
-                Column.Uc => DataColumn.Uc,
-                Column.Ud => DataColumn.Ud,
-                Column.Cd => DataColumn.Cd,
-                Column.Cd2 => DataColumn.Cd2,
+                Column.EnergyCharge => DataColumn.Uc,
+                Column.EnergyDischarge => DataColumn.Ud,
+                Column.Capacitance => DataColumn.Cd,
+                Column.Capacitance2 => DataColumn.Cd2,
                 Column.Qc => DataColumn.Qc,
                 Column.Qd => DataColumn.Qd,
-                Column.QcGravimetric => DataColumn.QcG,
-                Column.QdGravimetric => DataColumn.QdG,
-                Column.QcVolumetric => DataColumn.QcV,
-                Column.QdVolumetric => DataColumn.QdV,
+                Column.QcG => DataColumn.QcG,
+                Column.QdG => DataColumn.QdG,
+                Column.QcV => DataColumn.QcV,
+                Column.QdV => DataColumn.QdV,
                 Column.UserCycle => DataColumn.UserCycle,
                 Column.EnergyEfficiency => DataColumn.EnergyEfficiency,
                 Column.ChargeEfficiency => DataColumn.ChargeEfficiency,
@@ -802,7 +802,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
         /// </summary>
         private DataColumn GetI2(DataMeaningType datameaning)
         {
-            if (datameaning == DataMeaningType.Charge || datameaning == DataMeaningType.EISSpectrum)
+            if (datameaning == DataMeaningType.XYZ_Ea_Im_I2m || datameaning == DataMeaningType.XYZ_T_Im_I2m)
             {
                 return DataColumn.Z;
             }

@@ -295,7 +295,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
 
             // Cycle data is rebuilt only when the calculated table was filled on this call;
             // otherwise the stored cycledata rows are read as they stand.
-            if (query.X == CyvaLix.Database.Column.captot)
+            if (query.X == CyvaLix.Database.Column.UserCycle)
             {
                 if (GetEnergy(db, data, ids))
                 {
@@ -304,7 +304,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
 
                 pointsOverlap |= CalcPointPoints(db, query, data);
             }
-            else if (query.Y == CyvaLix.Database.Column.dQdE)
+            else if (query.Y == CyvaLix.Database.Column.DQDE)
             {
                 pointsOverlap |= GetDeltaQDeltaEPoints(db, data, ids);
                 // dQdE values are indexed per point, so the matching point series are loaded too
@@ -313,14 +313,14 @@ namespace RalvaBex.QueryHandling.DataHandlers
             }
             else if (ids.Count > 0)
             {
-                if (query.X == CyvaLix.Database.Column.RsCs && query.Y == CyvaLix.Database.Column.RT && query.Z == CyvaLix.Database.Column.RslOnly)
+                if (query.X == CyvaLix.Database.Column.Time && query.Y == CyvaLix.Database.Column.Rs && query.Z == CyvaLix.Database.Column.Cs)
                 {
                     pointsOverlap |= GetRsCsPoints(db, data, ids);
                 }
                 else
                 {
                     pointsOverlap |= GetPoints(db, query, data, ids);
-                    if (query.Z == CyvaLix.Database.Column.AnalogOnly)
+                    if (query.Z == CyvaLix.Database.Column.Analog)
                     {
                         pointsOverlap |= GetAnPoints(db, query, selection, data, ids);
                     }
@@ -697,7 +697,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
             // Point-by-point loading is used for running measurements and for non-standard data
             // parts outside the combined projections; everything else goes through the single bulk
             // query.
-            if (db.Active || (query.Dpart != CyvaLix.Database.DataPart.Standard && query.DropdownProjection != DropDownHandler.DropdownProjection.combineddual && query.DropdownProjection != DropDownHandler.DropdownProjection.combined))
+            if (db.Active || (query.Dpart != CyvaLix.Database.DataPart.All && query.DropdownProjection != DropDownHandler.DropdownProjection.combineddual && query.DropdownProjection != DropDownHandler.DropdownProjection.combined))
             {
                 overlappingPoints |= ActiveGetPoints(query, db, data, ids);
             }
@@ -900,7 +900,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
 
             var isBigQuery = db.Active || Properties.Settings.Default.DontUseReducedSet || !db.BigDatabase || query.OutputQuery || !DatabaseHandler.CheckTable(con, "point_small") || DatabaseHandler.RunNumberQuery(con, "SELECT COUNT(*) FROM point_small") <= 0;
 
-            var ArbitrairySelection = query.Dpart != CyvaLix.Database.DataPart.Standard && (query.DropdownProjection != DropDownHandler.DropdownProjection.combineddual && query.DropdownProjection != DropDownHandler.DropdownProjection.combined);
+            var ArbitrairySelection = query.Dpart != CyvaLix.Database.DataPart.All && (query.DropdownProjection != DropDownHandler.DropdownProjection.combineddual && query.DropdownProjection != DropDownHandler.DropdownProjection.combined);
 
             // For the bulk path, the reduced set is taken for analog data only when the selected
             // parts hold more than 10,000,000 points.

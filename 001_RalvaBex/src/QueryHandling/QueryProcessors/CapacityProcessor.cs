@@ -55,7 +55,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                 if (dataStorage == null || dataLUT == null)
                     return;
                 // The last argument is true only when the X axis is the record index.
-                List<int> idsToPlot = dataStorage.GetDataSelection(dataLUT, selection, q, db, (q.X == Database.Column.RecIndex));
+                List<int> idsToPlot = dataStorage.GetDataSelection(dataLUT, selection, q, db, (q.X == Database.Column.UserCycle));
 
                 string multiText = selection.MultiSelect ? $"#{db.Number} " : "";
 
@@ -63,7 +63,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
                 // Gives "Charge" or "DisCharge" as a legend prefix for the two single-part
                 // selections, and an empty prefix otherwise.
-                string dischargeText = q.Dpart == Database.DataPart.Charge || q.Dpart == Database.DataPart.Discharge ? (q.Dpart == Database.DataPart.Discharge ? "Dis" : "") + "Charge" : "";
+                string dischargeText = q.Dpart == Database.DataPart.CH || q.Dpart == Database.DataPart.DCH ? (q.Dpart == Database.DataPart.DCH ? "Dis" : "") + "Charge" : "";
 
                 // Starting at zero means the first id opens a new cycle entry unless its cycle
                 // number is itself zero.
@@ -79,17 +79,17 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                 Query Q = new Query(q);
                 if (ProcessHandler.MQPHandler.DataStorageHandler.MassEnabled(q.View))
                 {
-                    Q.X = Column.MassCorrectedSpecificCapacity;
+                    Q.X = Column.CapacityWeight;
                     factor = ProcessHandler.PlotWindowHandler.GetMass(q.View);
                     if (ProcessHandler.MQPHandler.DataStorageHandler.VolEnabled(q.View))
                     {
-                        Q.X = Column.VolCorrectedSpecificCapacity;
+                        Q.X = Column.CapacityVolume;
                         factor = ProcessHandler.PlotWindowHandler.GetMass(q.View) / ProcessHandler.PlotWindowHandler.GetVol(q.View);
                     }
                 }
                 else if (ProcessHandler.MQPHandler.DataStorageHandler.VolEnabled(q.View))
                 {
-                    Q.X = Column.VolCorrectedSpecificCapacity;
+                    Q.X = Column.CapacityVolume;
                     factor = ProcessHandler.PlotWindowHandler.GetVol(q.View);
                 }
 
@@ -125,7 +125,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
                     // The charge part is collected unless only discharge is selected, and only for
                     // levels listed as charge tasks of this slot.
-                    if (q.Dpart != Database.DataPart.Discharge)
+                    if (q.Dpart != Database.DataPart.DCH)
                     {
                         if (selection.taskDistribution.ChargeTasksPerCycle.ContainsKey(task) && selection.taskDistribution.ChargeTasksPerCycle[task].Contains(level))
                         {
@@ -140,7 +140,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                     }
                     // The discharge part is collected unless only charge is selected, and only for
                     // levels listed as discharge tasks of this slot.
-                    if (q.Dpart != Database.DataPart.Charge)
+                    if (q.Dpart != Database.DataPart.CH)
                     {
                         if (selection.taskDistribution.DisChargeTasksPerCycle.ContainsKey(task) && selection.taskDistribution.DisChargeTasksPerCycle[task].Contains(level))
                         {
@@ -196,9 +196,9 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                     string nr = "";
                     // For the Null part the range comes from the cycles that held points. An empty
                     // usedCycles set makes Min throw, and the exception is logged below.
-                    if (q.Dpart == Database.DataPart.Null)
+                    if (q.Dpart == Database.DataPart.All)
                         nr = $"{multiText} Cycles [{usedCycles.Min()} - {usedCycles.Max()}]";
-                    else if (q.Dpart == Database.DataPart.Undefined)
+                    else if (q.Dpart == Database.DataPart.Level)
                         nr = $"{multiText} Cycles [{q.CycleSelection}] Tasks [{q.TaskSelection}]";
                     else
                         nr = $"{multiText} Cycles [{q.CycleSelection}]";
@@ -208,7 +208,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                     List<SplitPoints> combined = new List<SplitPoints>();
                     List<SplitPoints> combinedLegend = new List<SplitPoints>();
 
-                    if (q.Dpart != Database.DataPart.Discharge)
+                    if (q.Dpart != Database.DataPart.DCH)
                     {
                         foreach ((SplitPointsContainer splitpoints, string legend, PlotMetaData metadata) in split)
                         {
@@ -228,7 +228,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
                     }
 
-                    if (q.Dpart != Database.DataPart.Charge)
+                    if (q.Dpart != Database.DataPart.CH)
                     {
                         foreach ((SplitPointsContainer splitpoints, string legend, PlotMetaData metadata) in splitD)
                         {
@@ -257,9 +257,9 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                         if (selection.MultiSelect && plotCounter == 1)
                             GetSimpleText(q, db, selection);
 
-                        if (q.Dpart == Database.DataPart.Charge)
+                        if (q.Dpart == Database.DataPart.CH)
                             ProcessHandler.PlotWindowHandler.SetDataSet(Q, db.Number, plotCounter++, split[i].splitpoints.splitPoints, split[i].legend ?? "", split[i].metadata, "", "", "Charge (y)", "Charge (z)");
-                        else if (q.Dpart == Database.DataPart.Discharge)
+                        else if (q.Dpart == Database.DataPart.DCH)
                             ProcessHandler.PlotWindowHandler.SetDataSet(Q, db.Number, plotCounter++, splitD[i].splitpoints.splitPoints, splitD[i].legend ?? "", splitD[i].metadata, "", "", "Discharge (y)", "Discharge(z)");
                         else if (split[i].splitpoints.Count() == 0)
                             ProcessHandler.PlotWindowHandler.SetDataSet(Q, db.Number, plotCounter++, splitD[i].splitpoints.splitPoints, splitD[i].legend ?? "", splitD[i].metadata, "", "", $"{Q.Y}", $"{Q.Z}");

@@ -59,7 +59,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
             if (dataStorage == null || dataLUT == null)
                 return;
 
-            List<int> idsToPlot = dataStorage.GetDataSelection(dataLUT, selection, q, db, (q.X == Database.Column.RecIndex));
+            List<int> idsToPlot = dataStorage.GetDataSelection(dataLUT, selection, q, db, (q.X == Database.Column.UserCycle));
 
             int plotCounter = 1;
 
@@ -73,9 +73,9 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
             // Plotting always uses the fixed impedance columns with a separate projection. The
             // caller's query is kept for the combined output and the titles.
-            Query Q = new Query(Column.RealImpedanceZ, Column.NyquistImpedance, Column.BodeImpedanceZMod, q.Dpart, q.Dselect, q.Dcycle, q.CycleSelection, q.TaskSelection, q.ChannelSelection, q.View, "", DropDownHandler.DropdownProjection.separate);
+            Query Q = new Query(Column.Frequency, Column.Z1, Column.Z2, q.Dpart, q.Dselect, q.Dcycle, q.CycleSelection, q.TaskSelection, q.ChannelSelection, q.View, "", DropDownHandler.DropdownProjection.separate);
 
-            Query QFit = new Query(Column.RealImpedanceFit, Column.NyquistImpedanceFit, Column.BodeImpedanceFitZMod, q.Dpart, q.Dselect, q.Dcycle, q.CycleSelection, q.TaskSelection, q.ChannelSelection, q.View, "", DropDownHandler.DropdownProjection.separate)
+            Query QFit = new Query(Column.Fdn1, Column.Fdn2, Column.Fdn3, q.Dpart, q.Dselect, q.Dcycle, q.CycleSelection, q.TaskSelection, q.ChannelSelection, q.View, "", DropDownHandler.DropdownProjection.separate)
             {
                 DataType = DataType.gEISFit
             };
@@ -283,7 +283,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
                     if (selection.taskDistribution.ImpedanceDistribution.Count() > 0)
                     {
-                        if (q.Dpart == Database.DataPart.Undefined)
+                        if (q.Dpart == Database.DataPart.Level)
                             legend += $" Task [{q.TaskSelection}] ";
                         else if (maxTask > 0)
                             legend += $" Task [{task}-{maxTask}] ";
