@@ -73,7 +73,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
             // Plotting always uses the fixed impedance columns with a separate projection. The
             // caller's query is kept for the combined output and the titles.
-            Query Q = new Query(Column.Z1, Column.Z2, Column.Frequency, q.Dpart, q.Dselect, q.Dcycle, q.CycleSelection, q.TaskSelection, q.ChannelSelection, q.View, "", DropDownHandler.DropdownProjection.separate);
+            Query Q = new Query(Column.Frequency, Column.Z1, Column.Z2, q.Dpart, q.Dselect, q.Dcycle, q.CycleSelection, q.TaskSelection, q.ChannelSelection, q.View, "", DropDownHandler.DropdownProjection.separate);
 
             Query QFit = new Query(Column.Fdn1, Column.Fdn2, Column.Fdn3, q.Dpart, q.Dselect, q.Dcycle, q.CycleSelection, q.TaskSelection, q.ChannelSelection, q.View, "", DropDownHandler.DropdownProjection.separate)
             {
