@@ -317,7 +317,8 @@ namespace RalvaBex.QueryHandling.DataHandlers
             // raw X/Y/Z series are returned and nothing is cached.
             if (data.ContainsKey(GetDataColumn(q.X, db)) && data[GetDataColumn(q.X, db)].ContainsKey(id))
             {
-                // The conversion takes (z, re, im): the frequency of q.Z, then q.X and q.Y.
+                // The conversion tuple is filled from the q.X, q.Y and q.Z columns in that order,
+                // so its slots named z, re and im receive those three values respectively.
                 Func<(double Z, double height, double yStart), (double X, double Y, double A)> point = ConversionDictionary[impedanceType];
 
                 List<double> rePoints = GetData(GetDataColumn(q.X, db), id);
@@ -330,7 +331,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                 // that long or indexing throws.
                 for (int i = 0; i < rePoints.Count; i++)
                 {
-                    var newPoint = point((frequencies[i], rePoints[i], imPoints[i]));
+                    var newPoint = point((rePoints[i], imPoints[i], frequencies[i]));
                     xPoints.Add(newPoint.X);
                     yPoints.Add(newPoint.Y);
                     zPoints.Add(newPoint.A);
