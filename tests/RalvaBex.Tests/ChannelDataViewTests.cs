@@ -8,6 +8,7 @@ using static CyvaLix.Database;
 namespace RalvaBex.Tests
 {
     /// <summary>The paged raw-point viewer on the sample CV measurement (12 points, times 1 to 12).</summary>
+    [Collection("Program")]
     public class ChannelDataViewTests : System.IDisposable
     {
         private readonly string folder = SampleFolder.Create();

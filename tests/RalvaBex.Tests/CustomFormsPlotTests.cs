@@ -6,6 +6,7 @@ using static RalvaBex.Panels.StandAlonePanels.ManualScalingInputForm;
 namespace RalvaBex.Tests
 {
     /// <summary>The manual rescale dialog's result applied to a plot.</summary>
+    [Collection("Program")]
     public class CustomFormsPlotTests
     {
         [Fact]

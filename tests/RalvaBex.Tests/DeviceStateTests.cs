@@ -14,6 +14,7 @@ namespace RalvaBex.Tests
     /// DeviceStateService against the device manager stand-in (stubs/DataServerManager, built as
     /// GarteniaDSM) serving the sample measurement folder on 127.0.0.1:9090.
     /// </summary>
+    [Collection("Program")]
     public class DeviceStateTests : IDisposable
     {
         private readonly string folder = SampleFolder.Create();

@@ -10,6 +10,7 @@ using static CyvaLix.Database;
 namespace RalvaBex.Tests
 {
     /// <summary>PlotGraph drawing a query's points from the sample CV measurement.</summary>
+    [Collection("Program")]
     public class PlotGraphTests
     {
         private readonly string folder = SampleFolder.Create();

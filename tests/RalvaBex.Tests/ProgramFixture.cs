@@ -15,7 +15,9 @@ namespace RalvaBex.Tests
     /// <summary>
     /// Starts the program once, as Program.Main does, on a UI thread of its own with the sample
     /// measurement folder; tests run their steps on that thread. PanelManager keeps its panels
-    /// for the whole process, so every test that needs the running program shares this one.
+    /// for the whole process, so every test that needs the running program shares this one. Tests
+    /// that make controls join its collection too: Mono posts every WinForms synchronization
+    /// context to the thread that made the first control, which must be the program's.
     /// </summary>
     public sealed class ProgramFixture : IDisposable
     {
@@ -40,9 +42,15 @@ namespace RalvaBex.Tests
             }
         }
 
-        public T Run<T>(Func<T> step) => (T)Form.Invoke(step);
+        /// <summary>Runs the step on the UI thread; a step the UI thread does not finish in a minute fails.</summary>
+        public T Run<T>(Func<T> step)
+        {
+            var result = Form.BeginInvoke(step);
+            Assert.True(result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(60)), "the UI thread did not answer");
+            return (T)Form.EndInvoke(result);
+        }
 
-        public void Run(Action step) => Form.Invoke(step);
+        public void Run(Action step) => Run(() => { step(); return true; });
 
         /// <summary>Waits until the condition, evaluated on the UI thread, holds.</summary>
         public void WaitUntil(Func<bool> condition, int seconds = 30)

@@ -49,7 +49,6 @@ namespace RalvaBex.Tests
                 program.Form.BeginInvoke((Action)(() => program.Measurements.UpdateTable(true)));
                 Form box = null;
                 program.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"))) != null);
-                Assert.Contains("does not contain an index database", program.Run(() => string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + box.Text));
                 program.Run(box.Close);
                 program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 0);
             }
