@@ -189,9 +189,9 @@ namespace RalvaBex.Handlers
                 // File.GetAttributes throws if the file does not exist.
                 FileAttributes attributes = File.GetAttributes(file); // check if it's an archive
 
-                // Only files with the Archive attribute set are reduced. Rows without it still
-                // count one progress step.
-                if (attributes.HasFlag(FileAttributes.Archive))
+                // Only files with the Archive attribute set are reduced (Unix file systems have no
+                // such bit, so there every file is). Rows without it still count one progress step.
+                if (attributes.HasFlag(FileAttributes.Archive) || Environment.OSVersion.Platform == PlatformID.Unix)
                 {
                     this.ReduceData(file, rows[i].Cells["Measurement_ID"].Value.ConvertObjectInput<int>());
                 }

@@ -437,8 +437,8 @@ namespace RalvaBex.Panels.PanelHelperClasses
                 Height     = 20,
                 Top        = top,
                 Left       = 130,
-                MinDate    = DateTime.MinValue,
-                MaxDate    = DateTime.MaxValue,
+                MinDate    = DateTimePicker.MinimumDateTime,
+                MaxDate    = DateTimePicker.MaximumDateTime,
                 Value      = DateTime.Today - TimeSpan.FromDays(14600),
                 BackColor  = InputBoxColour
             };
@@ -464,8 +464,8 @@ namespace RalvaBex.Panels.PanelHelperClasses
                 Height     = 20,
                 Top        = top,
                 Left       = 130,
-                MinDate    = DateTime.MinValue,
-                MaxDate    = DateTime.MaxValue,
+                MinDate    = DateTimePicker.MinimumDateTime,
+                MaxDate    = DateTimePicker.MaximumDateTime,
                 Value      = DateTime.Today - TimeSpan.FromDays(14600),
                 BackColor  = InputBoxColour
             };
@@ -510,8 +510,8 @@ namespace RalvaBex.Panels.PanelHelperClasses
                 Height     = 20,
                 Top        = top,
                 Left       = 130,
-                MinDate    = DateTime.MinValue,
-                MaxDate    = DateTime.MaxValue,
+                MinDate    = DateTimePicker.MinimumDateTime,
+                MaxDate    = DateTimePicker.MaximumDateTime,
                 Value      = DateTime.Today,
                 BackColor  = InputBoxColour
             };
@@ -537,8 +537,8 @@ namespace RalvaBex.Panels.PanelHelperClasses
                 Height     = 20,
                 Top        = top,
                 Left       = 130,
-                MinDate    = DateTime.MinValue,
-                MaxDate    = DateTime.MaxValue,
+                MinDate    = DateTimePicker.MinimumDateTime,
+                MaxDate    = DateTimePicker.MaximumDateTime,
                 Value      = DateTime.Today,
                 BackColor  = InputBoxColour,
                 CalendarMonthBackground = InputBoxColour,
