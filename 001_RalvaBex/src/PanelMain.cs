@@ -34,10 +34,18 @@ namespace RalvaBex
         {
             var measurements = PanelManager.GetDockPanel<PanelMeasurements>(DockPanelEnum.Measurements);
             measurements.UpdateTable(true);
-            foreach (var file in args)
+            // On start the table's grid selects its first row when it is first shown, so the files
+            // are selected once the window is idle.
+            System.EventHandler select = null;
+            select = (s, e) =>
             {
-                measurements.SelectDatabase(Path.GetFileName(file));
-            }
+                Application.Idle -= select;
+                foreach (var file in args)
+                {
+                    measurements.SelectDatabase(Path.GetFileName(file));
+                }
+            };
+            Application.Idle += select;
         }
 
         public void ApplyState(PanelMainState state)

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using RalvaBex.Configs;
 using RalvaBex.Graph;
 using RalvaBex.Panels;
 using RalvaBex.Properties;
+using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
 
 namespace RalvaBex.Tests
@@ -27,6 +29,13 @@ namespace RalvaBex.Tests
             foreach (var panel in new[] { DockPanelEnum.Measurements, DockPanelEnum.Fit, DockPanelEnum.Main, DockPanelEnum.Info, DockPanelEnum.SigView, DockPanelEnum.Legend })
                 Assert.NotNull(PanelManager.GetDockPanel(panel));
             Assert.Equal(new[] { "cv.idf.sqlite", "eis.idf.sqlite" }, program.ListedFiles());
+            // A docked panel is on top at its own centre, not covered by another of the dock panel's controls.
+            Assert.True(program.Run(() =>
+            {
+                var dockPanel = program.Form.DockPanel;
+                var centre = dockPanel.PointToClient(program.Measurements.PointToScreen(new Point(program.Measurements.Width / 2, program.Measurements.Height / 2)));
+                return dockPanel.GetChildAtPoint(centre, GetChildAtPointSkip.Invisible) is DockWindow;
+            }));
         }
 
         [Fact]
