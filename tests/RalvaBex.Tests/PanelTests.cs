@@ -167,6 +167,7 @@ namespace RalvaBex.Tests
         [Fact]
         public void AutoOptimizerReducesEveryListedMeasurement()
         {
+            program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 2);
             Open("Optimizer");
             var optimizer = (AutoOptimizer)PanelManager.GetStandAlonePanel(StandAlonePanelEnum.Optimizer);
             program.Run(() => optimizer.StartButton.PerformClick());
@@ -179,9 +180,10 @@ namespace RalvaBex.Tests
         public void ReduceDataFromTheTableMenuWritesThePointSmallSet()
         {
             Select("cv.idf.sqlite");
+            var before = program.Run(() => Application.OpenForms.Cast<Form>().ToList());
             program.Form.BeginInvoke((Action)(() => program.Measurements.DataGridMeasurements.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Reduce data").PerformClick()));
             Form box = null;
-            program.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"))) != null);
+            program.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && !before.Contains(f))) != null);
             program.Run(box.Close);
             Assert.True(Count("cv.idf.sqlite", "SELECT COUNT(*) FROM point_small") > 0);
         }
