@@ -7,7 +7,7 @@ dotnet build RalvaBex.sln -c Debug -nologo -v q
 runner="$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" -name xunit.console.exe | head -1)"
 out="$(mktemp)"
 set +e
-MONO_IOMAP=all timeout 2400 xvfb-run -a mono "$runner" tests/RalvaBex.Tests/bin/Debug/RalvaBex.Tests.dll -noshadow -parallel none 2>&1 | tee "$out"
+MONO_IOMAP=all timeout 2400 xvfb-run -a mono "$runner" tests/RalvaBex.Tests/bin/Debug/RalvaBex.Tests.dll -noshadow -noappdomain -parallel none 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
 set -e
 total=$(grep -oE 'Total: [0-9]+' "$out" | tail -1 | grep -oE '[0-9]+' || echo 0)

@@ -171,22 +171,22 @@ namespace ScottPlot.Renderable
         {
             float size = 0;
             if (IsVisible)
+            using (var bitmap = new Bitmap(1, 1))
+            using (var measureGraphics = Graphics.FromImage(bitmap))
             {
                 if (AxisLabel.IsVisible && AxisLabel.Text.Length > 0)
                     using (var font = AxisLabel.Font.Create())
-                        size += MeasureGraphics.MeasureString(AxisLabel.Text, font).Height + 4;
+                        size += measureGraphics.MeasureString(AxisLabel.Text, font).Height + 4;
                 if (AxisTicks.IsVisible)
                     using (var font = AxisTicks.Font.Create())
                         size += TickLength + 3 + GetTicks(out _).Select(tick =>
                         {
-                            SizeF textSize = MeasureGraphics.MeasureString(formatter(tick), font);
+                            SizeF textSize = measureGraphics.MeasureString(formatter(tick), font);
                             return IsHorizontal ? textSize.Height : textSize.Width;
                         }).DefaultIfEmpty(0).Max();
             }
             PixelSize = Math.Max(size, Edge == Edge.Right ? 15 : 5);
         }
-
-        internal static readonly Graphics MeasureGraphics = Graphics.FromImage(new Bitmap(1, 1));
 
         /// <summary>
         /// Major ticks on a 1-2-5 step sized for the pixel length of the axis, and minor log ticks.

@@ -61,7 +61,7 @@ namespace RalvaBex.Tests
 
         private void StartManager()
         {
-            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/DataServerManager/bin/Debug/GarteniaDSM"));
+            var exe = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(DeviceStateTests).Assembly.Location), "../../../../stubs/DataServerManager/bin/Debug/GarteniaDSM"));
             dsm = Process.Start(new ProcessStartInfo(exe, "\"" + folder + "\" 9090") { UseShellExecute = false, RedirectStandardOutput = true });
             dsm.OutputDataReceived += (s, e) => { };
             dsm.BeginOutputReadLine();

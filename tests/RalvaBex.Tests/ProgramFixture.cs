@@ -30,14 +30,19 @@ namespace RalvaBex.Tests
         {
             File.Delete(StringConfig.StringLookup[StringEnum.WorkspaceFile]);
             Settings.Default.MeasurementPath = Folder;
-            thread = new Thread(() => new ProcessHandler(new string[0])) { IsBackground = true };
+            Exception failure = null;
+            thread = new Thread(() =>
+            {
+                try { new ProcessHandler(new string[0]); }
+                catch (Exception e) { failure = e; }
+            }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             var watch = Stopwatch.StartNew();
             while ((Form = PanelManager.GetStandAlonePanel(StandAlonePanelEnum.Base) as BaseForm) == null || !Form.IsHandleCreated || !Form.Visible)
             {
                 if (watch.Elapsed > TimeSpan.FromSeconds(60) || !thread.IsAlive)
-                    throw new TimeoutException("The main window did not open");
+                    throw new TimeoutException("The main window did not open", failure);
                 Thread.Sleep(100);
             }
         }

@@ -12,7 +12,7 @@ namespace RalvaBex.Tests
     /// </summary>
     public static class SampleFolder
     {
-        public static string DataDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+        public static string DataDir => Path.Combine(Path.GetDirectoryName(typeof(SampleFolder).Assembly.Location), "Data");
 
         public static string Create()
         {
