@@ -28,7 +28,8 @@ namespace RalvaBex.Tests
         public void PotentialAndCurrentOfOneCycleAreThatCyclesPoints()
         {
             Assert.True(OpenDBHash(folder + "cv.idf.sqlite", out var hash));
-            Assert.True(GetDataXYZNew(hash, 1, Column.Potential, Column.Current, Column.Time, DataPart.Cycle, 0, 2,
+            // "Select part" item 2 (Cycle), cast to DataPart as DropdownHandler does
+            Assert.True(GetDataXYZNew(hash, 1, Column.Potential, Column.Current, Column.Time, (DataPart)2, 0, 2,
                 out var points, out var count, out _));
             Assert.Equal(6, count);
             Assert.Equal(new[] { 0.0, 0.2, 0.4, 0.5, 0.3, 0.1 }, points.Take(count).Select(p => p.X));

@@ -41,15 +41,6 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
-        public void SelectedPartCycleReturnsOnlyThatCyclesPoints()
-        {
-            // "Select part" item 2 is cast to DataPart by DropdownHandler
-            var points = Query("cv.idf.sqlite", Column.Time, Column.Current, Column.Potential, (DataPart)2, 0, 1);
-            Assert.Equal(new[] { 1.0, 2, 3, 4, 5, 6 }, points.Select(p => p.X));
-            Assert.Equal(new[] { 0.0, 0.2, 0.4, 0.5, 0.3, 0.1 }, points.Select(p => p.Z));
-        }
-
-        [Fact]
         public void CycleDataIsOneRowPerUserCycle()
         {
             // Show "Energy efficiency": the CV has no charge or discharge part, so its efficiency is 0
