@@ -30,6 +30,7 @@ namespace RalvaBex.Tests
         {
             File.Delete(StringConfig.StringLookup[StringEnum.WorkspaceFile]);
             Settings.Default.MeasurementPath = Folder;
+            Settings.Default.Save(); // a first start's settings upgrade reloads the saved settings
             Exception failure = null;
             thread = new Thread(() =>
             {
