@@ -49,6 +49,7 @@ namespace RalvaBex
         {
             var connStr = new SQLiteConnectionStringBuilder() { Version = 3, DataSource = file, ForeignKeys = true, FailIfMissing = !file.EndsWith(".calc.sqlite") };
             var connection = new SQLiteConnection(connStr.ConnectionString);
+            connection.StateChange += Database.ForeignKeysOn;
             try
             {
                 connection.Open();

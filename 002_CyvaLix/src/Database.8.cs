@@ -176,6 +176,17 @@ namespace CyvaLix
         /// connection reach the calculated table. On later calls a closed connection is only
         /// reopened and is not attached again.
         /// </summary>
+        /// <summary>
+        /// System.Data.SQLite sends no pragma for "Foreign Keys=True", taking it for the SQLite
+        /// library's default; the system's library defaults to off, so every open switches it on.
+        /// </summary>
+        public static void ForeignKeysOn(object sender, StateChangeEventArgs e)
+        {
+            if (e.CurrentState == ConnectionState.Open)
+                using (var command = new SQLiteCommand("PRAGMA foreign_keys = ON", (SQLiteConnection)sender))
+                    command.ExecuteNonQuery();
+        }
+
         private static SQLiteConnection GetCalcDBConnection(int dbHash)
         {
             logger.ConditionalTrace("> GetCalcDBConnection");
@@ -191,6 +202,7 @@ namespace CyvaLix
                 };
 
                 DbConnectionList[dbHash].DBConnectionCalc = new SQLiteConnection(csbCalcDB.ConnectionString);
+                DbConnectionList[dbHash].DBConnectionCalc.StateChange += ForeignKeysOn;
                 DbConnectionList[dbHash].DBConnectionCalc.Open();
 
                 logger.ConditionalDebug("Attach calc db");

@@ -448,6 +448,7 @@ namespace CyvaLix
                 {
                     var connStr = new SQLiteConnectionStringBuilder() { Version = 3, DataSource = filename, ForeignKeys = true };
                     var connection = new SQLiteConnection(connStr.ConnectionString);
+                    connection.StateChange += ForeignKeysOn;
                     connection.Open();
                     // The key handed back to callers is the connection object's hash code. Every
                     // other call finds its connection through this value.

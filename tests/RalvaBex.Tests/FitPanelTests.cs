@@ -21,12 +21,16 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
-        public void FitRunStoresTheAnalysisTheResultListShows()
+        public void FitRunStoresTheAnalysisTheResultListShowsAndTheNextReplacesIt()
         {
             var fit = PanelManager.GetDockPanel<PanelFit>(DockPanelEnum.Fit);
             program.Run(() => PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main).OpenMeasurement(new[] { program.Folder + "eis.idf.sqlite" }));
             program.WaitUntil(() => SelectedDBs.Any(d => d.Method == "Impedance") && fit.BtnFitRun.Enabled);
 
+            // Two fits in a row with "Delete previous" ticked (the default): the second replaces the first.
+            Assert.True(program.Run(() => fit.CBDeleteOld.Checked));
+            program.Run(() => fit.BtnFitRun.PerformClick());
+            program.WaitUntil(() => fit.FitResultView.Rows.Count == 1);
             program.Run(() => fit.BtnFitRun.PerformClick());
 
             program.WaitUntil(() => fit.FitResultView.Rows.Count == 1);
