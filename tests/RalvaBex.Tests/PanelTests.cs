@@ -8,6 +8,7 @@ using RalvaBex.Configs;
 using RalvaBex.DataHandling;
 using RalvaBex.DropDownHandler;
 using RalvaBex.Graph;
+using RalvaBex.Handlers;
 using RalvaBex.Panels;
 using RalvaBex.Panels.DockPanels;
 using RalvaBex.Panels.StandAlonePanels;
@@ -177,15 +178,19 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
-        public void ReduceDataFromTheTableMenuWritesThePointSmallSet()
+        public void ReduceDataFromTheTableMenuTwiceWritesThePointSmallSetAndOneVersionStamp()
         {
             Select("cv.idf.sqlite");
-            var before = program.Run(() => Application.OpenForms.Cast<Form>().ToList());
-            program.Form.BeginInvoke((Action)(() => program.Measurements.DataGridMeasurements.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Reduce data").PerformClick()));
-            Form box = null;
-            program.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && !before.Contains(f))) != null);
-            program.Run(box.Close);
+            for (int run = 0; run < 2; run++)
+            {
+                var before = program.Run(() => Application.OpenForms.Cast<Form>().ToList());
+                program.Form.BeginInvoke((Action)(() => program.Measurements.DataGridMeasurements.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Reduce data").PerformClick()));
+                Form box = null;
+                program.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && !before.Contains(f))) != null);
+                program.Run(box.Close);
+            }
             Assert.True(Count("cv.idf.sqlite", "SELECT COUNT(*) FROM point_small") > 0);
+            Assert.Equal(1, Count("cv.idf.sqlite", "SELECT COUNT(*) FROM metadata WHERE key = 'RalvabexDatareductionVersion' AND value = '" + typeof(ProcessHandler).Assembly.GetName().Version + "'"));
         }
 
         [Fact]

@@ -53,6 +53,9 @@ namespace RalvaBex.Handlers
         public ProcessHandler(string[] args)
         {
             logger.Info("Starting RalvaBex version {0}", Application.ProductVersion);
+            // The program's own assembly version, which Application.ProductVersion shows when
+            // RalvaBex.exe is the entry assembly (no informational or file version is set).
+            ToolHandling.ToolHandler.ProductVersion = typeof(ProcessHandler).Assembly.GetName().Version;
 
             // These settings are reset on every start, whatever was saved earlier.
             Settings.Default.UseMaxSize = false;
