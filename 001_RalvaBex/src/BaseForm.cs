@@ -91,11 +91,15 @@ namespace RalvaBex
             foreach (StandAlonePanelEnum panel in Enum.GetValues(typeof(StandAlonePanelEnum)))
             {
                 // Settings opens through the process handler, the record and channel views
-                // through the prototypes below, and Base is this window.
+                // through the prototypes below, and Base is this window. ColumnSelection does
+                // what the measurement table's Choose Columns does.
                 if (panel == StandAlonePanelEnum.Settings || panel == StandAlonePanelEnum.CurrentRecordView
                     || panel == StandAlonePanelEnum.ChannelDataView || panel == StandAlonePanelEnum.Base)
                     continue;
-                windows.DropDownItems.Add(panel.ToString(), null, (s, e) => ShowStandAlonePanel(PanelManager.RegisterStandAlonePanel(panel)));
+                if (panel == StandAlonePanelEnum.ColumnSelection)
+                    windows.DropDownItems.Add(panel.ToString(), null, (s, e) => PanelManager.GetDockPanel<PanelMeasurements>(DockPanelEnum.Measurements).ButtonColumns_Click(s, e));
+                else
+                    windows.DropDownItems.Add(panel.ToString(), null, (s, e) => ShowStandAlonePanel(PanelManager.RegisterStandAlonePanel(panel)));
             }
             windows.DropDownItems.Add("Record and channel data views", null, (s, e) =>
             {

@@ -726,7 +726,7 @@ namespace RalvaBex
             }
         }
         #endregion
-        private void ButtonColumns_Click(object sender, EventArgs e)
+        internal void ButtonColumns_Click(object sender, EventArgs e)
         {
             // Column changes apply live through OnSelectionChanged while the dialog is open.
             using (var form = new ColumSelection())

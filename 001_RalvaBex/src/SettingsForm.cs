@@ -35,8 +35,19 @@ namespace RalvaBex
                 }
             };
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            ok.Click += (s, e) => SaveSettings();
+            // ProcessHandler.SettingsMenu shows this one form again without a dialog: OK and
+            // Cancel close it then too, and closing it only hides it.
+            ok.Click += (s, e) => { SaveSettings(); if (!Modal) Close(); };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+            cancel.Click += (s, e) => { if (!Modal) Close(); };
+            FormClosing += (s, e) =>
+            {
+                if (!Modal && e.CloseReason == CloseReason.UserClosing)
+                {
+                    e.Cancel = true;
+                    Hide();
+                }
+            };
             AcceptButton = ok;
             CancelButton = cancel;
 

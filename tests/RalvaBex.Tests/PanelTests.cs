@@ -76,6 +76,39 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void ColumnSelectionFromTheMenuHidesTheUntickedColumn()
+        {
+            program.Form.BeginInvoke((Action)(() => program.Form.MainMenuStrip.Items.Cast<ToolStripMenuItem>()
+                .SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).First(i => i.Text == "ColumnSelection").PerformClick()));
+            Form form = null;
+            program.WaitUntil(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is ColumSelection)) != null);
+            var list = (CheckedListBox)program.Run(() => Find(form, c => c is CheckedListBox));
+            var title = program.Run(() => list.Items.IndexOf("Title"));
+            var grid = program.Measurements.DataGridMeasurements;
+            program.Run(() => list.SetItemChecked(title, true));
+            Assert.True(program.Run(() => grid.Columns["Title"].Visible));
+            program.Run(() => list.SetItemChecked(title, false));
+            Assert.False(program.Run(() => grid.Columns["Title"].Visible));
+            program.Run(() => ((Button)Find(form, c => c.Text == "Close")).PerformClick());
+            program.WaitUntil(() => !Application.OpenForms.Cast<Form>().Contains(form));
+        }
+
+        [Fact]
+        public void SettingsClosesOnEachButtonAndOpensAgain()
+        {
+            // The first Settings is a dialog; SettingsMenu shows the same form again without one.
+            foreach (var button in new[] { "OK", "Cancel", "X", "OK" })
+            {
+                program.Form.BeginInvoke((Action)(() => program.Form.MainMenuStrip.Items.Cast<ToolStripMenuItem>()
+                    .SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).First(i => i.Text == "Settings").PerformClick()));
+                Form form = null;
+                program.WaitUntil(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is SettingsForm && f.Visible)) != null);
+                program.Run(() => { if (button == "X") form.Close(); else ((Button)Find(form, c => c.Text == button)).PerformClick(); });
+                program.WaitUntil(() => !form.Visible && !form.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void MethodPanelShowsTheSelectedMeasurementsMethod()
         {
             Select("cv.idf.sqlite");

@@ -77,7 +77,14 @@ namespace RalvaBex.Handlers
                 MessageBox.Show("Not found: " + path);
                 return;
             }
-            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+            try
+            {
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                MessageBox.Show("Could not open " + path + ": " + ex.Message);
+            }
         }
     }
 }
