@@ -135,6 +135,29 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void MulticycleCyclePartPlotsTheChosenCycle()
+        {
+            Select("cv.idf.sqlite");
+            var main = PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main);
+            ComboBox Box(string item) => (ComboBox)Find(main, c => c is ComboBox box && box.Items.Contains(item));
+            try
+            {
+                program.Run(() => Box("Multicycle").SelectedItem = "Multicycle");
+                program.Run(() => Box("Task & Cycle").SelectedItem = "Cycle");
+                program.Run(() => Find(main, c => c is TextBox).Text = "2");
+                program.WaitUntil(() => program.ProcessHandler.PlotWindowHandler.GetViewData(1).Select(d => d.Title).SequenceEqual(new[] { "Cycle 2" }));
+                var graph = program.Run(() => program.ProcessHandler.PlotWindowHandler.GetViewData(1)[0]);
+                Assert.Equal(new[] { 0.0, 0.2, 0.4, 0.5, 0.3, 0.1 }, graph.X.Select(x => Math.Round(x, 9)));
+                Assert.Equal(new[] { 2.0, 4, 6, 7, 5, 3 }, graph.Y.Select(y => Math.Round(y * 1e6, 9)));
+            }
+            finally
+            {
+                program.Run(() => Box("Task & Cycle").SelectedItem = "All");
+                program.Run(() => Box("Multicycle").SelectedItem = "Basic");
+            }
+        }
+
+        [Fact]
         public void AnalyzeRefusesAnImpedanceMeasurement()
         {
             Select("eis.idf.sqlite");

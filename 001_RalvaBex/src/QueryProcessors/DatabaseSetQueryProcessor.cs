@@ -191,8 +191,8 @@ namespace RalvaBex.QueryProcessors
                                         // Maps the running cycle number onto the repeating task
                                         // pattern, 1-based. Example: with 3 cycles per pattern,
                                         // cycle 5 becomes (4 % 3) + 1 = 2. A zero Cycles count
-                                        // would throw on the modulo.
-                                        var chargeCycle = (cycle - 1) % selection.taskDistribution.Cycles + 1;
+                                        // (no charge tasks, as in a CV) gives 0.
+                                        var chargeCycle = selection.taskDistribution.Cycles == 0 ? 0 : (cycle - 1) % selection.taskDistribution.Cycles + 1;
                                         // In cycle, charge and discharge modes a series starts per
                                         // cycle only; currentLevel is left unchanged here.
                                         if (currentCycle != cycle)
