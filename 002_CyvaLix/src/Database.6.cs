@@ -124,11 +124,11 @@ namespace CyvaLix
                     }
                     if (needCalculated)
                     {
-                        querylist.Add("SELECT name FROM sqlite_master WHERE type='table' AND name='calculated'");
+                        querylist.Add("SELECT name FROM calcdb.sqlite_master WHERE type='table' AND name='calculated'");
                     }
                     if (needHarmonics)
                     {
-                        querylist.Add("SELECT name FROM sqlite_master WHERE type='table' AND name='harmonics'");
+                        querylist.Add("SELECT name FROM calcdb.sqlite_master WHERE type='table' AND name='harmonics'");
                     }
                     if (needAnalog)
                     {
@@ -138,8 +138,8 @@ namespace CyvaLix
                     // else-branch in CreateOutputSQL.
                     if (needCycledata)
                     {
-                        querylist.Add("SELECT name FROM sqlite_master WHERE type='table' AND name='batterydata'");
-                        querylist.Add("SELECT name FROM sqlite_master WHERE type='table' AND name='cycledata'");
+                        querylist.Add("SELECT name FROM calcdb.sqlite_master WHERE type='table' AND name='batterydata'");
+                        querylist.Add("SELECT name FROM calcdb.sqlite_master WHERE type='table' AND name='cycledata'");
                     }
                     else if (needPointData)
                     {
@@ -147,8 +147,8 @@ namespace CyvaLix
                     }
                     if (needAnalysisData)
                     {
-                        querylist.Add("SELECT name FROM sqlite_master WHERE type='table' AND name='analysis_FitData'");
-                        querylist.Add("SELECT name FROM sqlite_master WHERE type='table' AND name='analysis'");
+                        querylist.Add("SELECT name FROM calcdb.sqlite_master WHERE type='table' AND name='analysis_FitData'");
+                        querylist.Add("SELECT name FROM calcdb.sqlite_master WHERE type='table' AND name='analysis'");
                     }
 
                     SQLiteCommand commands = new SQLiteCommand(conn);

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using RalvaBex.DropDownHandler;
@@ -86,6 +88,22 @@ namespace RalvaBex.Tests
             new UserDefinedExporter(null).ExportUserData(info, new Column[0]);
 
             Assert.False(File.Exists(info.FileName));
+        }
+
+        [Fact]
+        public void HarmonicsExportWritesTheCalcTablesHarmonics()
+        {
+            SampleFolder.Make(folder + "eis_osc.idf.sqlite", "measurement_schema.sql", "eis_osc.sql");
+            var info = Info("har.csv", "eis_osc.idf.sqlite");
+            new HarmonicExporter(null).ExportData(info, info.SelectedDBs);
+
+            var lines = File.ReadAllLines(info.FileName);
+            Assert.Equal(121, lines.Length - lines.Count(l => l.Length == 0));
+            using (var calc = new SQLiteConnection("Data Source=" + folder + "eis_osc.calc.sqlite"))
+            using (var reader = new SQLiteCommand("SELECT harmonic, frequency, Eabs, Iabs FROM harmonics LIMIT 3", calc.OpenAndReturn()).ExecuteReader())
+                for (int row = 1; reader.Read(); row++)
+                    Assert.Equal(string.Join(";", Enumerable.Range(0, 4).Select(c => reader.GetDouble(c).ToString("E3", CultureInfo.InvariantCulture))), lines[row]);
+            Assert.Equal("1.000E+000;1.000E+004;8.000E+002;1.000E+003", lines[1]);
         }
 
         [Fact]

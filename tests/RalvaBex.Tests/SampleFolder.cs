@@ -7,7 +7,8 @@ namespace RalvaBex.Tests
     /// <summary>
     /// Makes a measurement folder in a temporary directory from the SQL kept in Data/:
     /// index.sqlite, cv.idf.sqlite (a cyclic voltammetry measurement with two cycles) and
-    /// eis.idf.sqlite (an impedance measurement). Path ends with a directory separator, as the
+    /// eis.idf.sqlite (an impedance measurement); Make adds one more, e.g. eis_osc.sql (impedance
+    /// with oscillation samples), left unlisted. Path ends with a directory separator, as the
     /// program's MeasurementPath does.
     /// </summary>
     public static class SampleFolder
@@ -24,7 +25,7 @@ namespace RalvaBex.Tests
             return path;
         }
 
-        private static void Make(string file, params string[] scripts)
+        public static void Make(string file, params string[] scripts)
         {
             using (var connection = new SQLiteConnection("Data Source=" + file))
             {
