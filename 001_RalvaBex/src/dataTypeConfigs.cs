@@ -148,8 +148,8 @@ namespace RalvaBex
 						{ Column.OscilCurrent	,	"A"},
 						{ Column.OscilPotential	,	"V"},
 						{ Column.HarmonicsFrequency	,	"Hz"},
-						{ Column.HarmonicsIabs	,	"V"},
-						{ Column.HarmonicsEabs,	"A"},
+						{ Column.HarmonicsEabs	,	"V"},
+						{ Column.HarmonicsIabs,	"A"},
 						{ Column.DQDE	,	"Ah/V"},
 						{ Column.WorkingElectrodeDevice	,	""},
 						{ Column.Zero	,	""}

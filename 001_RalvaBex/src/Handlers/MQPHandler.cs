@@ -413,7 +413,7 @@ namespace RalvaBex.Handlers
                     };
                     if (harmonics)
                     {
-                        q.X = Column.Frequency;
+                        q.X = Column.HarmonicsFrequency;
                         q.Y = Column.HarmonicsIabs;
                         q.Z = Column.HarmonicsEabs;
                     }

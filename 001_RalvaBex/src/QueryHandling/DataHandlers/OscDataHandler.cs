@@ -25,7 +25,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
         {
             bool update = false;
             List<int> ids = GetIDList(db, query, data);
-            bool harmonics = query.X == Database.Column.Frequency;
+            bool harmonics = query.X == Database.Column.HarmonicsFrequency;
             if (ids.Count > 0)
             {
                 // No pointfra rows means there are no frequency points to show waveforms for.
@@ -196,8 +196,8 @@ namespace RalvaBex.QueryHandling.DataHandlers
             for (int i = 0; i < oscData.Count(); i++)
             {
                 // The sample values are divided by 16 before the transform.
-                vComplex[i] = new Complex(oscData.splitPoints.y[i] / 16, 0);
-                iComplex[i] = new Complex(oscData.splitPoints.z[i] / 16, 0);
+                vComplex[i] = new Complex(oscData.splitPoints.z[i] / 16, 0);
+                iComplex[i] = new Complex(oscData.splitPoints.y[i] / 16, 0);
             }
 
             MathNet.Numerics.IntegralTransforms.Fourier.Forward(vComplex, MathNet.Numerics.IntegralTransforms.FourierOptions.AsymmetricScaling); // forward uses negative exponent

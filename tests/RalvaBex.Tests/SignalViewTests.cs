@@ -1,0 +1,58 @@
+using System;
+using System.Data.SQLite;
+using System.Linq;
+using RalvaBex.Configs;
+using RalvaBex.DataHandling;
+using RalvaBex.Panels;
+using Xunit;
+
+namespace RalvaBex.Tests
+{
+    /// <summary>The signal view's request for a tracked impedance point, in the running program.</summary>
+    [Collection("Program")]
+    public class SignalViewTests
+    {
+        private readonly ProgramFixture program;
+
+        public SignalViewTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        private void Index(string sql)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + program.Folder + "index.sqlite"))
+                new SQLiteCommand(sql, connection.OpenAndReturn()).ExecuteNonQuery();
+        }
+
+        [Fact]
+        public void TrackedPointGivesItsWaveformAndHarmonics()
+        {
+            SampleFolder.Make(program.Folder + "eis_osc.idf.sqlite", "measurement_schema.sql", "eis_osc.sql");
+            Index("INSERT INTO measurements VALUES ('eis_osc.idf.sqlite',1,'B20004','Cell D','2026-01-08 11:00:00','2026-01-08 11:05:00','Constant E','Impedance','EIS osc','Demo','Lab',0,1,9,1,'')");
+            try
+            {
+                program.Run(() => PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main).OpenMeasurement(new[] { program.Folder + "eis_osc.idf.sqlite" }));
+                program.WaitUntil(() => DataHandler.SelectedDBs.Count == 1 && DataHandler.SelectedDBs[0].FileWithoutPath == "eis_osc.idf.sqlite"
+                    && program.ProcessHandler.MQPHandler.GetDataTypeFromView(1) == DataType.gEIS
+                    && program.ProcessHandler.PlotWindowHandler.GetViewData(1).Any(d => d.X != null && d.X.Count() == 8));
+                // Point 4 (193 Hz) of impedance part 1 in view 1, as the signal view asks for it.
+                var (wave, metadata) = program.Run(() => program.ProcessHandler.MQPHandler.GetOscData(4, 1, 1, false));
+                Assert.Equal(32, wave.splitPoints.x.Count);
+                Assert.Equal(new[] { 0, 529.0156 }, wave.splitPoints.y.Take(2));
+                Assert.Equal(new[] { 800, 840.1852 }, wave.splitPoints.z.Take(2));
+                Assert.Equal((4u, 4.0, 40.0), (metadata.PointID, metadata.GainX, metadata.GainY));
+                var harmonics = program.Run(() => program.ProcessHandler.MQPHandler.GetOscData(4, 1, 1, true)).Item1.splitPoints;
+                Assert.Equal(2 * 193.06977288832496, harmonics.x[1], 9);
+                Assert.Equal(new double[] { 1000, 800, 50 }, harmonics.y.Take(3).Select(v => Math.Round(v)));
+                Assert.Equal(new double[] { 800, 0, 100 }, harmonics.z.Take(3).Select(v => Math.Round(v)));
+            }
+            finally
+            {
+                Index("DELETE FROM measurements WHERE file = 'eis_osc.idf.sqlite'");
+                program.Form.BeginInvoke((Action)(() => program.Measurements.UpdateTable(true)));
+                program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 2);
+            }
+        }
+    }
+}
