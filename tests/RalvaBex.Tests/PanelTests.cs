@@ -42,8 +42,13 @@ namespace RalvaBex.Tests
         }
 
         /// <summary>Opens a panel or window through the main window's menu, as a user does.</summary>
-        private void Open(string menuItem) => program.Run(() => program.Form.MainMenuStrip.Items.Cast<ToolStripMenuItem>()
-            .SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).First(i => i.Text == menuItem).PerformClick());
+        private void Open(string menuItem) => program.Run(() => MenuItem(menuItem).PerformClick());
+
+        /// <summary>Opens a dialog through the menu without waiting for it to close.</summary>
+        private void OpenDialog(string menuItem) => program.Form.BeginInvoke((Action)(() => MenuItem(menuItem).PerformClick()));
+
+        private ToolStripItem MenuItem(string text) => program.Form.MainMenuStrip.Items.Cast<ToolStripMenuItem>()
+            .SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).First(i => i.Text == text);
 
         private static Control Find(Control root, Func<Control, bool> match) =>
             match(root) ? root : root.Controls.Cast<Control>().Select(c => Find(c, match)).FirstOrDefault(c => c != null);
@@ -78,8 +83,7 @@ namespace RalvaBex.Tests
         [Fact]
         public void ColumnSelectionFromTheMenuHidesTheUntickedColumn()
         {
-            program.Form.BeginInvoke((Action)(() => program.Form.MainMenuStrip.Items.Cast<ToolStripMenuItem>()
-                .SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).First(i => i.Text == "ColumnSelection").PerformClick()));
+            OpenDialog("ColumnSelection");
             Form form = null;
             program.WaitUntil(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is ColumSelection)) != null);
             var list = (CheckedListBox)program.Run(() => Find(form, c => c is CheckedListBox));
@@ -99,8 +103,7 @@ namespace RalvaBex.Tests
             // The first Settings is a dialog; SettingsMenu shows the same form again without one.
             foreach (var button in new[] { "OK", "Cancel", "X", "OK" })
             {
-                program.Form.BeginInvoke((Action)(() => program.Form.MainMenuStrip.Items.Cast<ToolStripMenuItem>()
-                    .SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).First(i => i.Text == "Settings").PerformClick()));
+                OpenDialog("Settings");
                 Form form = null;
                 program.WaitUntil(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is SettingsForm && f.Visible)) != null);
                 program.Run(() => { if (button == "X") form.Close(); else ((Button)Find(form, c => c.Text == button)).PerformClick(); });
