@@ -815,7 +815,6 @@ namespace CyvaLix
       Period,
       OsPeriod,
       WorkingElectrodeDevice,
-      m1__3,
       tag,
       canalog5,
       canalog6,

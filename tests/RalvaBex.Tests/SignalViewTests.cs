@@ -1,6 +1,8 @@
 using System;
 using System.Data.SQLite;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using RalvaBex.Configs;
 using RalvaBex.DataHandling;
 using RalvaBex.Panels;
@@ -8,7 +10,7 @@ using Xunit;
 
 namespace RalvaBex.Tests
 {
-    /// <summary>The signal view's request for a tracked impedance point, in the running program.</summary>
+    /// <summary>The oscillation samples of impedance points (eis_osc) in the running program: the signal view and the main view.</summary>
     [Collection("Program")]
     public class SignalViewTests
     {
@@ -25,10 +27,14 @@ namespace RalvaBex.Tests
                 new SQLiteCommand(sql, connection.OpenAndReturn()).ExecuteNonQuery();
         }
 
-        [Fact]
-        public void TrackedPointGivesItsWaveformAndHarmonics()
+        private static Control Find(Control root, Func<Control, bool> match) =>
+            match(root) ? root : root.Controls.Cast<Control>().Select(c => Find(c, match)).FirstOrDefault(c => c != null);
+
+        /// <summary>Lists and opens eis_osc (its impedance plotted in view 1), runs the steps, then unlists it.</summary>
+        private void WithOscMeasurement(Action steps)
         {
-            SampleFolder.Make(program.Folder + "eis_osc.idf.sqlite", "measurement_schema.sql", "eis_osc.sql");
+            if (!File.Exists(program.Folder + "eis_osc.idf.sqlite"))
+                SampleFolder.Make(program.Folder + "eis_osc.idf.sqlite", "measurement_schema.sql", "eis_osc.sql");
             Index("INSERT INTO measurements VALUES ('eis_osc.idf.sqlite',1,'B20004','Cell D','2026-01-08 11:00:00','2026-01-08 11:05:00','Constant E','Impedance','EIS osc','Demo','Lab',0,1,9,1,'')");
             try
             {
@@ -36,16 +42,7 @@ namespace RalvaBex.Tests
                 program.WaitUntil(() => DataHandler.SelectedDBs.Count == 1 && DataHandler.SelectedDBs[0].FileWithoutPath == "eis_osc.idf.sqlite"
                     && program.ProcessHandler.MQPHandler.GetDataTypeFromView(1) == DataType.gEIS
                     && program.ProcessHandler.PlotWindowHandler.GetViewData(1).Any(d => d.X != null && d.X.Count() == 8));
-                // Point 4 (193 Hz) of impedance part 1 in view 1, as the signal view asks for it.
-                var (wave, metadata) = program.Run(() => program.ProcessHandler.MQPHandler.GetOscData(4, 1, 1, false));
-                Assert.Equal(32, wave.splitPoints.x.Count);
-                Assert.Equal(new[] { 0, 529.0156 }, wave.splitPoints.y.Take(2));
-                Assert.Equal(new[] { 800, 840.1852 }, wave.splitPoints.z.Take(2));
-                Assert.Equal((4u, 4.0, 40.0), (metadata.PointID, metadata.GainX, metadata.GainY));
-                var harmonics = program.Run(() => program.ProcessHandler.MQPHandler.GetOscData(4, 1, 1, true)).Item1.splitPoints;
-                Assert.Equal(2 * 193.06977288832496, harmonics.x[1], 9);
-                Assert.Equal(new double[] { 1000, 800, 50 }, harmonics.y.Take(3).Select(v => Math.Round(v)));
-                Assert.Equal(new double[] { 800, 0, 100 }, harmonics.z.Take(3).Select(v => Math.Round(v)));
+                steps();
             }
             finally
             {
@@ -54,5 +51,47 @@ namespace RalvaBex.Tests
                 program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 2);
             }
         }
+
+        [Fact]
+        public void TrackedPointGivesItsWaveformAndHarmonics() => WithOscMeasurement(() =>
+        {
+            // Point 4 (193 Hz) of impedance part 1 in view 1, as the signal view asks for it.
+            var (wave, metadata) = program.Run(() => program.ProcessHandler.MQPHandler.GetOscData(4, 1, 1, false));
+            Assert.Equal(32, wave.splitPoints.x.Count);
+            Assert.Equal(new[] { 0, 529.0156 }, wave.splitPoints.y.Take(2));
+            Assert.Equal(new[] { 800, 840.1852 }, wave.splitPoints.z.Take(2));
+            Assert.Equal((4u, 4.0, 40.0), (metadata.PointID, metadata.GainX, metadata.GainY));
+            var harmonics = program.Run(() => program.ProcessHandler.MQPHandler.GetOscData(4, 1, 1, true)).Item1.splitPoints;
+            Assert.Equal(2 * 193.06977288832496, harmonics.x[1], 9);
+            Assert.Equal(new double[] { 1000, 800, 50 }, harmonics.y.Take(3).Select(v => Math.Round(v)));
+            Assert.Equal(new double[] { 800, 0, 100 }, harmonics.z.Take(3).Select(v => Math.Round(v)));
+        });
+
+        [Fact]
+        public void MulticycleOscShowsTheHarmonicsWhileTicked() => WithOscMeasurement(() =>
+        {
+            var main = PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main);
+            ComboBox Box(string item) => (ComboBox)Find(main, c => c is ComboBox box && box.Items.Contains(item));
+            bool Graphs(int count, int length) => program.ProcessHandler.PlotWindowHandler.GetViewData(1).Count(d => d.X != null && d.X.Length == length) == count;
+            try
+            {
+                program.Run(() => Box("Multicycle").SelectedItem = "Multicycle");
+                program.Run(() => Box("Osc").SelectedItem = "Osc");
+                program.WaitUntil(() => Graphs(8, 32)); // the waveform of each impedance point
+                var harmonicsBox = (CheckBox)program.Run(() => Find(main, c => c.Text == "Show Harmonics"));
+                program.Run(() => harmonicsBox.Checked = true);
+                program.WaitUntil(() => Graphs(8, 15));
+                var graph = program.Run(() => program.ProcessHandler.PlotWindowHandler.GetViewData(1).Single(d => d.Title == "Impedance 1 193.07Hz"));
+                Assert.Equal(new[] { 1, 2, 3.0 }, graph.X.Take(3).Select(x => Math.Round(x / 193.069772888325, 9)));
+                Assert.Equal(new double[] { 1000, 800, 50 }, graph.Y.Take(3).Select(v => Math.Round(v)));
+                Assert.Equal(new double[] { 800, 0, 100 }, graph.Z.Take(3).Select(v => Math.Round(v)));
+                program.Run(() => harmonicsBox.Checked = false);
+                program.WaitUntil(() => Graphs(8, 32));
+            }
+            finally
+            {
+                program.Run(() => Box("Multicycle").SelectedItem = "Basic");
+            }
+        });
     }
 }

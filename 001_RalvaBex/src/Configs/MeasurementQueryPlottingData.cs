@@ -128,7 +128,7 @@ namespace RalvaBex.Configs
         public static QueryProcess GetProcessType(Query q, QueryProcessorIds qpid)
         {
             if (qpid == QueryProcessorIds.RawData) { return QueryProcess.General; }
-            if (q.X == Column.OscilIndex || q.X == Column.m1__3)
+            if (q.X == Column.OscilIndex || q.X == Column.HarmonicsFrequency)
             {
                 return QueryProcess.Oscil;
             }

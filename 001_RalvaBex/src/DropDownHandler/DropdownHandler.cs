@@ -792,10 +792,10 @@ namespace RalvaBex.DropDownHandler
                     var dataPartIndex = (DataPart)(dropDowns[BaseComboTypes.Select_part].Active ? (dropDowns[BaseComboTypes.Select_part].ComboItem as DropdownBox).GetSelectedIndex() : 0);
 
                     // When harmonics is checked, it overrides every axis chosen above with
-                    // frequency against the real and imaginary impedance.
+                    // the harmonics' frequency against their |I| and |E|.
                     if (dropDowns[BaseComboTypes.HarmonicsCheck].Active && (dropDowns[BaseComboTypes.HarmonicsCheck].ComboItem as CheckBox).Checked)
                     {
-                        xAxes = Column.Frequency;
+                        xAxes = Column.HarmonicsFrequency;
                         yAxes = Column.HarmonicsIabs;
                         y2Axes = Column.HarmonicsEabs;
                     }

@@ -27,7 +27,7 @@ namespace RalvaBex.QueryProcessors
 
             // Harmonics mode reads harmonic data instead of oscillation data, and afterwards
             // forces the harmonics projection style.
-            var harmonics = q.X == Column.Frequency;
+            var harmonics = q.X == Column.HarmonicsFrequency;
 
             var plotData = new List<(SplitPointsContainer data, int plotID, string title, PlotMetaData metaData)>();
 

@@ -85,7 +85,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                            calcDataHandler.GetFitData(db, data[(db.File, db.MeasurementID)]);
                 }
                 //OSC Graph
-                else if ((query.DataType == DataType.gOsc) || (query.X == Database.Column.Frequency))
+                else if ((query.DataType == DataType.gOsc) || (query.X == Database.Column.HarmonicsFrequency))
                 {
                     return oscDataHandler.GetData(db, query, selection, data[(db.File, db.MeasurementID)]);
                 }
