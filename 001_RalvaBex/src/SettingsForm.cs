@@ -51,22 +51,28 @@ namespace RalvaBex
             AcceptButton = ok;
             CancelButton = cancel;
 
-            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
-            var pathRow = new FlowLayoutPanel { AutoSize = true };
+            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(8) };
+            var pathRow = new FlowLayoutPanel { WrapContents = false, AutoSize = true };
             pathRow.Controls.AddRange(new Control[] { MeasurementPathBox, browse });
-            var viewsRow = new FlowLayoutPanel { AutoSize = true };
+            var viewsRow = new FlowLayoutPanel { WrapContents = false, AutoSize = true };
             viewsRow.Controls.AddRange(new Control[] { new Label { Text = "Number of views", AutoSize = true }, NrOfViewsBox });
-            var buttons = new FlowLayoutPanel { AutoSize = true };
+            var buttons = new FlowLayoutPanel { WrapContents = false, AutoSize = true };
             buttons.Controls.AddRange(new Control[] { ok, cancel });
             layout.Controls.AddRange(new Control[] { new Label { Text = "Measurement folder", AutoSize = true }, pathRow, viewsRow, CapacitanceBox, MaxSizeBox, ReducedSetBox, DarkModeBox, buttons });
             Controls.Add(layout);
 
-            MeasurementPathBox.Text = Settings.Default.MeasurementPath;
-            NrOfViewsBox.Value = Math.Max(1, Math.Min(8, Settings.Default.NrOfViews));
-            CapacitanceBox.Checked = Settings.Default.OptionalCapacitanceCalculation;
-            MaxSizeBox.Checked = Settings.Default.UseMaxSize;
-            ReducedSetBox.Checked = Settings.Default.DontUseReducedSet;
-            DarkModeBox.Checked = Settings.Default.DarkMode;
+            // Each showing starts from the saved settings, so what a cancelled showing typed is gone.
+            VisibleChanged += (s, e) =>
+            {
+                if (!Visible)
+                    return;
+                MeasurementPathBox.Text = Settings.Default.MeasurementPath;
+                NrOfViewsBox.Value = Math.Max(1, Math.Min(8, Settings.Default.NrOfViews));
+                CapacitanceBox.Checked = Settings.Default.OptionalCapacitanceCalculation;
+                MaxSizeBox.Checked = Settings.Default.UseMaxSize;
+                ReducedSetBox.Checked = Settings.Default.DontUseReducedSet;
+                DarkModeBox.Checked = Settings.Default.DarkMode;
+            };
         }
 
         /// <summary>

@@ -171,12 +171,6 @@ namespace CyvaLix
 
 
         /// <summary>
-        /// Opens the calc database once, named after the main file with ".idf" replaced by ".calc",
-        /// and attaches it to the main connection as calcdb. That attach lets queries on the main
-        /// connection reach the calculated table. On later calls a closed connection is only
-        /// reopened and is not attached again.
-        /// </summary>
-        /// <summary>
         /// System.Data.SQLite sends no pragma for "Foreign Keys=True", taking it for the SQLite
         /// library's default; the system's library defaults to off, so every open switches it on.
         /// </summary>
@@ -187,6 +181,12 @@ namespace CyvaLix
                     command.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// Opens the calc database once, named after the main file with ".idf" replaced by ".calc",
+        /// and attaches it to the main connection as calcdb. That attach lets queries on the main
+        /// connection reach the calculated table. On later calls a closed connection is only
+        /// reopened and is not attached again.
+        /// </summary>
         private static SQLiteConnection GetCalcDBConnection(int dbHash)
         {
             logger.ConditionalTrace("> GetCalcDBConnection");

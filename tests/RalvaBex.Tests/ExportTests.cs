@@ -106,16 +106,31 @@ namespace RalvaBex.Tests
             Assert.Equal("1.000E+000;1.000E+004;8.000E+002;1.000E+003", lines[1]);
         }
 
-        [Fact]
-        public void FitParameterExportWritesTheFittedParameters()
+        /// <summary>Fits the first model of a new config.sqlite to the points of eis.idf.sqlite.</summary>
+        private void FitEis()
         {
-            var info = Info("fit.csv", "eis.idf.sqlite");
             CreateConfigDB(folder);
             OpenDBHashNoInit(folder + "eis.idf.sqlite", out int hash);
             CreateFittingTables(hash);
             uint index = 0;
             CopyFitSettingsToCalcDB(1, hash, ref index);
             Assert.True(IFITDLL.ProcessFitId(folder + "eis.idf.sqlite", 1, 1, 1, 8, (int)index));
+        }
+
+        [Fact]
+        public void UserDefinedExportOfPointAndFitColumnsTellsItsFailure()
+        {
+            FitEis();
+            var info = Info("out.csv", "eis.idf.sqlite");
+            // The data layer can't join the fit table with the point columns.
+            Assert.Throws<IOException>(() => new UserDefinedExporter(null).ExportUserData(info, new[] { Column.Frequency, Column.Fdn1 }));
+        }
+
+        [Fact]
+        public void FitParameterExportWritesTheFittedParameters()
+        {
+            var info = Info("fit.csv", "eis.idf.sqlite");
+            FitEis();
 
             new FitParExporter(null).ExportData(info, info.SelectedDBs);
 

@@ -98,7 +98,7 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
-        public void SettingsClosesOnEachButtonAndOpensAgain()
+        public void SettingsClosesOnEachButtonAndOpensAgainWithTheSavedFolder()
         {
             // The first Settings is a dialog; SettingsMenu shows the same form again without one.
             foreach (var button in new[] { "OK", "Cancel", "X", "OK" })
@@ -106,6 +106,10 @@ namespace RalvaBex.Tests
                 OpenDialog("Settings");
                 Form form = null;
                 program.WaitUntil(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is SettingsForm && f.Visible)) != null);
+                var folder = (TextBox)program.Run(() => Find(form, c => c is TextBox));
+                Assert.Equal(program.Folder, program.Run(() => folder.Text));
+                if (button == "Cancel")
+                    program.Run(() => folder.Text = program.Folder + "cancelled");
                 program.Run(() => { if (button == "X") form.Close(); else ((Button)Find(form, c => c.Text == button)).PerformClick(); });
                 program.WaitUntil(() => !form.Visible && !form.IsDisposed);
             }

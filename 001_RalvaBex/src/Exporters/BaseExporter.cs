@@ -145,7 +145,9 @@ namespace RalvaBex.Exporters
 
         /// <summary>
         /// Hands the columns of each measurement to the data layer's column export, which appends
-        /// one block per measurement to the file. Nothing is written without a column.
+        /// one block per measurement to the file. Nothing is written without a column. A
+        /// measurement whose export failed is told to the caller (ExportForm shows it) by an
+        /// exception once every measurement had its turn.
         /// </summary>
         protected static void WriteColumns(BaseExportInfo exportInfo, List<SelectedDatabase> databases, Column[] columns)
         {
@@ -153,6 +155,7 @@ namespace RalvaBex.Exporters
             {
                 return;
             }
+            var failed = new List<string>();
             ForEachDatabase(databases, (db, hash) =>
             {
                 // ExportColumnsExist builds the derived tables it can and tells whether every
@@ -160,9 +163,13 @@ namespace RalvaBex.Exporters
                 if (!columns.All(c => ExportColumnsExist(hash, db.MeasurementID, c))
                     || !ExportColumns(hash, db.MeasurementID, columns, exportInfo.FileName, exportInfo.ShowHeaders, Delimiter(exportInfo), exportInfo.Precision))
                 {
-                    logger.Error("Export of columns of {0} failed", db.File);
+                    failed.Add(db.File);
                 }
             });
+            if (failed.Count > 0)
+            {
+                throw new IOException("Export of columns failed: " + string.Join(", ", failed));
+            }
         }
     }
 }

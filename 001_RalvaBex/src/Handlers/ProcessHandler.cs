@@ -3,6 +3,7 @@ using RalvaBex.DataHandling;
 using RalvaBex.DropDownHandler;
 using RalvaBex.Methods;
 using RalvaBex.Panels;
+using RalvaBex.Panels.StandAlonePanels;
 using RalvaBex.Properties;
 using RalvaBex.QueryHandling.DatabaseWorkers;
 using CyvaLix;
@@ -177,6 +178,7 @@ namespace RalvaBex.Handlers
             PanelMeasurements measurementsPanel = PanelManager.GetDockPanel<PanelMeasurements>(DockPanelEnum.Measurements);
             measurementsPanel.AddOptions();
             measurementsPanel.UpdateTable(true);
+            PanelManager.GetStandAlonePanel<BrowsePanel>(StandAlonePanelEnum.Browse)?.List();
         }
 
         private void UpgradeSettings()

@@ -18,19 +18,28 @@ namespace RalvaBex.Panels.StandAlonePanels
         {
             Text = "Browse";
             Size = new Size(1100, 600);
-            var table = new DataTable();
+            Grid.DataSource = new DataTable();
+            List();
+            // PanelManager keeps this one window: each showing lists the measurement folder of now,
+            // and so does a change of the folder (ProcessHandler.UpdatedSettingMeasurementPath).
+            VisibleChanged += (s, e) => { if (Visible) List(); };
+            var side = new Panel { Dock = DockStyle.Left, Width = 345, BackColor = Color.FromArgb(45, 45, 48) };
+            var buttons = new BrowseButtonRow(Grid) { Parent = side, Dock = DockStyle.Bottom };
+            new FilterBox(side, Grid).BringToFront();
+            Controls.Add(Grid);
+            Controls.Add(side);
+        }
+
+        internal void List()
+        {
+            var table = (DataTable)Grid.DataSource;
+            table.Clear();
             var conn = DatabaseHandler.OpenDB(Settings.Default.MeasurementPath + "index.sqlite");
             if (conn != null)
             {
                 DatabaseHandler.RunAdapterQuery(conn, "SELECT file, measurement_id, serialnumber, title, project, operator, technique, method, start_time, end_time FROM measurements").Fill(table);
                 DatabaseHandler.CloseDB(conn);
             }
-            Grid.DataSource = table;
-            var side = new Panel { Dock = DockStyle.Left, Width = 345, BackColor = Color.FromArgb(45, 45, 48) };
-            var buttons = new BrowseButtonRow(Grid) { Parent = side, Dock = DockStyle.Bottom };
-            new FilterBox(side, Grid).BringToFront();
-            Controls.Add(Grid);
-            Controls.Add(side);
         }
     }
 }
