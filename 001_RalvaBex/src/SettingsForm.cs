@@ -51,12 +51,12 @@ namespace RalvaBex
             AcceptButton = ok;
             CancelButton = cancel;
 
-            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(8) };
+            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
             var pathRow = new FlowLayoutPanel { WrapContents = false, AutoSize = true };
             pathRow.Controls.AddRange(new Control[] { MeasurementPathBox, browse });
-            var viewsRow = new FlowLayoutPanel { WrapContents = false, AutoSize = true };
+            var viewsRow = new FlowLayoutPanel { AutoSize = true };
             viewsRow.Controls.AddRange(new Control[] { new Label { Text = "Number of views", AutoSize = true }, NrOfViewsBox });
-            var buttons = new FlowLayoutPanel { WrapContents = false, AutoSize = true };
+            var buttons = new FlowLayoutPanel { AutoSize = true };
             buttons.Controls.AddRange(new Control[] { ok, cancel });
             layout.Controls.AddRange(new Control[] { new Label { Text = "Measurement folder", AutoSize = true }, pathRow, viewsRow, CapacitanceBox, MaxSizeBox, ReducedSetBox, DarkModeBox, buttons });
             Controls.Add(layout);
