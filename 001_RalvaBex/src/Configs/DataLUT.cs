@@ -128,8 +128,8 @@ namespace RalvaBex.Configs
             else
                 reducedResult.Add(q.View, new Dictionary<int, bool>());
 
-            // Remove IDS which are already calculated
-            pointIDs = pointIDs.Except(reducedResult.Keys).ToList();
+            // The view's flags were just cleared, so this only drops repeated ids.
+            pointIDs = pointIDs.Except(reducedResult[q.View].Keys).ToList();
 
             // Ids are grouped into runs that share a charge cycle (and level, for task parts); the
             // groups depend on input order, so a cycle that recurs later in the list becomes a new
