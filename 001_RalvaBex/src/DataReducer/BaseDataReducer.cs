@@ -68,11 +68,11 @@ namespace RalvaBex.DataReducer
                                                 l.measurement_id = :measurement_id";
 
         /// <summary>
-        /// The LEFT JOIN keeps levels that have no points; they get a count of zero and null
+        /// The LEFT JOIN keeps levels that have no points; they get a count of zero and zero
         /// ranges.
         /// </summary>
         private const string OptimizedRangeQuery = @"INSERT INTO level_ranges(measurement_id, cycle, usercycle, level, point_count, range_y, range_z) 
-select mp.measurement_id, mp.cycle, mp.usercycle, mp.level, count(point_id), (max(y) - min(y)), (max(z) - min(z))
+select mp.measurement_id, mp.cycle, mp.usercycle, mp.level, count(point_id), ifnull(max(y) - min(y), 0), ifnull(max(z) - min(z), 0)
                                                     FROM
 	                                                    measurementpart mp
                                                     LEFT JOIN
@@ -308,49 +308,55 @@ select mp.measurement_id, mp.cycle, mp.usercycle, mp.level, count(point_id), (ma
             try
             {
                 SQLiteConnection conn = DatabaseHandler.OpenDB(request.FileName);
-                if (ValidateRequest(request, conn, result))
+                try
                 {
-
-                    // A measurement that was already reduced is still redone when the file's stamp
-                    // is out of date.
-                    if (Continue(request, conn)    || OldReduction(conn))
+                    if (ValidateRequest(request, conn, result))
                     {
-                        PopulateRangeList(conn, request.MeasurementID);
-                        int recordCount = GetRecordCount();
-                        // Reduces when no minimum is set, when the point count is unknown or zero,
-                        // or when there are more points than the minimum. With Minimum = 500, a
-                        // level total of 300 points is left unreduced.
-                        if (request.Minimum <= 0 || recordCount <= 0 || recordCount > request.Minimum)
+
+                        // A measurement that was already reduced is still redone when the file's stamp
+                        // is out of date.
+                        if (Continue(request, conn)    || OldReduction(conn))
                         {
-                            CreateTable(conn);
-                            CreateTempTable(conn);
-                            // Clears rows left over from an earlier run that stopped before the
-                            // swap.
-                            ClearTempTable(conn, request.MeasurementID);
-                            result.ReducedRecords = DoReduceData(request);
-                            if (result.errCode == 0)
+                            PopulateRangeList(conn, request.MeasurementID);
+                            int recordCount = GetRecordCount();
+                            // Reduces when no minimum is set, when the point count is unknown or zero,
+                            // or when there are more points than the minimum. With Minimum = 500, a
+                            // level total of 300 points is left unreduced.
+                            if (request.Minimum <= 0 || recordCount <= 0 || recordCount > request.Minimum)
                             {
-                                // The swap and the version stamp happen only after a reduction
-                                // without errors, so point_small and the stamp never reflect a
-                                // failed run.
-                                SwapTables(conn, request.MeasurementID);
-                                if (GetRalvabexDataReductionVersion(conn) == null)
+                                CreateTable(conn);
+                                CreateTempTable(conn);
+                                // Clears rows left over from an earlier run that stopped before the
+                                // swap.
+                                ClearTempTable(conn, request.MeasurementID);
+                                result.ReducedRecords = DoReduceData(request);
+                                if (result.errCode == 0)
                                 {
-                                    string sql = $"INSERT INTO metadata (key, value) VALUES ('RalvabexDatareductionVersion','{ToolHandler.ProductVersion}')";
-                                    DatabaseHandler.RunNonQuery(conn, sql);
-                                }
-                                else
-                                {
-                                    string sql = $"UPDATE metadata SET value = '{ToolHandler.ProductVersion}' WHERE key='RalvabexDatareductionVersion'";
-                                    DatabaseHandler.RunNonQuery(conn, sql);
+                                    // The swap and the version stamp happen only after a reduction
+                                    // without errors, so point_small and the stamp never reflect a
+                                    // failed run.
+                                    SwapTables(conn, request.MeasurementID);
+                                    if (GetRalvabexDataReductionVersion(conn) == null)
+                                    {
+                                        string sql = $"INSERT INTO metadata (key, value) VALUES ('RalvabexDatareductionVersion','{ToolHandler.ProductVersion}')";
+                                        DatabaseHandler.RunNonQuery(conn, sql);
+                                    }
+                                    else
+                                    {
+                                        string sql = $"UPDATE metadata SET value = '{ToolHandler.ProductVersion}' WHERE key='RalvabexDatareductionVersion'";
+                                        DatabaseHandler.RunNonQuery(conn, sql);
+                                    }
                                 }
                             }
                         }
                     }
                 }
-                // On an exception the connection is not closed here, and the error is returned
-                // through result.
-                DatabaseHandler.CloseDB(conn);
+                finally
+                {
+                    // The connection is closed even on an exception, and the error is returned
+                    // through result.
+                    DatabaseHandler.CloseDB(conn);
+                }
             }
             catch (Exception e)
             {
