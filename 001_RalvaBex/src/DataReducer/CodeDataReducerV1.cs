@@ -171,6 +171,7 @@ namespace RalvaBex.DataReducer
                             {
                                 // The last point of a level is kept, so each level's end points
                                 // are recorded.
+                                if (!current.Saved && current.PointID > 0) reducCount++;
                                 SavePoint(conn, current);
                                 SetRanges(conn, measId, next.UserCycle, next.Cycle, next.Level);
                                 rangeY = request.RangePerc * RangeY;
@@ -193,6 +194,7 @@ namespace RalvaBex.DataReducer
                                 // so the curve shows the edge sharply.
                                 if (Math.Abs(deltaY) >= rangeY || Math.Abs(deltaZ) >= rangeZ)
                                 {
+                                    if (!current.Saved && current.PointID > 0) reducCount++;
                                     SavePoint(conn, current);
                                 }
 
@@ -208,6 +210,7 @@ namespace RalvaBex.DataReducer
                         }
                         // Keeps the final point. If only one row was read, next is still a
                         // placeholder and nothing is written.
+                        if (!next.Saved && next.PointID > 0) reducCount++;
                         SavePoint(conn, next);
                     }
                     reader.Close();
