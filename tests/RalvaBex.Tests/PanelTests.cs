@@ -176,6 +176,25 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void EisFitParPlotsTheProjectionItShows()
+        {
+            Select("eis.idf.sqlite");
+            var main = PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main);
+            ComboBox Box(string item) => (ComboBox)Find(main, c => c is ComboBox box && box.Items.Contains(item));
+            try
+            {
+                program.Run(() => Box("Multicycle").SelectedItem = "Multicycle");
+                program.Run(() => Box("EISfitpar").SelectedItem = "EISfitpar");
+                Assert.Equal("combined/dual", program.Run(() => (string)Box("combined/dual").SelectedItem));
+                Assert.Equal(DropdownProjection.combineddual, program.Run(() => program.ProcessHandler.PlotWindowHandler.GetDataDefinition(1).DropdownProjection));
+            }
+            finally
+            {
+                program.Run(() => Box("Multicycle").SelectedItem = "Basic");
+            }
+        }
+
+        [Fact]
         public void MulticycleCyclePartPlotsTheChosenCycle()
         {
             Select("cv.idf.sqlite");

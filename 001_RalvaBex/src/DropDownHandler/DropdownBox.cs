@@ -49,9 +49,8 @@ namespace RalvaBex.DropDownHandler
             {
                 index = this.SelectedIndex;
             }
-            // Index 0 returns 0 rather than a mapped value, so the first item always reports 0
-            // whatever value it was added with.
-            if (index > 0)
+            // With nothing selected there is no mapped value, so 0 is returned.
+            if (index >= 0)
             {
                 return valueToIndex[index];
             }
