@@ -28,11 +28,11 @@ namespace RalvaBex.DropDownHandler
             {
                 AdjustBox(DropdownModes.Keys.First(), new DropDownCategories.SkipData());
             }
-            // The handler receives the box's SelectedIndex, which counts only the visible items.
+            // The handler receives the selected option's position in the full mode list.
             if (eventFunction != null)
             {
                 (ComboItem as DropdownBox).DropDownChange += (s, e)=>EventFunction(s, 
-                    new DropdownChangedEventArgs((ComboItem as ComboBox).SelectedIndex));
+                    new DropdownChangedEventArgs(DropdownModes[currentMode].IndexOf((ComboItem as ComboBox).SelectedItem?.ToString())));
             }
 
         }
@@ -48,6 +48,7 @@ namespace RalvaBex.DropDownHandler
                 DropdownBox comboItem = ComboItem as DropdownBox;
                 comboItem.Clear();
                 bool skipTypes = skipData.skipTypes != null;
+                hidingOptions = skipTypes;
                 for (int i = 0; i < DropdownModes[mode].Count; i++)
                 {
                     if (!skipTypes || !skipData.skipTypes.Contains(i))
@@ -58,8 +59,8 @@ namespace RalvaBex.DropDownHandler
 
                     }
                 }
-                // Selects the first option of the full list even if it was skipped.
-                comboItem.SelectedItem = DropdownModes[mode].First();
+                // Selects the first option that was not skipped.
+                comboItem.SelectedItem = DropdownModes[mode].Where((o, i) => !skipTypes || !skipData.skipTypes.Contains(i)).FirstOrDefault();
             }
         }
 
@@ -76,7 +77,7 @@ namespace RalvaBex.DropDownHandler
 
                 }
             }
-            comboItem.SelectedItem = DropdownModes[currentMode].First();
+            comboItem.SelectedItem = DropdownModes[currentMode].Where((o, i) => !skipTypes || !skipData.skipTypes.Contains(i)).FirstOrDefault();
             // Marks that options are hidden so ResetDropdowns knows a rebuild is needed.
             hidingOptions = true;
         }
