@@ -289,16 +289,16 @@ namespace RalvaBex.Graph
             int colIndex = 0;
             int count = 0;
 
-            // Database numbers are only scanned up to the plot count. A database numbered higher
-            // than that count is not laid out here.
-            for (int dbNum = 1; dbNum <= gc; dbNum++)
+            // Database numbers are scanned up to the plot count or the highest database number,
+            // whichever is larger.
+            int lastDb = Graphs.Count == 0 ? gc : Math.Max(gc, Graphs.Keys.Max());
+            for (int dbNum = 1; dbNum <= lastDb; dbNum++)
             {
                 if (Graphs.ContainsKey(dbNum))
                 {
-                    int countJ = Graphs[dbNum].Count;
-                    // Plot numbers are assumed to run 1..Count. Removing an entry in this loop
-                    // does not change countJ, because it was read beforehand.
-                    for (int j = 1; j <= countJ; j++)
+                    // Plot numbers are visited in ascending order from a copy of the keys, so
+                    // removing an entry in this loop is safe.
+                    foreach (int j in Graphs[dbNum].Keys.OrderBy(x => x).ToList())
                     {
                         if (Graphs[dbNum].ContainsKey(j))
                         {
@@ -333,17 +333,6 @@ namespace RalvaBex.Graph
                             }
                         }
                     }
-                }
-            }
-
-            // Takes panels of databases beyond the laid-out range off the grid but keeps them in
-            // Graphs.
-            for (int dbNum = gc + 1; dbNum <= Graphs.Count; dbNum++)
-            {
-                int countJ = Graphs[dbNum].Count;
-                for (int j = 1; j <= countJ; j++)
-                {
-                    graphTableLayoutPanel.Controls.Remove(Graphs[dbNum][j]);
                 }
             }
 
