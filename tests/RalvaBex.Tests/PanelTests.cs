@@ -248,6 +248,21 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void TaskDistributionOfTheSecondSelectedMeasurementReadsItsOwnTasks()
+        {
+            var folder = SampleFolder.Create();
+            using (var connection = new SQLiteConnection("Data Source=" + folder + "eis.idf.sqlite"))
+            {
+                connection.Open();
+                new SQLiteCommand("INSERT INTO method VALUES (1,'Tasks','1'),(1,'Tasks.Tech[1]','EIS'),(1,'Tasks.Label[1]','CH1:')", connection).ExecuteNonQuery();
+            }
+            var db = new SelectedDatabase { Row = new MeasurementGridItem(DateTime.Now, DateTime.Now, "", "eis.idf.sqlite", 0, 1, "Impedance", "", "", "", "Constant E", "", "", folder) { Selected_Number = "2" } };
+            var distribution = (Handlers.TaskDistribution)typeof(MQPHandler).GetMethod("GetTaskDistribution", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(program.ProcessHandler.MQPHandler, new object[] { db });
+            Assert.Single(distribution.ImpedanceBreakdown);
+        }
+
+        [Fact]
         public void AutoOptimizerReducesEveryListedMeasurement()
         {
             program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 2);

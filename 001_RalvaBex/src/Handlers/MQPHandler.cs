@@ -645,20 +645,20 @@ namespace RalvaBex.Handlers
                         int loopdepth = 0;
                         for (int i = 1; i <= numTasks; ++i)
                         {
-                            object loopTrans = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Loop[{i}]' AND measurement_id={db.Number}");
+                            object loopTrans = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Loop[{i}]' AND measurement_id={db.MeasurementID}");
                             // A "LoopStart" is taken only when not already inside a loop. Nested
                             // loops are therefore not tracked: the outer one stays in control.
                             if (loopTrans != null && !inPulseLoop && loopdepth < i)
                             {
                                 if ((string)loopTrans == "LoopStart")
                                 {
-                                    object numCycles = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Cycles[{i}]' AND measurement_id={db.Number}");
+                                    object numCycles = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Cycles[{i}]' AND measurement_id={db.MeasurementID}");
                                     inPulseLoop = true;
                                     loopdepth = i;
                                     numCyclesInLoop = int.Parse((string)numCycles);
                                 }
                             }
-                            object taskTypeO = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Label[{i}]' AND measurement_id={db.Number}");
+                            object taskTypeO = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Label[{i}]' AND measurement_id={db.MeasurementID}");
                             if (taskTypeO != null)
                             {
                                 if (!isCharge)
@@ -705,7 +705,7 @@ namespace RalvaBex.Handlers
                                     }
                                 }
                             }
-                            object ch = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Tech[{i}]' AND measurement_id={db.Number}");
+                            object ch = DatabaseHandler.RunQuery(conn, $"SELECT v FROM method WHERE k='Tasks.Tech[{i}]' AND measurement_id={db.MeasurementID}");
                             if (ch != null)
                             {
                                 if ((string)ch == "EIS" || (string)ch == "DC+AC")
