@@ -187,6 +187,11 @@ namespace RalvaBex.Handlers
                                rows[i].Cells["File"].Value.ToString();
 
                 // File.GetAttributes throws if the file does not exist.
+                if (!File.Exists(file))
+                {
+                    UpdateProgress();
+                    continue;
+                }
                 FileAttributes attributes = File.GetAttributes(file); // check if it's an archive
 
                 // Only files with the Archive attribute set are reduced (Unix file systems have no
