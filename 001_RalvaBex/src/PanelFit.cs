@@ -313,17 +313,16 @@ namespace RalvaBex
         internal KeyValuePair<string, int> GetSelectedFitPar()
         {
             var selectedPar = new KeyValuePair<string, int>();
-            Task.Factory.StartNew(() =>
+            // Invoke runs the read on the UI thread and returns once it is done, also when called
+            // from the UI thread itself.
+            Invoke(new Action(() =>
             {
                 // With nothing selected, the pair ("R", 1) is used as the reference parameter.
                 if (ComboBoxPar.SelectedValue != null)
                     selectedPar = (KeyValuePair<string, int>)ComboBoxPar.SelectedItem;
                 else
                     selectedPar = new KeyValuePair<string, int>("R", 1);
-            },
-            System.Threading.CancellationToken.None,
-            TaskCreationOptions.None,
-            ToolHandler._uiScheduler);
+            }));
             return selectedPar;
         }
 
