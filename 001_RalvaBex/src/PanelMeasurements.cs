@@ -376,7 +376,7 @@ namespace RalvaBex
             this.DataGridMeasurements.Columns["Method"].Visible = Settings.Default.ShowColumnMethod;
             this.DataGridMeasurements.Columns["Method"].HeaderText = SettingsExtensions.AttributeDescription<Settings>(Settings.Default.Properties["ShowColumnMethod"]);
             this.DataGridMeasurements.Columns["Start_Time"].Visible = Settings.Default.ShowColumnStartTime;
-            this.DataGridMeasurements.Columns["Start_Time"].HeaderText = SettingsExtensions.AttributeDescription<Settings>(Settings.Default.PropertyValues["ShowColumnStartTime"]);
+            this.DataGridMeasurements.Columns["Start_Time"].HeaderText = SettingsExtensions.AttributeDescription<Settings>(Settings.Default.Properties["ShowColumnStartTime"]);
             this.DataGridMeasurements.Columns["End_Time"].Visible = Settings.Default.ShowColumnEndTime;
             this.DataGridMeasurements.Columns["End_Time"].HeaderText = SettingsExtensions.AttributeDescription<Settings>(Settings.Default.Properties["ShowColumnEndTime"]);
             
@@ -958,7 +958,7 @@ namespace RalvaBex
                              var dbver = ToolHandler.ConvertObjectInput<int>(reader.GetValue(13));
                              var subchannel = ToolHandler.ConvertObjectInput<int>(reader.GetValue(14));
                              // Index 15 exists only when version >= 5 adds the path column.
-                             var path2 = ToolHandler.ConvertObjectInput<string>(reader.GetValue(15));
+                             var path2 = version >= 5 ? ToolHandler.ConvertObjectInput<string>(reader.GetValue(15)) : "";
                              item = new MeasurementGridItem(startTime, endTime, alias, file, size, id, method, operatorName, project, serial, technique, title, active ? "active" : "", Settings.Default.MeasurementPath, path2);
                          }
                      }
