@@ -25,6 +25,9 @@ namespace RalvaBex
         //These variables can be used to check if any changes happened since last drawing. The graph only updates on a change
         private int CurrentPoint;
         private int CurrentLine;
+        private int CurrentSet;
+        private int CurrentImpedance;
+        private bool CurrentHarmonics;
 
         private readonly bool InitFloatSize;
         private readonly ProcessHandler ProcessHandler;
@@ -374,16 +377,19 @@ namespace RalvaBex
 
 
 
-                // Only a change of point or line triggers a fetch. A change of view, set,
-                // impedance channel or the Harmonics box alone keeps the current plot.
-                if (CurrentPoint != point || CurrentLine != line)
+                // A change of point, line, set, impedance channel or the Harmonics box triggers a
+                // fetch. The view itself is not compared; callers pass it as set.
+                if (CurrentPoint != point || CurrentLine != line || CurrentSet != set || CurrentImpedance != impedanceNumber || CurrentHarmonics != BtnHarmonics.Checked)
                 {
                     var (pointplotswave, sigData) = ProcessHandler.MQPHandler.GetOscData(point, impedanceNumber, set, BtnHarmonics.Checked);//If graph is different, get new data
 
                     // The cache is updated before the null check, so a point that returns no data
-                    // is not fetched again until the point or line changes.
+                    // is not fetched again until the point, line, set, channel or mode changes.
                     CurrentPoint = point;
                     CurrentLine = line;
+                    CurrentSet = set;
+                    CurrentImpedance = impedanceNumber;
+                    CurrentHarmonics = BtnHarmonics.Checked;
 
                     // The plot is cleared before the null check, so missing data leaves an empty
                     // graph with the previous point's metadata still listed.

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using RalvaBex.Configs;
 using RalvaBex.DataHandling;
+using RalvaBex.Graph;
 using RalvaBex.Panels;
 using Xunit;
 
@@ -65,6 +66,17 @@ namespace RalvaBex.Tests
             Assert.Equal(2 * 193.06977288832496, harmonics.x[1], 9);
             Assert.Equal(new double[] { 1000, 800, 50 }, harmonics.y.Take(3).Select(v => Math.Round(v)));
             Assert.Equal(new double[] { 800, 0, 100 }, harmonics.z.Take(3).Select(v => Math.Round(v)));
+        });
+
+        [Fact]
+        public void SignalViewFetchesAgainWhenItsHarmonicsBoxChangesOnTheSamePoint() => WithOscMeasurement(() =>
+        {
+            var sig = PanelManager.GetDockPanel<PanelSigView>(DockPanelEnum.SigView);
+            var graph = (GraphPanel)program.Run(() => Find(sig, c => c is GraphPanel));
+            program.Run(() => { sig.BtnSigView.Checked = true; sig.BtnHarmonics.Checked = false; sig.UpdateSignalView(1, 1, 4, 1, 1); });
+            Assert.Equal(32, program.Run(() => graph.GetData()[0].X.Length));
+            program.Run(() => { sig.BtnHarmonics.Checked = true; sig.UpdateSignalView(1, 1, 4, 1, 1); });
+            Assert.Equal(15, program.Run(() => graph.GetData()[0].X.Length));
         });
 
         [Fact]
