@@ -35,7 +35,7 @@ namespace RalvaBex
 
                 new ProcessHandler(args);
 
-                mutex.ReleaseMutex();
+                mutex.Dispose();
             }
             else if (firstInstance)
             {
