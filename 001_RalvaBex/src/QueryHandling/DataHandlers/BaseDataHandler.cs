@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Globalization;
 
 using static RalvaBex.DatabaseHandler;
 
@@ -399,7 +400,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         SQLiteConnection conn = OpenDB(db.File);
 
                         string activemassunit = GetMethodParam(conn, db.MeasurementID, "BCcontrol.ActiveMassUnit");
-                        activemass = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.ActiveMass"));
+                        activemass = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.ActiveMass"), CultureInfo.InvariantCulture);
                         switch (activemassunit)
                         {
                             case "2":
@@ -414,7 +415,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         }
 
                         string densityunit = GetMethodParam(conn, db.MeasurementID, "BCcontrol.DensityUnit");
-                        density = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.Density"));
+                        density = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.Density"), CultureInfo.InvariantCulture);
                         switch (densityunit)
                         {
                             case "2":
@@ -429,7 +430,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         }
 
                         string areaunit = GetMethodParam(conn, db.MeasurementID, "BCcontrol.AreaUnit");
-                        area = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.Area"));
+                        area = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.Area"), CultureInfo.InvariantCulture);
                         switch (areaunit)
                         {
                             case "2":
@@ -444,7 +445,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         }
 
                         string crateunit = GetMethodParam(conn, db.MeasurementID, "BCcontrol.CrateUnit");
-                        crate = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.Crate"));
+                        crate = Convert.ToDouble(GetMethodParam(conn, db.MeasurementID, "BCcontrol.Crate"), CultureInfo.InvariantCulture);
                         switch (crateunit)
                         {
                             // Unit codes 3 and 0 both divide by 3600, for example 7200 becomes 2.
