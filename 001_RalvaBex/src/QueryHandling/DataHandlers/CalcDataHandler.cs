@@ -195,22 +195,20 @@ namespace RalvaBex.QueryHandling.DataHandlers
                                 };
                                 foreach (var analysis in element.Value)
                                 {
-                                    // The analysis ids of an instance are read as one range from
-                                    // Min to Max. Rows are paired with cycles by position, so a
-                                    // row inside the range that belongs to another instance shifts
-                                    // the pairing or runs past the list and throws.
-                                    int mincount = analysisDictionary[element.Key][analysis.Key].Min();
-                                    int maxcount = analysisDictionary[element.Key][analysis.Key].Max();
+                                    // Only the analysis ids of this instance are read. Each row is
+                                    // paired with the cycle at the position of its analysis id.
+                                    string idList = string.Join(",", analysisDictionary[element.Key][analysis.Key]);
 
-                                    string dataGetQuery = $"SELECT analysis_id, v FROM analysis_data WHERE k = 'Fit.Value[{i}]' AND analysis_id >= {mincount} AND analysis_id <= {maxcount}";
-                                    string dataGetQueryError = $"SELECT analysis_id, v FROM analysis_data WHERE k = 'Fit.Error%[{i}]' AND analysis_id >= {mincount} AND analysis_id <= {maxcount}";
+                                    string dataGetQuery = $"SELECT analysis_id, v FROM analysis_data WHERE k = 'Fit.Value[{i}]' AND analysis_id IN ({idList})";
+                                    string dataGetQueryError = $"SELECT analysis_id, v FROM analysis_data WHERE k = 'Fit.Error%[{i}]' AND analysis_id IN ({idList})";
 
                                     int an_id = 0;
                                     RunQueryReader(conn, dataGetQuery, delegate (SQLiteDataReader reader)
                                     {
                                         while (reader.Read())
                                         {
-                                            storage.AddPoint(analysis.Key, analysis.Value[an_id++], Convert.ToDouble(reader.GetValue(1), CultureInfo.InvariantCulture));
+                                            an_id = analysisDictionary[element.Key][analysis.Key].IndexOf(reader.GetInt32(0));
+                                            storage.AddPoint(analysis.Key, analysis.Value[an_id], Convert.ToDouble(reader.GetValue(1), CultureInfo.InvariantCulture));
                                         }
                                     });
 
@@ -219,7 +217,8 @@ namespace RalvaBex.QueryHandling.DataHandlers
                                     {
                                         while (reader.Read())
                                         {
-                                            storageError.AddPoint(analysis.Key, analysis.Value[an_id++], Convert.ToDouble(reader.GetValue(1), CultureInfo.InvariantCulture));
+                                            an_id = analysisDictionary[element.Key][analysis.Key].IndexOf(reader.GetInt32(0));
+                                            storageError.AddPoint(analysis.Key, analysis.Value[an_id], Convert.ToDouble(reader.GetValue(1), CultureInfo.InvariantCulture));
                                         }
                                     });
                                 }
