@@ -217,13 +217,13 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                                 combined.Add(splitpoints.splitPoints);
                             }
                         }
-                        // Legends are added for every cycle, including empty ones, while only
-                        // non-empty curves go into the combined list, so the two counts can
-                        // differ.
+                        // Legends are added only for non-empty cycles, matching the curves that
+                        // go into the combined list.
                         foreach ((SplitPointsContainer splitpoints, string legend, PlotMetaData metadata) in split)
                         {
                             meta.UpdateMetaData(metadata, false);
-                            meta.legends.Add(legend);
+                            if (splitpoints.Count() > 0)
+                                meta.legends.Add(legend);
                         }
 
                     }
@@ -240,7 +240,8 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                         foreach ((SplitPointsContainer splitpoints, string legend, PlotMetaData metadata) in splitD)
                         {
                             meta.UpdateMetaData(metadata, false);
-                            meta.legends.Add(legend);
+                            if (splitpoints.Count() > 0)
+                                meta.legends.Add(legend);
                         }
 
                     }
