@@ -99,6 +99,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                 string append = "";
                 if (multiChannel)
                     append = $"Ch {ch.Key} ";
+                lastLevel = -1;
 
                 foreach (int id in idsToPlot)
                 {
@@ -112,8 +113,8 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
                         // A new group starts on the first record, on a level change for
                         // non-impedance methods, or on a cycle change for impedance current or
-                        // potential scans. lastLevel keeps its value across channels, so each
-                        // channel's first record can continue the previous group.
+                        // potential scans. lastLevel is reset for each channel, so each
+                        // channel's first record starts a new group.
                         if (lastLevel == -1 ||
                             ((db.Method != "Impedance" && lastLevel != dataLUT.ReverseLookup[id].Level) ||
                                 (db.Method == "Impedance" && (db.Technique == "CurrentScan" || db.Technique == "PotentialScan") && lastChargeCycle != dataLUT.ReverseLookup[id].Cycle)))
@@ -199,6 +200,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
 
                 List<SplitPoints> combined = new List<SplitPoints>();
                 List<SplitPoints> combinedBaseImpedances = new List<SplitPoints>();
+                List<int> combinedBaseValues = new List<int>();
 
                 PlotMetaData meta = new PlotMetaData();
 
@@ -208,6 +210,7 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                     {
                         combined.Add(kv.Value.Item2.splitPoints);
                         combinedBaseImpedances.Add(kv.Value.Item3.splitPoints);
+                        combinedBaseValues.Add(baseImpedances.TryGetValue(kv.Key, out int baseValue) ? baseValue : 0);
                         meta.UpdateMetaData(kv.Value.metadata, false);
                     }
                 }
@@ -215,9 +218,9 @@ namespace RalvaBex.QueryHandling.QueryProcessors
                 // The legend range uses the smallest and largest level collected. allLevels is
                 // filled in combined mode, so it is not empty once a point has been found.
                 ProcessHandler.PlotWindowHandler.SetMultiDataSet(q, myMS ? 1 : db.Number, 1, combined.ToArray(), GetImpedanceText(q, db, selection, dataLUT, idsToPlot, -1, allLevels.Min(), allLevels.Max()), meta, (myMS && db.Number == 1) || (!myMS), $"{q.Y} ({db.SerialNumber})", $"{q.Z} ({db.SerialNumber})");
-                // The base impedance values are passed in dictionary order. In combined mode they
-                // do not pair one-to-one with the curves when a group was skipped.
-                ProcessHandler.PlotWindowHandler.SetMultiBaseImpedanceData(q, myMS ? 1 : db.Number, 1, combinedBaseImpedances, baseImpedances.Values.ToList());
+                // The base impedance values are collected per plotted group, so they pair
+                // one-to-one with the curves.
+                ProcessHandler.PlotWindowHandler.SetMultiBaseImpedanceData(q, myMS ? 1 : db.Number, 1, combinedBaseImpedances, combinedBaseValues);
 
                 SetTitles(q, q.View, db.Number, 1);
             }
