@@ -430,9 +430,9 @@ namespace RalvaBex
                 // every time so it can follow a growing file.
                 if (minPoint == -1)
                 {
-                    // No join condition is given, so the measurement filter does not limit which
-                    // point rows are joined.
-                    var minQuery = string.Format("SELECT min(point_id) FROM point INNER JOIN measurementpart WHERE measurement_id={0}", MeasurementID);
+                    // The join condition ties each point to its measurementpart, so the
+                    // measurement filter limits which point rows are joined.
+                    var minQuery = string.Format("SELECT min(point_id) FROM point INNER JOIN measurementpart WHERE measurement_id={0} AND point.measurementpart_id = measurementpart.measurementpart_id", MeasurementID);
                     var q = DatabaseHandler.RunQuery(File, minQuery);
                     if (q != null && q != DBNull.Value)
                     {
@@ -451,7 +451,7 @@ namespace RalvaBex
         {
             get
             {
-                var maxQuery = string.Format("SELECT max(point_id) FROM point INNER JOIN measurementpart WHERE measurement_id={0}", MeasurementID);
+                var maxQuery = string.Format("SELECT max(point_id) FROM point INNER JOIN measurementpart WHERE measurement_id={0} AND point.measurementpart_id = measurementpart.measurementpart_id", MeasurementID);
                 var q = DatabaseHandler.RunQuery(File, maxQuery);
                 if (q != null && q != DBNull.Value)
                 {
