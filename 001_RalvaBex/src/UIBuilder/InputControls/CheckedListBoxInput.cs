@@ -21,9 +21,9 @@ namespace RalvaBex.UIBuilder.InputControls
             ListBox.ThreeDCheckBoxes = true;
             this.variableName = inputControlData.VariableName;
             Format();
-            // ItemCheck fires before the checked state changes, so actions called from it receive
-            // the checked items as they were before the click.
-            ListBox.ItemCheck += (s, e) => ExecuteActions();
+            // ItemCheck fires before the checked state changes, so actions are posted to run
+            // after the change has been applied.
+            ListBox.ItemCheck += (s, e) => ListBox.BeginInvoke(new MethodInvoker(() => ExecuteActions()));
             // Items are added after the handler is attached; adding items does not raise
             // ItemCheck.
             foreach (var value in inputControlData.ListValues)
