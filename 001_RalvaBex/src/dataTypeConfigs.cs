@@ -224,8 +224,8 @@ namespace RalvaBex
 
         /// <summary>
         /// Columns offered to the user, in display order. Each entry pairs a file code with a
-        /// Column and a UI name. The pairing here is kept separately from CharToColumnDictonary, so
-        /// a code can map to different Columns in the two tables.
+        /// Column and a UI name. The pairing here is kept separately from CharToColumnDictonary and
+        /// must agree with it.
         /// </summary>
         internal static readonly List<ColumnInfo> ColumnInfoList = new List<ColumnInfo>()
         {
@@ -237,8 +237,8 @@ namespace RalvaBex
             new ColumnInfo() { Column = Column.Frequency, DisplayName = "Frequency", ColumnChar = 'f'} ,
             new ColumnInfo() { Column = Column.Z1, DisplayName = "Z1", ColumnChar = '1'} ,
             new ColumnInfo() { Column = Column.Z2, DisplayName = "Z2", ColumnChar = '2'} ,
-            new ColumnInfo() { Column = Column.Z1, DisplayName = "Y1", ColumnChar = '5'},
-            new ColumnInfo() { Column = Column.Z2, DisplayName = "Y2", ColumnChar = '6'},
+            new ColumnInfo() { Column = Column.Y1, DisplayName = "Y1", ColumnChar = '5'},
+            new ColumnInfo() { Column = Column.Y2, DisplayName = "Y2", ColumnChar = '6'},
             new ColumnInfo() { Column = Column.ZAbs, DisplayName = "|Z|", ColumnChar = 'z'},
             new ColumnInfo() { Column = Column.Phase, DisplayName = "Phase", ColumnChar = 'p'} ,
             new ColumnInfo() { Column = Column.Fdn1, DisplayName = "Fit Value 1", ColumnChar = '3'} ,
