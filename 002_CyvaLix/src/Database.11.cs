@@ -194,12 +194,12 @@ namespace CyvaLix
     }
 
     /// <summary>
-    /// "hh" is the 12-hour hour with no AM/PM marker, so 15:30:00 and 03:30:00 give the same text,
-    /// for example "2020-01-01 03:30:00".
+    /// "HH" is the 24-hour hour, so 15:30:00 and 03:30:00 give distinct text,
+    /// for example "2020-01-01 15:30:00".
     /// </summary>
     public static string ConvertDateTime(DateTime dtString)
     {
-      return dtString.ToString("yyyy-MM-dd hh:mm:ss");
+      return dtString.ToString("yyyy-MM-dd HH:mm:ss");
     }
 
     public enum PointDataType
