@@ -377,9 +377,9 @@ namespace CyvaLix
                         GetStartEndRowsForPage(conn, measurementId, EndPage, RowsPerPage, out startPageEnd, out endpoint);
                     }
 
-                    // count goes in as the capacity of data. At most RowsPerPage rows are copied,
+                    // The length of data is its capacity. At most that many rows are copied,
                     // even when the id range spans several pages.
-                    count = (int)RowsPerPage;
+                    count = data.Length;
                     ret = GetPointUnpagedData(dBHash, measurementId, startpoint, endpoint, data, ref count);
                 }
 
@@ -433,9 +433,13 @@ namespace CyvaLix
                     GetStartEndRowsForPage(conn, measurementId, 1, 1, out startpoint, out endpoint);
                     if (StartPoint == startpoint)
                     {
-                        skipFirstRecord = false;
-                        // Moving the start one id lower takes in one more record, so the first
-                        // point gets a relative-time row before it.
+                        using (SQLiteCommand cmd = new SQLiteCommand("SELECT 1 FROM point_expanded_status WHERE point_id = @point_id", conn))
+                        {
+                            cmd.Parameters.AddWithValue("@point_id", StartPoint - 1);
+                            skipFirstRecord = cmd.ExecuteScalar() != null;
+                        }
+                        // Moving the start one id lower takes in one more record; one that exists
+                        // belongs to an earlier measurement and is skipped.
                         StartPoint--;
                     }
 
@@ -452,7 +456,7 @@ namespace CyvaLix
                                     pf.eovl,
                                     pf.iovl,
                                     pf.t,
-                                    pf.t - LAG(pf.t,1,0) OVER (partition by mp.measurement_id Order by pf.point_id ASC) rel_time,
+                                    pf.t - IFNULL((SELECT pp.t FROM point_expanded_status pp LEFT JOIN measurementpart mpp ON pp.measurementpart_id = mpp.measurementpart_id WHERE mpp.measurement_id = mp.measurement_id AND pp.point_id < pf.point_id ORDER BY pp.point_id DESC LIMIT 1), 0) rel_time,
                                     {0},
                                     {1},
 									IFNULL(fra.f,0) [f],

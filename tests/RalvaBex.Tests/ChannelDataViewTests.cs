@@ -59,6 +59,7 @@ namespace RalvaBex.Tests
             Find<Button>("ButtonNextPage").PerformClick();
 
             Assert.Equal(new[] { 6.0, 7, 8, 9, 10 }, GridPoints.Select(p => p.Time));
+            Assert.Equal(1.0, GridPoints[0].RelativeTime);
             Assert.Equal("3", Find<Label>("TextNumPages").Text);
         }
 
