@@ -69,7 +69,7 @@ namespace CyvaLix
                 uint tasks = 0;
                 uint loopCycles = 0;
                 bool noTaskIssues = true;
-                ExecuteScalar(DbHash, "SELECT v FROM method WHERE k='Tasks'", ref tasks);
+                ExecuteScalar(DbHash, $"SELECT v FROM method WHERE measurement_id={measuremenId} AND k='Tasks'", ref tasks);
                 // With no Tasks entry, or zero tasks, the stored Cycles value is returned
                 // unchanged.
                 if (tasks != 0)
@@ -79,7 +79,7 @@ namespace CyvaLix
                     for (int task = 1; task <= tasks; task++)
                     {
                         object taskValue = RunQuery(DbConnectionList[DbHash].DBConnection,
-                            $"SELECT v FROM method WHERE k='Tasks.Loop[{task}]'");
+                            $"SELECT v FROM method WHERE measurement_id={measuremenId} AND k='Tasks.Loop[{task}]'");
                         if (taskValue != null)
                         {
                             // Valid task, check for issues or update cycles
@@ -88,7 +88,7 @@ namespace CyvaLix
                             {
                                 // Loop task, add number of loops
                                 uint ci = 0;
-                                ExecuteScalar(DbHash, $"SELECT v FROM method WHERE k='Tasks.Cycles[{task}]'", ref ci);
+                                ExecuteScalar(DbHash, $"SELECT v FROM method WHERE measurement_id={measuremenId} AND k='Tasks.Cycles[{task}]'", ref ci);
                                 loopCycles += ci;
                             }
                             else if ((string)taskValue == "MultiCycle" || (string)taskValue == "onLimit")
