@@ -215,7 +215,8 @@ namespace CyvaLix
             {
                 using (SQLiteCommand cmd = new SQLiteCommand("SELECT value FROM metadata where UPPER(key) = UPPER('DatabaseVersion')", db))
                 {
-                    dbVersion = Convert.ToInt32(cmd.ExecuteScalar());
+                    object res = cmd.ExecuteScalar();
+                    if (res != null) dbVersion = Convert.ToInt32(res);
                 }
             }
             catch (Exception ex)
@@ -799,7 +800,7 @@ WHERE pf.point_id = {2}", Evalue, Ivalue, pointid);
                             int t = 0;
                             while (reader.Read() && recordcount < length)
                             {
-                                for (int i = 0; i < 32; i++)
+                                for (int i = 0; i < 32 && t < length; i++)
                                 {
                                     unmanagedArray[t].ID = reader.GetDouble(0);
                                     unmanagedArray[t].X = reader.GetDouble(i + 1);
@@ -831,10 +832,11 @@ WHERE pf.point_id = {2}", Evalue, Ivalue, pointid);
                             int t = 0;
                             while (reader.Read() && t < length)
                             {
-                                while (unmanagedArray[t].ID != reader.GetDouble(0))
+                                while (t < recordcount && unmanagedArray[t].ID != reader.GetDouble(0))
                                 {
                                     t++;
                                 }
+                                if (t >= recordcount) break;
                                 unmanagedArray[t].Y = reader.GetDouble(1);
                                 unmanagedArray[t].Z = reader.GetDouble(2);
                                 t++;
