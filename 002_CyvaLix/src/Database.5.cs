@@ -93,7 +93,7 @@ namespace CyvaLix {
         /// The parts array is filled in place and must hold at least length entries; the CycliScan
         /// and mixed-mode branches write one entry per part found without checking bounds. They
         /// return true only when the number found equals length. The plain impedance branch fills
-        /// only entry 0 and returns false whatever it reads.
+        /// only entry 0 and returns true once it has read it.
         /// </summary>
         public static bool GetImpedanceParts(Int32 dbHash, Int32 measurementId, [In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] ImpedancePart[] parts, int length)
         {
@@ -123,6 +123,7 @@ WHERE part.measurement_id = {0}
                                 parts[0].MeasurementPartId = reader.GetInt32(0);
                                 parts[0].PointIdStart = reader.GetInt32(1);
                                 parts[0].PointIdEnd = reader.GetInt32(2);
+                                res = true;
                             }
                         }
                     }
@@ -652,7 +653,7 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
                                         file.WriteLine(titel);
                                     }
 
-                                    dataTransformService.CheckTransformListApplicable(transformlist,columns);
+                                    dataTransformService.CheckTransformListApplicable(transformlist,outputColumns);
 
                                     // Scientific notation with at least one digit after the point,
                                     // even when precision is 0 or negative. Example: precision 3
@@ -661,7 +662,7 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
 
                                     while(reader.Read()) {
                                         // for each column in the database query
-                                        string[] parsedTuples = new string[originalColumnCount];
+                                        string[] parsedTuples = new string[originalColumnIndex];
                                         double[] vals = new double[originalColumnCount];
                                         // Reads the first originalColumnCount fields by position,
                                         // so the query built from the expanded list must return
@@ -683,12 +684,10 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
                                         // (originalColumnIndex 2).
                                         double[] mergedVals = new double[originalColumnIndex];
                                         for(int i = 0; i < originalColumnCount; ++i) {
-                                            // Only bounds above 1 are treated as calculations, so
-                                            // a calculated column with a single source column is
-                                            // copied as a plain value and its calculation is not
-                                            // applied, which also leaves calculationIndex out of
-                                            // step with later calculations.
-                                            if(ColumnBounds[sourceIndex] > 1) {
+                                            // Columns found in the calculation table are treated
+                                            // as calculations, whatever their number of source
+                                            // columns.
+                                            if(ColumnInfo.CalculationColumnTable.ContainsKey(outputColumns[sourceIndex])) {
                                                 var items = vals.Skip(i).Take(ColumnBounds[sourceIndex]).ToArray();
                                                 mergedVals[sourceIndex] = calculations[calculationIndex](items);
                                                 calculationIndex++;
@@ -708,12 +707,10 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
                                             for(int i = 0; i < transformlist.Count(); i++) {
                                                 IDataTransform appliedTransform = transformlist.Item(i);
                                                 if(appliedTransform.applied) {
-                                                    // The index is looked up in the expanded column list
-                                                    // but used to write into mergedVals, which is
-                                                    // indexed by requested column. The two indexes agree
-                                                    // only until the first calculated column. A target
-                                                    // that is not in the list gives -1 and throws.
-                                                    int index = Array.IndexOf(columns,appliedTransform.targetColumn);
+                                                    // The index is looked up in the requested column list,
+                                                    // which is how mergedVals is indexed; only targets in
+                                                    // that list are marked applied.
+                                                    int index = Array.IndexOf(outputColumns,appliedTransform.targetColumn);
                                                     mergedVals[index] = dataTransformService.ApplyTransForm(appliedTransform,mergedVals,outputColumns);
                                                 } 
                                             }

@@ -82,6 +82,17 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void UserDefinedCalculatedColumnWritesOneValueInItsPlace()
+        {
+            var info = Info("out.csv", "eis.idf.sqlite");
+            new UserDefinedExporter(null).ExportUserData(info, new[] { Column.ZAbs, Column.Frequency, Column.Phase });
+
+            var lines = File.ReadAllLines(info.FileName);
+            Assert.Equal("ZAbs;Frequency [Hz];Phase", lines[0]);
+            Assert.Equal(new[] { "1.015E+002", "1.000E+004", "-9.018E+000" }, lines[1].Split(';'));
+        }
+
+        [Fact]
         public void NoTickedColumnWritesNothing()
         {
             var info = Info("out.csv", "cv.idf.sqlite");
