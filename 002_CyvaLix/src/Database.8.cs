@@ -719,10 +719,9 @@ namespace CyvaLix
                                 unmanagedArray[recordcount].Y = reader.GetDouble(1);
                                 unmanagedArray[recordcount].Z = reader.GetDouble(2);
 
-                                // The value returned by ApplyTransforms is discarded here, so the
-                                // stored point keeps its untransformed values when GarteniaPoint
-                                // is a struct. QueryXYZINew instead stores the returned point.
-                                ApplyTransforms(unmanagedArray[recordcount], transformList, columns);
+                                // The value returned by ApplyTransforms is stored back into the
+                                // array, as QueryXYZINew also stores the returned point.
+                                unmanagedArray[recordcount] = ApplyTransforms(unmanagedArray[recordcount], transformList, columns);
 
                                 unmanagedArrayPointIDs[recordcount] = reader.GetInt32(3);
 
