@@ -766,8 +766,8 @@ namespace CyvaLix
         public static string GetTechnique(int dbHash)
         {
             // Takes the technique of whichever row the query returns first. If the query gives
-            // null, the ToString call throws NullReferenceException.
-            return RunQuery(GetConnection(dbHash), "SELECT v FROM method WHERE k='Technique'").ToString();
+            // null, an empty string is returned.
+            return RunQuery(GetConnection(dbHash), "SELECT v FROM method WHERE k='Technique'")?.ToString() ?? "";
         }
 
         private static bool ExistTableInternal(string table, SQLiteConnection connection)
