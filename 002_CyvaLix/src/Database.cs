@@ -382,7 +382,7 @@ namespace CyvaLix
                 if(connection != null)
                 {
                     // The LEFT OUTER JOIN returns a row for a type 5 analysis that has no data.
-                    // GetString on the null K then throws, and the method returns false.
+                    // Such rows have a null K and are skipped.
                     var sql = string.Format("SELECT analysis_data.K, analysis_data.V FROM analysis LEFT OUTER JOIN analysis_data ON analysis.analysis_id = analysis_data.analysis_id WHERE analysis.measurement_id = {0} AND analysis.type = 5 ORDER BY analysis_data.k", measId);
                     using(var cmd = new SQLiteCommand(sql, connection))
                     using(SQLiteDataReader reader = cmd.ExecuteReader())
@@ -391,6 +391,8 @@ namespace CyvaLix
                         valV = string.Empty;
                         while(reader.Read())
                         {
+                            if(reader.IsDBNull(0))
+                                continue;
                             valK += reader.GetString(0);
                             valK += ";";
                             valV += reader.GetString(1);
