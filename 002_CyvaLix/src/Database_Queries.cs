@@ -441,15 +441,15 @@ namespace CyvaLix
 						fitQualityY.PopulationStandardError = GoodnessOfFit.PopulationStandardError(xy, queryYarr2);
 						fitQualityY.R = GoodnessOfFit.R(xy, queryYarr2);
 						fitQualityY.RSquared = GoodnessOfFit.RSquared(xy, queryYarr2);
-						// countQuery - 1 is passed as the degrees-of-freedom argument. Example: 10
-						// points gives 9.
-						fitQualityY.StandardError = GoodnessOfFit.StandardError(xy, queryYarr2, countQuery - 1);
+						// The fitted coefficient count, order + 1, is passed as the degrees-of-freedom
+						// argument, kept below the point count. Example: order 2 gives 3.
+						fitQualityY.StandardError = GoodnessOfFit.StandardError(xy, queryYarr2, Math.Min(order + 1, countQuery - 1));
 						
 						fitQualityZ.CoefficientOfDetermination = GoodnessOfFit.CoefficientOfDetermination(xz, queryZarr2);
 						fitQualityZ.PopulationStandardError = GoodnessOfFit.PopulationStandardError(xz, queryZarr2);
 						fitQualityZ.R = GoodnessOfFit.R(xz, queryZarr2);
 						fitQualityZ.RSquared = GoodnessOfFit.RSquared(xz, queryZarr2);
-						fitQualityZ.StandardError = GoodnessOfFit.StandardError(xz, queryZarr2, countQuery - 1);
+						fitQualityZ.StandardError = GoodnessOfFit.StandardError(xz, queryZarr2, Math.Min(order + 1, countQuery - 1));
 						
 						return new AnalysisData { fitQualityY = fitQualityY, fitQualityZ = fitQualityZ, fittingParametersXY = fittingY2, fittingParametersXZ = fittingZ2, dataAnalysis = dataAnalysis2 };
 					}
