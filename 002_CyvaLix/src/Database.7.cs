@@ -872,7 +872,7 @@ PRIMARY KEY (measurement_id)
                         var conn = DbConnectionList[dbHash]?.DBConnection;
                         var am_unit = GetMethodParam(conn, measurementId, "BCcontrol.ActiveMassUnit");
                         var am = GetMethodParam(conn, measurementId, "BCcontrol.ActiveMass");
-                        activemass = Convert.ToDouble(am);
+                        activemass = Convert.ToDouble(am, System.Globalization.CultureInfo.InvariantCulture);
                         // Unit codes other than those listed leave the value unconverted. Example:
                         // unit "2" with 500 stores 0.5, and unit "0" with 0.5 stores 500.
                         switch (am_unit)
@@ -889,7 +889,7 @@ PRIMARY KEY (measurement_id)
 
                         var d_unit = GetMethodParam(conn, measurementId, "BCcontrol.DensityUnit");
                         var d = GetMethodParam(conn, measurementId, "BCcontrol.Density");
-                        density = Convert.ToDouble(d);
+                        density = Convert.ToDouble(d, System.Globalization.CultureInfo.InvariantCulture);
                         // Unit "0" scales by 1000000 and unit "2" divides by 1000. Unit "1" is
                         // stored as it is.
                         switch (d_unit)
@@ -906,7 +906,7 @@ PRIMARY KEY (measurement_id)
 
                         var a_unit = GetMethodParam(conn, measurementId, "BCcontrol.AreaUnit");
                         var a = GetMethodParam(conn, measurementId, "BCcontrol.Area");
-                        area = Convert.ToDouble(a);
+                        area = Convert.ToDouble(a, System.Globalization.CultureInfo.InvariantCulture);
                         // Unit "0" scales by 10000 and unit "2" divides by 100. Unit "1" is stored
                         // as it is.
                         switch (a_unit)
@@ -923,7 +923,7 @@ PRIMARY KEY (measurement_id)
 
                         var cr_unit = GetMethodParam(conn, measurementId, "BCcontrol.CrateUnit");
                         var cr = GetMethodParam(conn, measurementId, "BCcontrol.Crate");
-                        crate = Convert.ToDouble(cr);
+                        crate = Convert.ToDouble(cr, System.Globalization.CultureInfo.InvariantCulture);
                         // Units "3" and "0" are both divided by 3600.
                         switch (cr_unit)
                         {
