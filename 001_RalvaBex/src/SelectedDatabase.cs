@@ -73,7 +73,8 @@ namespace RalvaBex
                     var conn = DatabaseHandler.OpenDB(File);
                     using (var measurePointsC = new SQLiteCommand("SELECT value FROM metadata WHERE key = 'DatabaseVersion';", conn))
                     {
-                        number = Convert.ToInt32(measurePointsC.ExecuteScalar());
+                        object res = measurePointsC.ExecuteScalar();
+                        if (res != null) number = Convert.ToInt32(res);
                     }
                     // The connection is closed only on the success path; when the query throws,
                     // the catch is reached without this call.
