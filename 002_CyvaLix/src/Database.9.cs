@@ -256,10 +256,8 @@ namespace CyvaLix
                                     pointlist[length].Z = reader.GetDouble(2);
 
                                     // GarteniaPoint is returned by value from ApplyTransforms and
-                                    // the result is discarded here, so what ends up in
-                                    // pointlist[length] depends on whether GarteniaPoint is a
-                                    // struct or a class.
-                                    ApplyTransforms(pointlist[length], transformList, columns);
+                                    // the result is stored back into pointlist[length].
+                                    pointlist[length] = ApplyTransforms(pointlist[length], transformList, columns);
                                     length++;
                                 }
                                 reader.Close();
