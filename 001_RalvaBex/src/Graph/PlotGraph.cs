@@ -3494,15 +3494,15 @@ namespace RalvaBex.Graph
                     fitX.PopulationStandardError = GoodnessOfFit.PopulationStandardError(queryX, dataY);
                     fitX.R = GoodnessOfFit.R(queryX, dataY);
                     fitX.RSquared = GoodnessOfFit.RSquared(queryX, dataY);
-                    // The standard error uses pointCount - 1 degrees of freedom, so one point
-                    // gives zero degrees of freedom.
-                    fitX.StandardError = GoodnessOfFit.StandardError(queryX, dataY, pointCount - 1); //Using pointCount - 1 degrees of freedom
+                    // The fitted coefficient count, order + 1, is passed as the degrees-of-freedom
+                    // argument, kept below the point count.
+                    fitX.StandardError = GoodnessOfFit.StandardError(queryX, dataY, Math.Min(order + 1, pointCount - 1));
 
                     fitZ.CoefficientOfDetermination = GoodnessOfFit.CoefficientOfDetermination(queryZ, dataZ);
                     fitZ.PopulationStandardError = GoodnessOfFit.PopulationStandardError(queryZ, dataZ);
                     fitZ.R = GoodnessOfFit.R(queryZ, dataZ);
                     fitZ.RSquared = GoodnessOfFit.RSquared(queryZ, dataZ);
-                    fitZ.StandardError = GoodnessOfFit.StandardError(queryZ, dataZ, pointCount - 1); //Using pointCount - 1 degrees of freedom
+                    fitZ.StandardError = GoodnessOfFit.StandardError(queryZ, dataZ, Math.Min(order + 1, pointCount - 1));
 
                     AnalysisData anlOut = new AnalysisData()
                     {
