@@ -130,6 +130,8 @@ namespace RalvaBex.QueryProcessors
                     var channelSelection = (q.Z == Column.Analog && selection.analogChannelSelection.Count() > 0) ? selection.analogChannelSelection : (new List<int> { -1 });
                     foreach (var analogChannel in channelSelection)
                     {
+                        currentCycle = 0;
+                        currentLevel = 0;
                         var analogText = (q.Z == Column.Analog && analogChannel > 0) ? $"AnCh{analogChannel} " : "";
 
                         if (q.Dpart == DataPart.All)
@@ -155,9 +157,8 @@ namespace RalvaBex.QueryProcessors
                             // the order of uniqueData decides the grouping.
                             if (selection.taskSelection.Contains(level)) // in task
                             {
-                                // currentCycle and currentLevel start at 0 and are shared by the
-                                // channel loops, so a series continues across channels when a
-                                // cycle and task repeat.
+                                // currentCycle and currentLevel start at 0 for each channel, so
+                                // each channel's first point starts a new series.
                                 if (currentCycle != cycle || currentLevel != level)
                                 {
                                     currentCycle = cycle;
@@ -291,8 +292,8 @@ namespace RalvaBex.QueryProcessors
                     .Select(x => x.Data.splitPoints)
                     .Where(x => x.x.Count > 0)
                     .ToArray();
-                // Empty series are dropped first; the legend loop still adds a title for every
-                // series, so legends can outnumber the combined sets.
+                // Empty series are dropped first, and the legend loop adds a title only for the
+                // series that are kept.
                 if (combPoints.Length > 0 && combPoints[0].x.Count > 0)
                 {
                     var plotMetaData = new PlotMetaData();
@@ -300,7 +301,8 @@ namespace RalvaBex.QueryProcessors
                     foreach (var point in splitPoints)
                     {
                         plotMetaData.UpdateMetaData(point.MetaData,false);
-                        plotMetaData.legends.Add(point.PlotTitle);
+                        if (point.Data.splitPoints.x.Count > 0)
+                            plotMetaData.legends.Add(point.PlotTitle);
                     }
                     // The "[R]" reduced mark follows only the first series.
                     title = (splitPoints.FirstOrDefault()?.Reduced == true ? "[R] " : "")+GetSimpleText(Q, db, selection);
