@@ -719,12 +719,12 @@ namespace CyvaLix
             return GetNumberOfTotalCyclesInternal(DbHash, measuremenId, ref cycles, true);
         }
 
-        private static int GetNumberOfTasks(int DbHash)
+        private static int GetNumberOfTasks(int DbHash, int measurementId)
         {
             uint numberOfTasks = 0;
             // If the Tasks key is missing or cannot be read, this yields 0, and callers treat that
             // as a method with no tasks.
-            ExecuteScalar(DbHash, "SELECT v FROM method WHERE k='Tasks'", ref numberOfTasks);
+            ExecuteScalar(DbHash, $"SELECT v FROM method WHERE measurement_id={measurementId} AND k='Tasks'", ref numberOfTasks);
             return (int)numberOfTasks;
         }
 
@@ -743,12 +743,12 @@ namespace CyvaLix
             {
                 SQLiteConnection conn = GetConnection(DbHash);
 
-                int numberOfTasks = GetNumberOfTasks(DbHash);
+                int numberOfTasks = GetNumberOfTasks(DbHash, measurementId);
                 if (numberOfTasks > 0)
                 {
                     for (int i = 1; i <= numberOfTasks; i++)
                     {
-                        object result = RunQuery(conn, string.Format("SELECT v FROM method WHERE k='Tasks.Label[{0}]'", i));
+                        object result = RunQuery(conn, string.Format("SELECT v FROM method WHERE k='Tasks.Label[{0}]' AND measurement_id={1}", i, measurementId));
                         if (result != null)
                         {
                             if ((string)result == "CH1:" || (string)result == "CH2:")
@@ -884,7 +884,7 @@ namespace CyvaLix
 
                 SQLiteConnection conn = GetConnection(DbHash);
 
-                numberOfTasks = GetNumberOfTasks(DbHash);
+                numberOfTasks = GetNumberOfTasks(DbHash, measurementId);
 
                 if (numberOfTasks > 0)
                 {
