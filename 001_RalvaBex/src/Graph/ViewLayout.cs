@@ -236,14 +236,13 @@ namespace RalvaBex.Graph
 
         /// <summary>
         /// Counts the panels of kept databases toward graphCount, so the grid leaves room for them.
-        /// The loop assumes database keys run 1..Count with no gaps.
         /// </summary>
         internal void Clear(List<int> dbsToNotClear)
         {
             Clear();
-            for (int dbNum = 1; dbNum <= Graphs.Count; dbNum++)
+            foreach (int dbNum in dbsToNotClear)
             {
-                if (dbsToNotClear.Contains(dbNum))
+                if (Graphs.ContainsKey(dbNum))
                 {
                     graphCount += Graphs[dbNum].Count;
                 }
