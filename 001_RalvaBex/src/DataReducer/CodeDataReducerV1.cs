@@ -94,17 +94,23 @@ namespace RalvaBex.DataReducer
             // A second connection is opened here, separate from the one the caller used to create
             // the tables.
             SQLiteConnection conn = DatabaseHandler.OpenDB(request.FileName);
-            do
+            try
             {
-                ClearTempTable(conn, request.MeasurementID);
-                SetProgressRecordCount(request);
-                recordCount = DoReduceDataIntern(request, conn);
-                // Checked before the doubling, so one last pass runs at exactly 1.0 and then the
-                // loop stops.
-                rangeMax = request.RangePerc == 1.0d;
-                request.RangePerc = Math.Min(1.0d, request.RangePerc * 2.0);
-            } while (request.Target > 0 && recordCount > request.Target && !rangeMax);
-            DatabaseHandler.CloseDB(conn);
+                do
+                {
+                    ClearTempTable(conn, request.MeasurementID);
+                    SetProgressRecordCount(request);
+                    recordCount = DoReduceDataIntern(request, conn);
+                    // Checked before the doubling, so one last pass runs at exactly 1.0 and then the
+                    // loop stops.
+                    rangeMax = request.RangePerc == 1.0d;
+                    request.RangePerc = Math.Min(1.0d, request.RangePerc * 2.0);
+                } while (request.Target > 0 && recordCount > request.Target && !rangeMax);
+            }
+            finally
+            {
+                DatabaseHandler.CloseDB(conn);
+            }
             // The share was doubled once more after the last pass; halving it gives back the share
             // that pass used, except when it was capped at 1.0.
             request.Result.FinalVariance = request.RangePerc / 2.0;
