@@ -574,7 +574,7 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
 
             IDataTransformService dataTransformService = new DataTransform.Service.AnalogTransformService();
 
-            List<Column> snycedColumns = new List<Column>();
+            List<Column> syncedColumns = new List<Column>();
             int[] ColumnBounds = new int[columns.Length];
 
             List<Func<double[],double>> calculations = new List<Func<double[],double>>();
@@ -592,18 +592,18 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
                     calculations.Add(ColumnInfo.CalculationColumnTable[column].Calculation);
                     ColumnBounds[originalColumnIndex] = ColumnInfo.CalculationColumnTable[column].SourceColums.Count();
                     foreach(var sourceColumn in ColumnInfo.CalculationColumnTable[column].SourceColums) {
-                        snycedColumns.Add(sourceColumn);
+                        syncedColumns.Add(sourceColumn);
                         syncedColumnsIndex++;
                         // Only source values count toward originalColumnCount; the destination
                         // column is appended to the query but is never read from the row.
                         originalColumnCount++;
                     }
-                    snycedColumns.Add(ColumnInfo.CalculationColumnTable[column].DesitnationColumn);
+                    syncedColumns.Add(ColumnInfo.CalculationColumnTable[column].DesitnationColumn);
                     syncedColumnsIndex++;
                     originalColumnIndex++;
                 } else {
                     ColumnBounds[originalColumnIndex] = 1;
-                    snycedColumns.Add(column);
+                    syncedColumns.Add(column);
                     syncedColumnsIndex++;
                     originalColumnCount++;
                     originalColumnIndex++;
@@ -613,7 +613,7 @@ X'52312b43312a523200000000000000000000000000000000000000000000000000000000000000
             // outputColumns keeps the requested list for headers and transforms, while columns is
             // replaced by the expanded list that drives the query.
             Column[] outputColumns = columns;
-            columns = snycedColumns.ToArray();
+            columns = syncedColumns.ToArray();
 
 
             

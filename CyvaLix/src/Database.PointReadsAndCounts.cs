@@ -420,9 +420,9 @@ namespace CyvaLix
                 {
                     if (StartPoint > EndPoint)
                     {
-                        int sawp = StartPoint;
+                        int swap = StartPoint;
                         StartPoint = EndPoint;
-                        EndPoint = sawp;
+                        EndPoint = swap;
                     }
 
                     // if start is same as the start of measurement, to 
