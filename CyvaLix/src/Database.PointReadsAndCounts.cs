@@ -407,7 +407,6 @@ namespace CyvaLix
             String sqlEx = GetE(datameaningtype).Replace("p.", "pf.");
             String sqlIxx = GetI(datameaningtype).Replace("p.", "pf.");
 
-            bool skipFirstRecord = false;
             // The caller's count is the room in data. On return, count holds the number of rows
             // written.
             int datalen = count;
@@ -425,25 +424,8 @@ namespace CyvaLix
                         EndPoint = swap;
                     }
 
-                    // if start is same as the start of measurement, to 
-                    // get datat x,y for x=0 we need to take 1 record more
-                    int startpoint;
-                    int endpoint;
-                    // Page 1 with one row per page gives the first point_id of the measurement.
-                    GetStartEndRowsForPage(conn, measurementId, 1, 1, out startpoint, out endpoint);
-                    if (StartPoint == startpoint)
-                    {
-                        using (SQLiteCommand cmd = new SQLiteCommand("SELECT 1 FROM point_expanded_status WHERE point_id = @point_id", conn))
-                        {
-                            cmd.Parameters.AddWithValue("@point_id", StartPoint - 1);
-                            skipFirstRecord = cmd.ExecuteScalar() != null;
-                        }
-                        // Moving the start one id lower takes in one more record; one that exists
-                        // belongs to an earlier measurement and is skipped.
-                        StartPoint--;
-                    }
-
-
+                    // The relative time of each row is taken from the point before it in the
+                    // same measurement, also when that point lies before the requested range.
                     string sqlStatement = String.Format(
                     @"SELECT
                                     pf.point_id,
@@ -480,9 +462,6 @@ namespace CyvaLix
                     {
                         using (SQLiteDataReader rdr = cmd.ExecuteReader())
                         {
-                            if (skipFirstRecord)
-                                rdr.Read();
-
                             while(rdr.Read() && count < datalen)
                             {
                                 int i = 0;
