@@ -67,13 +67,18 @@ namespace RalvaBex.DataReducer
         /// Writes each point at most once per PointInfo. A PointID of 0 marks a placeholder that
         /// was never filled.
         /// </summary>
-        private void SavePoint(SQLiteConnection conn, PointInfo point)
+        /// <summary>
+        /// Returns whether the point was written, so callers can count it.
+        /// </summary>
+        private bool SavePoint(SQLiteConnection conn, PointInfo point)
         {
             if (!point.Saved && point.PointID > 0)
             {
                 using (var command = new SQLiteCommand($"INSERT INTO point_small_temp(point_id, measurement_id) VALUES({point.PointID}, {point.MeasID});", conn)) command.ExecuteNonQuery();
                 point.Saved = true;
+                return true;
             }
+            return false;
         }
 
         public override DataReducerType DataReducerID()
@@ -177,8 +182,7 @@ namespace RalvaBex.DataReducer
                             {
                                 // The last point of a level is kept, so each level's end points
                                 // are recorded.
-                                if (!current.Saved && current.PointID > 0) reducCount++;
-                                SavePoint(conn, current);
+                                if (SavePoint(conn, current)) reducCount++;
                                 SetRanges(conn, measId, next.UserCycle, next.Cycle, next.Level);
                                 rangeY = request.RangePerc * RangeY;
                                 rangeZ = request.RangePerc * RangeZ;
@@ -200,8 +204,7 @@ namespace RalvaBex.DataReducer
                                 // so the curve shows the edge sharply.
                                 if (Math.Abs(deltaY) >= rangeY || Math.Abs(deltaZ) >= rangeZ)
                                 {
-                                    if (!current.Saved && current.PointID > 0) reducCount++;
-                                    SavePoint(conn, current);
+                                    if (SavePoint(conn, current)) reducCount++;
                                 }
 
                                 accY = 0d;
@@ -216,8 +219,7 @@ namespace RalvaBex.DataReducer
                         }
                         // Keeps the final point. If only one row was read, next is still a
                         // placeholder and nothing is written.
-                        if (!next.Saved && next.PointID > 0) reducCount++;
-                        SavePoint(conn, next);
+                        if (SavePoint(conn, next)) reducCount++;
                     }
                     reader.Close();
                 }
