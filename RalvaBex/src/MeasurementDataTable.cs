@@ -69,9 +69,9 @@ namespace RalvaBex
             // sorts before every dated record; a non-empty string that DateTime.Parse cannot read
             // throws here.
             this.Start_Time = start_Time.Length > 0 ? DateTime.Parse(start_Time) : DateTime.MinValue;
-            // An empty end string becomes DateTime.MaxValue, not MinValue, so a record with no end
-            // time counts as still running or open-ended; null strings throw on Length.
-            this.End_Time = end_Time.Length > 0 ? DateTime.Parse(end_Time) : DateTime.MaxValue;
+            // An empty or null end string becomes DateTime.MaxValue, not MinValue, so a record with
+            // no end time counts as still running or open-ended.
+            this.End_Time = !string.IsNullOrEmpty(end_Time) ? DateTime.Parse(end_Time) : DateTime.MaxValue;
             this.Channel_Name = channel_Name;
             this.File = file;
             this.File_Size = file_Size;

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Drawing;
 using System.Linq;
@@ -45,6 +46,30 @@ namespace RalvaBex.Tests
             program.WaitUntil(() => program.Measurements.DataGridMeasurements.SelectedRows.Count == 1
                 && program.ProcessHandler.PlotWindowHandler.GetViewData(1).Any(d => d.X != null && d.X.Count() == 12));
             Assert.Equal("cv.idf.sqlite", program.Run(() => program.Measurements.DataGridMeasurements.SelectedRows[0].Cells["File"].Value));
+        }
+
+        [Fact]
+        public void AMeasurementWithNoEndTimeIsListedAsOpenEnded()
+        {
+            void Index(string sql)
+            {
+                using (var connection = new SQLiteConnection("Data Source=" + program.Folder + "index.sqlite"))
+                    new SQLiteCommand(sql, connection.OpenAndReturn()).ExecuteNonQuery();
+            }
+            Index("INSERT INTO measurements VALUES ('cv.idf.sqlite',2,'A10001','Cell A','2026-01-09 10:00:00',NULL,'LinearSweep','Cyclic','CV running','Demo','Lab',0,1,9,1,'')");
+            try
+            {
+                program.Run(() => program.Measurements.UpdateTable(true));
+                program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 3);
+                var row = program.Run(() => program.Measurements.DataGridMeasurements.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Title"].Value == "CV running"));
+                Assert.Equal(DateTime.MaxValue, program.Run(() => row.Cells["End_Time"].Value));
+            }
+            finally
+            {
+                Index("DELETE FROM measurements WHERE title = 'CV running'");
+                program.Form.BeginInvoke((Action)(() => program.Measurements.UpdateTable(true)));
+                program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 2);
+            }
         }
 
         [Fact]
