@@ -28,6 +28,7 @@ namespace RalvaBex
         private int CurrentSet;
         private int CurrentImpedance;
         private bool CurrentHarmonics;
+        private SelectedDatabase CurrentMeasurement;
 
         private readonly bool InitFloatSize;
         private readonly ProcessHandler ProcessHandler;
@@ -377,19 +378,22 @@ namespace RalvaBex
 
 
 
-                // A change of point, line, set, impedance channel or the Harmonics box triggers a
-                // fetch. The view itself is not compared; callers pass it as set.
-                if (CurrentPoint != point || CurrentLine != line || CurrentSet != set || CurrentImpedance != impedanceNumber || CurrentHarmonics != BtnHarmonics.Checked)
+                // A change of point, line, set, impedance channel, the Harmonics box or the
+                // measurement read (a new selection) triggers a fetch. The view itself is not
+                // compared; callers pass it as set.
+                if (CurrentPoint != point || CurrentLine != line || CurrentSet != set || CurrentImpedance != impedanceNumber || CurrentHarmonics != BtnHarmonics.Checked || CurrentMeasurement != ProcessHandler.MQPHandler.FirstSelectedMeasurement)
                 {
                     var (pointplotswave, sigData) = ProcessHandler.MQPHandler.GetOscData(point, impedanceNumber, set, BtnHarmonics.Checked);//If graph is different, get new data
 
                     // The cache is updated before the null check, so a point that returns no data
-                    // is not fetched again until the point, line, set, channel or mode changes.
+                    // is not fetched again until the point, line, set, channel, mode or measurement
+                    // changes.
                     CurrentPoint = point;
                     CurrentLine = line;
                     CurrentSet = set;
                     CurrentImpedance = impedanceNumber;
                     CurrentHarmonics = BtnHarmonics.Checked;
+                    CurrentMeasurement = ProcessHandler.MQPHandler.FirstSelectedMeasurement;
 
                     // The plot is cleared before the null check, so missing data leaves an empty
                     // graph with the previous point's metadata still listed.

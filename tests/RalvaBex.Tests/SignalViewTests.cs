@@ -80,6 +80,19 @@ namespace RalvaBex.Tests
         });
 
         [Fact]
+        public void SignalViewFetchesAgainWhenAnotherMeasurementIsSelected() => WithOscMeasurement(() =>
+        {
+            var sig = PanelManager.GetDockPanel<PanelSigView>(DockPanelEnum.SigView);
+            var graph = (GraphPanel)program.Run(() => Find(sig, c => c is GraphPanel));
+            program.Run(() => { sig.BtnSigView.Checked = true; sig.BtnHarmonics.Checked = false; sig.UpdateSignalView(1, 1, 4, 1, 1); });
+            Assert.Equal(32, program.Run(() => graph.GetData()[0].X.Length));
+            program.Run(() => PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main).OpenMeasurement(new[] { program.Folder + "eis.idf.sqlite" }));
+            program.WaitUntil(() => DataHandler.SelectedDBs.Count == 1 && DataHandler.SelectedDBs[0].FileWithoutPath == "eis.idf.sqlite");
+            program.Run(() => sig.UpdateSignalView(1, 1, 4, 1, 1)); // eis holds no oscillation samples
+            Assert.Empty(program.Run(() => graph.GetData()[0].X));
+        });
+
+        [Fact]
         public void MulticycleOscShowsTheHarmonicsWhileTicked() => WithOscMeasurement(() =>
         {
             var main = PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main);

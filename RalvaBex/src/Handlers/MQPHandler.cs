@@ -385,6 +385,8 @@ namespace RalvaBex.Handlers
         {
         }
 
+        /// <summary>The measurement GetOscData reads; null while none is selected.</summary>
+        public SelectedDatabase FirstSelectedMeasurement => SelectedMeasurements.Values.FirstOrDefault();
         /// <summary>
         /// Returns oscillation or harmonics data for the 1-based point-th point that has x data. It
         /// always uses the first selected measurement. Data types that carry no per-point signal
@@ -400,7 +402,7 @@ namespace RalvaBex.Handlers
             {
                 // Dictionary iteration order decides which measurement counts as "first", so with
                 // several selected measurements the choice is not pinned to any key order.
-                SelectedDatabase db = SelectedMeasurements.Values.First();
+                SelectedDatabase db = FirstSelectedMeasurement;
                 (DataStorage data, DataLUT lut) = this.DataStorageHandler.GetData(db.File, db.MeasurementID);
                 Dictionary<int, SplitPointsContainer> oscData = harmonics ? data.GetHarmonicsData(set) : data.GetOscData(set);
                 // If the data is not cached yet, it is loaded once with a gOsc query limited to
