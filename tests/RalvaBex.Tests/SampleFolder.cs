@@ -27,15 +27,15 @@ namespace RalvaBex.Tests
 
         public static void Make(string file, params string[] scripts)
         {
+            foreach (var script in scripts)
+                Execute(file, File.ReadAllText(Path.Combine(DataDir, script)));
+        }
+
+        public static void Execute(string file, string sql)
+        {
             using (var connection = new SQLiteConnection("Data Source=" + file))
-            {
-                connection.Open();
-                foreach (var script in scripts)
-                {
-                    using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(DataDir, script)), connection))
-                        command.ExecuteNonQuery();
-                }
-            }
+            using (var command = new SQLiteCommand(sql, connection.OpenAndReturn()))
+                command.ExecuteNonQuery();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -22,11 +21,7 @@ namespace RalvaBex.Tests
             this.program = program;
         }
 
-        private void Index(string sql)
-        {
-            using (var connection = new SQLiteConnection("Data Source=" + program.Folder + "index.sqlite"))
-                new SQLiteCommand(sql, connection.OpenAndReturn()).ExecuteNonQuery();
-        }
+        private void Index(string sql) => SampleFolder.Execute(program.Folder + "index.sqlite", sql);
 
         private static Control Find(Control root, Func<Control, bool> match) =>
             match(root) ? root : root.Controls.Cast<Control>().Select(c => Find(c, match)).FirstOrDefault(c => c != null);

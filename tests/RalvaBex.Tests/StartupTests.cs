@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.IO;
 using System.Drawing;
 using System.Linq;
@@ -51,12 +50,7 @@ namespace RalvaBex.Tests
         [Fact]
         public void AMeasurementWithNoEndTimeIsListedAsOpenEnded()
         {
-            void Index(string sql)
-            {
-                using (var connection = new SQLiteConnection("Data Source=" + program.Folder + "index.sqlite"))
-                    new SQLiteCommand(sql, connection.OpenAndReturn()).ExecuteNonQuery();
-            }
-            Index("INSERT INTO measurements VALUES ('cv.idf.sqlite',2,'A10001','Cell A','2026-01-09 10:00:00',NULL,'LinearSweep','Cyclic','CV running','Demo','Lab',0,1,9,1,'')");
+            SampleFolder.Execute(program.Folder + "index.sqlite", "INSERT INTO measurements VALUES ('cv.idf.sqlite',2,'A10001','Cell A','2026-01-09 10:00:00',NULL,'LinearSweep','Cyclic','CV running','Demo','Lab',0,1,9,1,'')");
             try
             {
                 program.Run(() => program.Measurements.UpdateTable(true));
@@ -66,7 +60,7 @@ namespace RalvaBex.Tests
             }
             finally
             {
-                Index("DELETE FROM measurements WHERE title = 'CV running'");
+                SampleFolder.Execute(program.Folder + "index.sqlite", "DELETE FROM measurements WHERE title = 'CV running'");
                 program.Form.BeginInvoke((Action)(() => program.Measurements.UpdateTable(true)));
                 program.WaitUntil(() => program.Measurements.DataGridMeasurements.Rows.Count == 2);
             }
