@@ -247,14 +247,15 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
                         else if (dCycle == -2) // max only one line per part, the last one
                         {
                             querystart += $" WHERE level={dSelect}";
-                            // measurementpart_id is added to the inner select so the outer query
-                            // can group on it. The replacement depends on the text
-                            // "{zfield}{point_id} FROM" appearing in the query exactly as written.
-                            querystart = querystart.Replace($"{zfield}{point_id} FROM",
-                                $"{zfield}{point_id},p.measurementpart_id FROM");
-                            // The inner query is sorted newest first and wrapped, so the outer
-                            // GROUP BY returns one row per measurement part.
-                            querystart = $"SELECT * FROM ({querystart} ORDER BY p.point_id DESC) GROUP BY measurementpart_id";
+                            // measurementpart_id and point_id are added to the inner select so the
+                            // outer query can group on the part and take its highest point. The
+                            // replacement depends on the text "{parts}{pf} FROM" appearing in the
+                            // query exactly as written.
+                            querystart = querystart.Replace($"{parts}{pf} FROM",
+                                $"{parts}{pf},p.measurementpart_id,p.point_id AS last_point_id FROM");
+                            // The inner query is wrapped, so the outer GROUP BY returns one row
+                            // per measurement part: the one MAX(last_point_id) picks.
+                            querystart = $"SELECT *, MAX(last_point_id) FROM ({querystart} ORDER BY p.point_id DESC) GROUP BY measurementpart_id";
                         }
                         else if (dCycle == -1) // max only one line per part, the max value of measurement
                         {
@@ -293,9 +294,9 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
                             querystart += " GROUP BY p.measurementpart_id";
                         else if (dCycle == -2)
                         {
-                            querystart = querystart.Replace($"{zfield}{point_id} FROM",
-                                $"{zfield}{point_id},p.measurementpart_id FROM");
-                            querystart = $"SELECT * FROM ({querystart} ORDER BY p.point_id DESC) GROUP BY measurementpart_id";
+                            querystart = querystart.Replace($"{parts}{pf} FROM",
+                                $"{parts}{pf},p.measurementpart_id,p.point_id AS last_point_id FROM");
+                            querystart = $"SELECT *, MAX(last_point_id) FROM ({querystart} ORDER BY p.point_id DESC) GROUP BY measurementpart_id";
                         }
 
                         break;
@@ -306,9 +307,9 @@ WHERE a.measurement_id = {measurementId} AND k = 'Fit.Value[{dCycle}]'";
                             querystart += " GROUP BY p.measurementpart_id";
                         else if (dCycle == -2)
                         {
-                            querystart = querystart.Replace($"{zfield}{point_id} FROM",
-                                $"{zfield}{point_id},p.measurementpart_id FROM");
-                            querystart = $"SELECT * FROM ({querystart} ORDER BY p.point_id DESC) GROUP BY measurementpart_id";
+                            querystart = querystart.Replace($"{parts}{pf} FROM",
+                                $"{parts}{pf},p.measurementpart_id,p.point_id AS last_point_id FROM");
+                            querystart = $"SELECT *, MAX(last_point_id) FROM ({querystart} ORDER BY p.point_id DESC) GROUP BY measurementpart_id";
                         }
 
                         break;

@@ -41,6 +41,14 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void LastPointOfEachPartIsOneRowPerPart()
+        {
+            // Level part, level 1, dCycle -2: the last point of each part
+            var points = Query("cv.idf.sqlite", Column.Potential, Column.Current, Column.Zero, DataPart.Level, 1, -2);
+            Assert.Equal(new[] { (0.1, 2e-6), (0.1, 3e-6) }, points.Select(p => (p.X, p.Y)));
+        }
+
+        [Fact]
         public void CycleDataIsOneRowPerUserCycle()
         {
             // Show "Energy efficiency": the CV has no charge or discharge part, so its efficiency is 0

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using RalvaBex.DropDownHandler;
@@ -69,6 +70,16 @@ namespace RalvaBex.Tests
                     Assert.True(Math.Abs(darkest.R - line.LineColor.R) + Math.Abs(darkest.G - line.LineColor.G) + Math.Abs(darkest.B - line.LineColor.B) < 120,
                         $"point {i} at ({px}, {py}) is {darkest}");
                 }
+        }
+
+        [Fact]
+        public void PointsWithOnlyY2ValuesDrawTheY2Line()
+        {
+            var query = new Query(Column.Potential, Column.Current, Column.Time, DataPart.Cycle, 0, 1, "", "", "", 1, "", DropdownProjection.separate);
+            var split = new GraphPanel.SplitPoints { x = new List<double> { 0, 0.2, 0.4 }, z = new List<double> { 1, 2, 3 } };
+            panel.PlotPoints(query, split, "CV sample", 1, new PlotMetaData());
+            var graph = (PlotGraph)panel.Controls[0];
+            Assert.Equal(new double[] { 1, 2, 3 }, Line(graph).Ys);
         }
 
         [Fact]

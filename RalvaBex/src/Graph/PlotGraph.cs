@@ -2525,18 +2525,18 @@ namespace RalvaBex.Graph
             }
 
             //Points should not be empty
-            if ((points.x.Count() == 0 || (points.y.Count() == 0 && points.z.Count() == 0)))
+            if ((points.x.Count() == 0 || ((points.y?.Count() ?? 0) == 0 && (points.z?.Count() ?? 0) == 0)))
             {
                 this.PlotEmpty("No Data");
-                logger.Error($"[PlotGraphPlotting] Trying to plot 0 points X:{points.x.Count()} Y:{points.y.Count()} Z:{points.z.Count()} P:{plots}");
+                logger.Error($"[PlotGraphPlotting] Trying to plot 0 points X:{points.x.Count()} Y:{points.y?.Count()} Z:{points.z?.Count()} P:{plots}");
                 return true;
             }
 
             //Points should be equal length and not empty
-            if (points.x.Count != points.y.Count || (q.Z != Column.Zero && points.x.Count != points.z.Count))
+            if ((points.y != null && points.x.Count != points.y.Count) || (q.Z != Column.Zero && points.z != null && points.x.Count != points.z.Count))
             {
                 this.PlotEmpty("Insufficient Data");
-                logger.Error($"[PlotGraphPlotting] Unequal points X:{points.x.Count()} Y:{points.y.Count()} Z:{points.z.Count()} P:{plots}");
+                logger.Error($"[PlotGraphPlotting] Unequal points X:{points.x.Count()} Y:{points.y?.Count()} Z:{points.z?.Count()} P:{plots}");
                 return true;
             }
 
@@ -2566,19 +2566,19 @@ namespace RalvaBex.Graph
                 }
 
                 //Points should not be empty
-                if ((splitpoint.x.Count() == 0 || (splitpoint.y.Count() == 0 && splitpoint.z.Count() == 0)))
+                if ((splitpoint.x.Count() == 0 || ((splitpoint.y?.Count() ?? 0) == 0 && (splitpoint.z?.Count() ?? 0) == 0)))
                 {
                     this.PlotEmpty("No Data");
                     // This logs the plot field rather than the plots argument.
-                    logger.Error($"[PlotGraphPlotting] Trying to plot 0 points I:{i} X:{splitpoint.x.Count()} Y:{splitpoint.y.Count()} Z:{splitpoint.z.Count()} P:{plot}");
+                    logger.Error($"[PlotGraphPlotting] Trying to plot 0 points I:{i} X:{splitpoint.x.Count()} Y:{splitpoint.y?.Count()} Z:{splitpoint.z?.Count()} P:{plot}");
                     return true;
                 }
 
                 //Points should be equal length and not empty
-                if (splitpoint.x.Count != splitpoint.y.Count || (q.Z != Column.Zero && splitpoint.x.Count != splitpoint.z.Count))
+                if ((splitpoint.y != null && splitpoint.x.Count != splitpoint.y.Count) || (q.Z != Column.Zero && splitpoint.z != null && splitpoint.x.Count != splitpoint.z.Count))
                 {
                     this.PlotEmpty("Insufficient Data");
-                    logger.Error($"[PlotGraphPlotting] Unequal points I:{i} X:{splitpoint.x.Count()} Y:{splitpoint.y.Count()} Z:{splitpoint.z.Count()} P:{plots}");
+                    logger.Error($"[PlotGraphPlotting] Unequal points I:{i} X:{splitpoint.x.Count()} Y:{splitpoint.y?.Count()} Z:{splitpoint.z?.Count()} P:{plots}");
                     return true;
                 }
             }

@@ -23,8 +23,7 @@ namespace RalvaBex.QueryProcessors
             {
                 var (data, dataLUT) = ProcessHandler.MQPHandler.DataStorageHandler.GetData(db.File, db.MeasurementID);
                 if (data == null || dataLUT == null) return;
-                // parSelected is not read anywhere in this method, so every fit parameter of every
-                // analysis is plotted.
+                // Only the selected fit parameters are plotted, for every analysis.
                 var parSelected = selection.parSelection.ToList<int>();
                 var plotIndex = 1;
 
@@ -37,6 +36,7 @@ namespace RalvaBex.QueryProcessors
                         var analysisID = analysis.Key;
                         foreach (var fitgroup in analysis.Value)
                         {
+                            if (!parSelected.Contains(fitgroup.Key)) continue;
                             // The fit number restarts at 1 for each fit group and counts the plots
                             // within it.
                             int fitGroupID = 1;

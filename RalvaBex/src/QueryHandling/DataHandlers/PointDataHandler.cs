@@ -171,12 +171,13 @@ namespace RalvaBex.QueryHandling.DataHandlers
                 data.Item1.AddPointIndex(DataColumn.Qd, cycle, timeLastPoint, false);
             }
 
-            // Only cycles with a discharge total get a combined total; the charge-only dictionary
-            // must also hold that cycle, or the indexer throws.
+            // Only cycles with both a discharge and a charge total get a combined total, the same
+            // cycles the write below keeps.
             var QTotalSumDict = new Dictionary<int, double>();
             foreach (var item in QChargeSumDict)
             {
-                QTotalSumDict.Add(item.Key, (item.Value + energySumsChargeDischargeErSum[item.Key]));
+                if (energySumsChargeDischargeErSum.ContainsKey(item.Key))
+                    QTotalSumDict.Add(item.Key, (item.Value + energySumsChargeDischargeErSum[item.Key]));
             }
 
             var groupConn = DatabaseHandler.OpenDB(db.CalcFile);
@@ -461,7 +462,11 @@ namespace RalvaBex.QueryHandling.DataHandlers
                 // point_id already processed; returning false tells the caller no new calculated
                 // rows were written.
                 if (db.MaxPoint <= selectedDataPointID)
+                {
+                    DatabaseHandler.CloseDB(con);
+                    DatabaseHandler.CloseDB(calcConn);
                     return false;
+                }
             }
 
             double prevT = 0.0;
@@ -546,10 +551,10 @@ namespace RalvaBex.QueryHandling.DataHandlers
                                 // dQdE is the absolute charge step divided by the signed voltage
                                 // step, divided by 3600. Example: q going from 10 to 13.6 while E
                                 // rises from 3.0 to 3.1 gives 3.6 / 0.1 / 3600 = 0.01. An
-                                // unchanged E with a changed q gives infinity, which is stored as
-                                // 0; unchanged q and E gives NaN, which is not caught here.
+                                // unchanged E with a changed q gives infinity and unchanged q and
+                                // E gives NaN; both are stored as 0.
                                 dQdE = Math.Abs(cJSON - prevC) / (eJSON - prevE) / 3600;
-                                if (Double.IsInfinity(dQdE))
+                                if (Double.IsInfinity(dQdE) || Double.IsNaN(dQdE))
                                 {
                                     dQdE = 0;
                                 }
@@ -739,6 +744,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
             // read.
             if (clc_where == "")
             {
+                DatabaseHandler.CloseDB(con);
                 return false;
             }
             if (isBigQuery)
@@ -870,11 +876,11 @@ namespace RalvaBex.QueryHandling.DataHandlers
                 // Any part that returned new rows marks the result as changed.
                 overlappingToPrevious |= lastPoint != point_id; 
 
-                data.Item1.AddData(DataColumn.T, pointValue, small_id, false);
-                data.Item1.AddData(DataColumn.X, xValue, small_id, false);
-                data.Item1.AddData(DataColumn.Y, yValue, small_id, false);
-                data.Item1.AddData(DataColumn.Z, zValue, small_id, false);
-                data.Item1.AddData(DataColumn.Q, dValue, small_id, false);
+                data.Item1.AddData(DataColumn.T, pointValue, false, small_id);
+                data.Item1.AddData(DataColumn.X, xValue, false, small_id);
+                data.Item1.AddData(DataColumn.Y, yValue, false, small_id);
+                data.Item1.AddData(DataColumn.Z, zValue, false, small_id);
+                data.Item1.AddData(DataColumn.Q, dValue, false, small_id);
             }
             query.BigQuery = anyBig;
             DatabaseHandler.CloseDB(con);
@@ -940,10 +946,11 @@ namespace RalvaBex.QueryHandling.DataHandlers
                     int lastPoint = point_id;
 
                     // A part already cached in the reduced set is skipped when it would use that
-                    // set; a part cached in the full set is always skipped.
+                    // set; a part cached in the full set is skipped unless the measurement is
+                    // still running.
                     if (!small_id || !cachedIDS.Contains(id))
                     {
-                        if(cachedIDsNS.Contains(id))
+                        if(!db.Active && cachedIDsNS.Contains(id))
                         {
                             continue;
                         }
@@ -965,7 +972,7 @@ namespace RalvaBex.QueryHandling.DataHandlers
                         pointValue.Add(id, enValue);
                         data.Item1.AddAnalogPointIndex(analogChannel, id, lastPoint, analog_small_id);
                         anyOverlap |= lastPoint != point_id;
-                        data.Item1.AddAnalogData(analogChannel, pointValue, true, analog_small_id);
+                        data.Item1.AddAnalogData(analogChannel, pointValue, false, analog_small_id);
                     }
                 }
             }
