@@ -616,10 +616,9 @@ namespace CyvaLix
         public static bool GetNumberOfPointsInMeasurementPart(int DbHash, uint measurement, ref uint points)
         {
             logger.ConditionalTrace($"> GetNumberOfPointsInMeasurementPart {measurement}");
-            // This counts rows in measurementpart for every measurement. The measurement argument
-            // appears only in the trace.
-            string query = $"SELECT count(*) FROM measurementpart";
-            bool dbResult = ExecuteScalar(DbHash, query, ref points);
+            // Counts the points of every part of this measurement.
+            string query = "SELECT count(*) FROM point WHERE measurementpart_id IN (SELECT measurementpart_id FROM measurementpart WHERE measurement_id=@measurement)";
+            bool dbResult = ExecuteScalar(DbHash, query, ref points, new SQLiteParameter("@measurement", measurement));
             logger.ConditionalTrace($"< GetNumberOfPointsInMeasurementPart {dbResult} np={points}");
             return dbResult;
         }

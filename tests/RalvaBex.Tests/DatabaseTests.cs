@@ -39,6 +39,16 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void PointsInTheMeasurementsPartsAreAllItsPoints()
+        {
+            Assert.True(OpenDBHash(folder + "cv.idf.sqlite", out var hash));
+            uint points = 0;
+            Assert.True(GetNumberOfPointsInMeasurementPart(hash, 1, ref points));
+            Assert.Equal(12u, points);
+            CloseDBHash(hash);
+        }
+
+        [Fact]
         public void ImpedanceMeasurementHasOnePartOverAllItsPoints()
         {
             Assert.True(OpenDBHash(folder + "eis.idf.sqlite", out var hash));

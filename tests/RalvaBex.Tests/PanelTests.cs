@@ -195,6 +195,30 @@ namespace RalvaBex.Tests
         }
 
         [Fact]
+        public void EisFitParPlotsOnlyTheSelectedParameter()
+        {
+            Select("eis.idf.sqlite");
+            var fit = PanelManager.GetDockPanel<PanelFit>(DockPanelEnum.Fit);
+            program.WaitUntil(() => fit.BtnFitRun.Enabled);
+            program.Run(() => fit.BtnFitRun.PerformClick());
+            program.WaitUntil(() => fit.FitResultView.Rows.Count == 1);
+            var main = PanelManager.GetDockPanel<PanelMain>(DockPanelEnum.Main);
+            ComboBox Box(string item) => (ComboBox)Find(main, c => c is ComboBox box && box.Items.Contains(item));
+            try
+            {
+                program.Run(() => Box("Multicycle").SelectedItem = "Multicycle");
+                program.Run(() => Box("EISfitpar").SelectedItem = "EISfitpar");
+                program.Run(() => Find(main, c => c is TextBox).Text = "2");
+                // One plot per fit of parameter 2 (R2), under the analysis number the fit got
+                program.WaitUntil(() => program.ProcessHandler.PlotWindowHandler.GetViewData(1) is var plots && plots.Count > 0 && plots.All(d => d.Title.EndsWith(" Parameter R2 Fit 1")));
+            }
+            finally
+            {
+                program.Run(() => Box("Multicycle").SelectedItem = "Basic");
+            }
+        }
+
+        [Fact]
         public void MulticycleCyclePartPlotsTheChosenCycle()
         {
             Select("cv.idf.sqlite");

@@ -962,7 +962,7 @@ namespace RalvaBex.Handlers
         /// <summary>
         /// Rebuilds a selection from the current dropdowns but keeps the stored cycles, fit count
         /// and task distribution. This avoids re-reading the database for measurements that no
-        /// longer change.
+        /// longer change; a fit count of 0 is read again, as a fit may have been made since.
         /// </summary>
         protected void UpdateQuerySelection(SelectedDatabase db, Query q)
         {
@@ -970,7 +970,7 @@ namespace RalvaBex.Handlers
             // only after that check has passed.
             QuerySelection oldSelection = QuerySelectionsPerView[(q.View, db.File)];
 
-            QuerySelection selection = CreateQuerySelection(db, q, oldSelection.cycles, oldSelection.fitPars);
+            QuerySelection selection = CreateQuerySelection(db, q, oldSelection.cycles, oldSelection.fitPars > 0 ? oldSelection.fitPars : -1);
             selection.taskDistribution = oldSelection.taskDistribution;
             QuerySelectionsPerView[(q.View, db.File)] = selection;
             q.Selection = selection;
