@@ -105,9 +105,8 @@ namespace CyvaLix
         /// <param name="DbHash">Database identifier</param>
         /// <param name="sql">Query</param>
         /// <param name="queryresult">result</param>
-        /// <param name="parameters">Values for the query's parameters</param>
         /// <returns></returns>
-        private static bool ExecuteScalar(int DbHash, string sql, ref uint queryresult, params SQLiteParameter[] parameters)
+        private static bool ExecuteScalar(int DbHash, string sql, ref uint queryresult)
         {
             logger.ConditionalTrace("> ExecuteScalar");
             logger.ConditionalDebug(sql);
@@ -122,7 +121,6 @@ namespace CyvaLix
                 {
                     using (var cmd = new SQLiteCommand(sql, connection))
                     {
-                        cmd.Parameters.AddRange(parameters);
                         var res = cmd.ExecuteScalar();
                         // Missing row and SQL NULL both mean failure and leave queryresult at 0.
                         if ((res != null) && (DBNull.Value != res))

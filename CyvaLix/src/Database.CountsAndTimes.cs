@@ -617,8 +617,7 @@ namespace CyvaLix
         {
             logger.ConditionalTrace($"> GetNumberOfPointsInMeasurementPart {measurement}");
             // Counts the points of every part of this measurement.
-            string query = "SELECT count(*) FROM point WHERE measurementpart_id IN (SELECT measurementpart_id FROM measurementpart WHERE measurement_id=@measurement)";
-            bool dbResult = ExecuteScalar(DbHash, query, ref points, new SQLiteParameter("@measurement", measurement));
+            bool dbResult = GetNumberOfPointsInMeasurement(DbHash, measurement, ref points);
             logger.ConditionalTrace($"< GetNumberOfPointsInMeasurementPart {dbResult} np={points}");
             return dbResult;
         }
